@@ -1,0 +1,27 @@
+using System.IO;
+using StandIn;
+using Xunit;
+
+// The host is one per process (HostApp.Current), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zenmenex.Tests
+{
+    /// <summary>Opens a design written in the test and loads the add-in into the host, as the runner does.</summary>
+    internal static class TestHost
+    {
+        internal const string Models = "units 1000\nmodel Default 3d\nmodel Plan 2d attach=Default\n";
+
+        internal static HostApp Start(string design = "")
+        {
+            HostLog.Out = TextWriter.Null;
+            HostLog.Lines.Clear();
+            var host = HostApp.OpenText(Models + design);
+            host.LoadAddIn(typeof(BELLERO.SSSystem).Assembly);
+            return host;
+        }
+
+        /// <summary>The saved design read back.</summary>
+        internal static HostApp Reopen(HostApp host) => HostApp.OpenText(host.SaveText());
+    }
+}
