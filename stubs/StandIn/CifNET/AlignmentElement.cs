@@ -73,7 +73,7 @@ namespace Bentley.CifNET.GeometryModel.SDK
 
         internal void SetPlan(LinearElement[] plan)
         {
-            Plan = plan.SelectMany(Flatten).ToArray();
+            Plan = plan.SelectMany(Flatten).Select(e => e.Along(0)).ToArray();
             if (Plan.Length == 0) { throw new ArgumentException("alignment: no plan geometry"); }
             geometry = null;
             double uor = Model?.File.UorPerMeter ?? 1;
@@ -156,7 +156,7 @@ namespace Bentley.CifNET.GeometryModel.SDK
 
         private static string Numbers(IEnumerable<double> values) => string.Join(",", values.Select(v => v.ToString("R", Inv)));
 
-        private static double Deg(double radians) => radians * 180 / Math.PI;
+        private static double Deg(double radians) => Math.Atan2(Math.Sin(radians), Math.Cos(radians)) * 180 / Math.PI;
 
         private static double Rad(double degrees) => degrees * Math.PI / 180;
 
@@ -168,7 +168,7 @@ namespace Bentley.CifNET.GeometryModel.SDK
                     return "line:" + Numbers(new[] { l.Start.X, l.Start.Y, l.End.X, l.End.Y });
                 case CircularArc a:
                     var p = a.StartPoint.Coordinates;
-                    return "arc:" + Numbers(new[] { p.X, p.Y, Deg(a.StartDirection), a.Radius, Deg(a.SweepAngle) });
+                    return "arc:" + Numbers(new[] { p.X, p.Y, Deg(a.StartDirection), a.Radius, a.SweepAngle * 180 / Math.PI });
                 case Spiral s:
                     var q = s.StartPoint.Coordinates;
                     return (s.Type == SpiralType.Bloss ? "bloss:" : "clothoid:") +

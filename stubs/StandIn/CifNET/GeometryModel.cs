@@ -89,7 +89,7 @@ namespace Bentley.CifNET.GeometryModel.SDK
                 var data = new ECInstanceData { ClassName = "Alignment" };
                 data["Name"] = Name ?? "";
                 data["FeatureDefinition"] = Data.Feature ?? "";
-                return new DgnECInstance(Element, data);
+                return new Bentley.DgnPlatformNET.DgnEC.DgnECInstance(Element, data);
             }
         }
     }

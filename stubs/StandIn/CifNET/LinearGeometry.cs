@@ -8,7 +8,9 @@
 //   (the callers: JoinLineFactory `Offset < 0 ? 0 : 1` with lr 0 = left normal, DtmtoSecFactory
 //   `-leftWidth` / `rightWidth`); LinearPoint.NormalVector points to the positive (right) side;
 // - Hand.Right = Hand.Clockwise and Hand.Left = Hand.CounterClockwise; the hand alone decides which
-//   way an arc or spiral turns (the sign of a radius argument is ignored).
+//   way an arc or spiral turns (the sign of a radius argument is ignored);
+// - the elements a LinearComplex hands out tell distances along the whole chain (an alignment's
+//   spiral's StartPoint.DistanceAlong is where it starts on the alignment); others start at 0.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,9 +55,22 @@ namespace Bentley.CifNET.LinearGeometry
         /// <summary>Chord tolerance for arcs and spirals handed out as line strings.</summary>
         internal const double CurveTolerance = 1e-5;
 
+        /// <summary>
+        /// Distance along at the element's start: 0, or for an element handed out by a complex, where
+        /// it starts along the complex (its points then tell distances along the whole chain).
+        /// </summary>
+        internal double StartDistance { get; private set; }
+
+        internal LinearElement Along(double startDistance)
+        {
+            var copy = (LinearElement)MemberwiseClone();
+            copy.StartDistance = startDistance;
+            return copy;
+        }
+
         public abstract double Length { get; }
 
-        /// <summary>Point at a distance in 0..Length.</summary>
+        /// <summary>Point at a local distance in 0..Length.</summary>
         internal abstract DPoint3d PointAt(double distance);
 
         /// <summary>Plan direction of travel (radians) at a distance in 0..Length.</summary>
@@ -73,8 +88,8 @@ namespace Bentley.CifNET.LinearGeometry
 
         internal List<DPoint3d> Stroke(double chordTolerance) => StrokeDistances(chordTolerance).Select(PointAt).ToList();
 
-        public LinearPoint StartPoint => At(0, 0);
-        public LinearPoint EndPoint => At(Length, 0);
+        public LinearPoint StartPoint => At(StartDistance, 0);
+        public LinearPoint EndPoint => At(StartDistance + Length, 0);
 
         public double GetLength(double tolerance) => Length;
 
@@ -83,10 +98,11 @@ namespace Bentley.CifNET.LinearGeometry
 
         internal LinearPoint At(double distanceAlong, double offset)
         {
-            double s = Math.Max(0, Math.Min(Length, distanceAlong));
+            double local = distanceAlong - StartDistance;
+            double s = Math.Max(0, Math.Min(Length, local));
             var p = PointAt(s);
             double dir = DirectionAt(s);
-            double extra = distanceAlong - s;
+            double extra = local - s;
             double dx = Math.Cos(dir), dy = Math.Sin(dir);
             p = new DPoint3d(p.X + extra * dx + offset * dy, p.Y + extra * dy - offset * dx, p.Z);
             return new LinearPoint(p, distanceAlong, offset, dir);
@@ -102,7 +118,7 @@ namespace Bentley.CifNET.LinearGeometry
             var foot = PointAt(s);
             double dir = DirectionAt(s);
             double offset = (point.X - foot.X) * Math.Sin(dir) - (point.Y - foot.Y) * Math.Cos(dir);
-            return new LinearPoint(foot, s, offset, dir);
+            return new LinearPoint(foot, StartDistance + s, offset, dir);
         }
 
         /// <summary>Crossings in XY with another element, ordered along this one (Z of this one).</summary>
@@ -256,7 +272,7 @@ namespace Bentley.CifNET.LinearGeometry
 
         public double Radius => radius;
         /// <summary>Tangent direction at the start.</summary>
-        public double StartDirection => startAngle + turn * Math.PI / 2;
+        public double StartDirection => Math.Atan2(Math.Sin(startAngle + turn * Math.PI / 2), Math.Cos(startAngle + turn * Math.PI / 2));
         /// <summary>Signed: counterclockwise positive.</summary>
         public double SweepAngle => sweep;
         public override double Length => radius * Math.Abs(sweep);
@@ -381,13 +397,23 @@ namespace Bentley.CifNET.LinearGeometry
                 if (d < bestD) { bestD = d; best = i; }
             }
             double lo = length * Math.Max(0, best - 1) / n, hi = length * Math.Min(n, best + 1) / n;
-            double g = (Math.Sqrt(5) - 1) / 2;
-            for (int k = 0; k < 80 && hi - lo > 1e-13 * Math.Max(1, length); k++)
+            // The foot is where the tangent is square to the line to the point: (P(s) - point)·T(s)
+            // goes from negative to positive; bisect on its sign (ends: the nearer end).
+            if (Along(point, lo) >= 0) { return lo; }
+            if (Along(point, hi) <= 0) { return hi; }
+            for (int k = 0; k < 200 && hi - lo > 1e-15 * Math.Max(1, length); k++)
             {
-                double a = hi - g * (hi - lo), b = lo + g * (hi - lo);
-                if (SquaredXY(point, PointAt(a)) <= SquaredXY(point, PointAt(b))) { hi = b; } else { lo = a; }
+                double mid = (lo + hi) / 2;
+                if (Along(point, mid) < 0) { lo = mid; } else { hi = mid; }
             }
             return (lo + hi) / 2;
+        }
+
+        private double Along(DPoint3d point, double s)
+        {
+            var p = PointAt(s);
+            double h = Heading(s);
+            return (p.X - point.X) * Math.Cos(h) + (p.Y - point.Y) * Math.Sin(h);
         }
 
         internal override List<double> StrokeDistances(double chordTolerance)
@@ -430,7 +456,7 @@ namespace Bentley.CifNET.LinearGeometry
             return new LinearComplex(elements);
         }
 
-        public LinearElement[] GetSubLinearElements() => (LinearElement[])elements.Clone();
+        public LinearElement[] GetSubLinearElements() => elements.Select((e, i) => e.Along(StartDistance + starts[i])).ToArray();
 
         public override double Length => starts[starts.Length - 1];
         internal override bool IsPolyline => elements.All(e => e.IsPolyline);
@@ -508,8 +534,8 @@ namespace Bentley.CifNET.LinearGeometry
         /// <summary>The part between two distances along; reversed when the first is the larger.</summary>
         public LinearElement GetPartialByDistances(double startDistance, double endDistance)
         {
-            double lo = Math.Max(0, Math.Min(Length, Math.Min(startDistance, endDistance)));
-            double hi = Math.Max(0, Math.Min(Length, Math.Max(startDistance, endDistance)));
+            double lo = Math.Max(0, Math.Min(Length, Math.Min(startDistance, endDistance) - StartDistance));
+            double hi = Math.Max(0, Math.Min(Length, Math.Max(startDistance, endDistance) - StartDistance));
             var points = new List<DPoint3d> { PointAt(lo) };
             for (int i = 0; i < vertices.Length; i++)
             {

@@ -68,6 +68,10 @@ namespace Bentley.DgnPlatformNET
         internal DgnModel Model { get; }
         internal override DgnModel Target => Model;
         public DgnModel GetDgnModel() => Model;
+
+        // Not called by the add-in's first-commit files: the way its SoftwareUtil turns the
+        // display of an attachment off.
+        public bool IsDisplayed { get; set; } = true;
     }
 
     public class DgnAttachmentCollection : IEnumerable<DgnAttachment>
