@@ -8,6 +8,7 @@ namespace general
         LeftSub = 1,
         LeftAdd,
         RightSub,
-        RightAdd
+        RightAdd,
+        Create
     }
 }

@@ -191,8 +191,8 @@ namespace general
                     // parsing, and the first entry that parses wins. Whole names that end in
                     // "Parameter" then parse only if the enum also holds the stripped form.
                     if (Enum.TryParse(item.Replace("Parameter", "").
-                        Replace("Paramter", "").Replace("Param", ""), out subgradeName))
-                    { break; }
+                        Replace("Paramter", "").Replace("Param", ""), out RoadSubgradName parsed))
+                    { subgradeName = parsed; break; }
                 }
             }
             // These two components need the 3D view, so when the active model is 2D, view 2 is
