@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bentley.CifNET.LinearGeometry;
 using Bentley.GeometryNET;
-using Bentley.GeometryNET.Structs;
 using Bentley.CifNET.SDK;
 using Bentley.CifNET.GeometryModel.SDK;
 
@@ -206,6 +205,7 @@ namespace general
                             {
                                 PersistForEndState();
                                 ExitTool();
+                                return true;
                             }
                             NotificationManager.OutputPrompt("请选择终点桩号.");
                             return false;

@@ -12,7 +12,6 @@ using Bentley.CifNET.LinearGeometry;
 using Zenmenex.Kernel;
 using Zenmenex.Kernel.EC;
 using ZenmenexData;
-using SecKernel;
 
 namespace general
 {

@@ -380,7 +380,7 @@ namespace Bentley.DgnPlatformNET
         internal static readonly List<Element> Selected = new List<Element>();
         public static StatusInt AddElement(Element element, DgnModelRef modelRef)
         {
-            Selected.Add(element);
+            if (!Selected.Any(e => e.Model == element.Model && e.Id == element.Id)) { Selected.Add(element); }
             return StatusInt.Success;
         }
         public static void EmptyAll() { Selected.Clear(); }
