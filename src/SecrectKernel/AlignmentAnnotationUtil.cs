@@ -8,8 +8,8 @@ using Bentley.MstnPlatformNET;
 using Bentley.CifNET.LinearGeometry;
 using Bentley.GeometryNET;
 using Bentley.Interop.MicroStationDGN;
-using CommUtil = Zenmenex.Kernel.CommonUtil;
-using KernelLocals = Zenmenex.Kernel.KernelLocals;
+using Element = Bentley.DgnPlatformNET.Elements.Element;
+using LineElement = Bentley.DgnPlatformNET.Elements.LineElement;
 using Zenmenex.Kernel;
 
 namespace SecrectKernel

@@ -89,7 +89,6 @@ namespace general
                     mPMX.CoordinateN = start1.Coordinates.Y;
                     mPMX.HZStation = station;
                     mPMX.StrHZFlag = stationID;
-                    mPMX.PreTransitionCurve = station;
                 }
                 // A line always moves the group counter to 3. After the increment in GetPMX that
                 // reaches 4, so the group closes on the line.
@@ -124,9 +123,9 @@ namespace general
                     mPMX.HZStation = station;
                 }
 
-                // Each spiral contributes half its sweep angle, and the arc contributes its full
-                // sweep. Deflection accumulates with a minus sign.
-                mPMX.DeflectionAngle -= Angle.RadiansToDegrees(spiral.SweepAngle) / 2;
+                // Each spiral and the arc contribute their full sweep. Deflection accumulates with
+                // a minus sign.
+                mPMX.DeflectionAngle -= Angle.RadiansToDegrees(spiral.SweepAngle);
             }
             else if (le is CircularArc)
             {
@@ -320,6 +319,10 @@ namespace general
 
                     if (i == subProfileElements.Length - 1)
                     {
+                        if (ZDMs.Count > 0)//末变坡点前一坡段的坡度
+                        {
+                            ZDMs[ZDMs.Count - 1].Slope = Math.Round((mData.DesignElevation - ZDMs.Last().DesignElevation) / ZDMs.Last().Length * 1000, 3);
+                        }
                         ZDMs.Add(mData);
                     }
                 }
@@ -582,6 +585,7 @@ namespace general
 
             count = ZDMs.Count();
             int BreakChainsCount = BreakChains.Count();
+            stationnumend = PMXs[0].HZStation;//第一个断链段的起点里程
             for (int i = 0; i < count; i++)
             {
                 pro.UpdateProcessBar((int)(20.0 * i / count + 30) * stage, null);//得到阶段中的某阶段整体计算时间
@@ -986,7 +990,7 @@ namespace general
 
                             //生成线元
                             double angleTemp = (deflectionAngle.Radians);
-                            Hand hand = (deflectionAngle.Radians > 0) ? Hand.Right : Hand.Left;
+                            Hand hand = (deflectionAngle.Radians > 0) ? Hand.Left : Hand.Right;
                             Line line1 = Line.Create1(pointScour, ZH);
 
                             double dis1 = (deflectionAngle.Radians > 0) ? (line1.Direction + Math.PI / 2) : (line1.Direction - Math.PI / 2);
@@ -1040,7 +1044,7 @@ namespace general
 
                             //生成线元
                             var curvature = (deflectionAngle.Radians > 0) ? (-curveRadius) : (curveRadius);//圆曲率，逆负顺正
-                            Hand hand = (deflectionAngle.Radians > 0) ? Hand.Right : Hand.Left;
+                            Hand hand = (deflectionAngle.Radians > 0) ? Hand.Left : Hand.Right;
 
                             Line line1 = Line.Create1(pointScour, ZH);
                             // The entry spiral starts at ZH with zero curvature, along the

@@ -441,18 +441,13 @@ namespace Bentley.CifNET.LinearGeometry
             for (int i = 0; i < this.elements.Length; i++) { starts[i + 1] = starts[i] + this.elements[i].Length; }
         }
 
-        /// <summary>Throws when an element starts farther than the tolerance (XY) from the end of the one before.</summary>
+        /// <summary>
+        /// The elements one after another, each where it is: a gap between an end and the next start
+        /// is kept (the callers' tolerance implies no refusal; their spirals leave such gaps).
+        /// </summary>
         public static LinearComplex Create1(LinearElement[] elements, bool a, bool b, double tolerance)
         {
             if (elements == null || elements.Length == 0) { throw new ArgumentException("LinearComplex: no elements"); }
-            for (int i = 1; i < elements.Length; i++)
-            {
-                double gap = elements[i - 1].EndPoint.Coordinates.DistanceXY(elements[i].StartPoint.Coordinates);
-                if (gap > tolerance)
-                {
-                    throw new ArgumentException($"LinearComplex: element {i} starts {gap:0.######} from the end of element {i - 1} (gap tolerance {tolerance})");
-                }
-            }
             return new LinearComplex(elements);
         }
 

@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Bentley.CifNET.GeometryModel.SDK;
+using Bentley.CifNET.LinearGeometry;
+using Bentley.CifNET.SDK;
+using general;
+using SecrectKernel;
+using StandIn;
+using Xunit;
+using Zenmenex.Kernel;
+
+namespace Zenmenex.Tests
+{
+    /// <summary>Issue 8: curve, grade and break-chain tables of alignments, alignments built from them, station annotation.</summary>
+    public class AlignmentTableTests
+    {
+        // The civil file's layout: the alignments in the 2D model "Default", which attaches the 3D model "Default-3D".
+        private const string Civil = "units 1000\nmodel Default 2d attach=Default-3D\nmodel Default-3D 3d\n";
+
+        // A left curve at (1000,0) and a right one at (1000,1000), both with clothoids; three vertical
+        // curves; stations K0+000 at the start and a break K0+300 = DK1+500.
+        private const string Curvy = "alignment id=5 model=Default name=A1 pi=0,0;1000,0,300,100,100;1000,1000,300,80,80;2000,1200 " +
+            "vpi=0,100,0;500,110,10000;1000,105,10000;1500,115,0 start=0 eq=K0+000,0,0;DK1+500,300,1500\n";
+
+        private static AlignmentTool Tool => AlignmentTool.Instance;
+
+        private static HostApp Open(string design)
+        {
+            HostLog.Out = TextWriter.Null;
+            var host = HostApp.OpenText(Civil + design);
+            host.LoadAddIn(typeof(AlignmentTool).Assembly);
+            return host;
+        }
+
+        private static Alignment Single(HostApp host) => new ConsensusConnection(host.ActiveModel).GetActiveGeometricModel().Alignments.Single();
+
+        private static List<PMX> Pmx(Alignment al)
+        {
+            var rows = new List<PMX>();
+            Assert.True(Tool.GetPMX(ref rows, al));
+            return rows;
+        }
+
+        private static List<PDB> Pdb(Alignment al)
+        {
+            var rows = new List<PDB>();
+            Assert.True(Tool.GetZDM(ref rows, al));
+            return rows;
+        }
+
+        private static List<BreakChain> Chains(Alignment al)
+        {
+            var rows = new List<BreakChain>();
+            Assert.True(Tool.GetBreakChains(ref rows, al));
+            return rows;
+        }
+
+        private static string Row(PMX r) => FormattableString.Invariant(
+            $"{r.CoordinateE:0.###},{r.CoordinateN:0.###} R{r.CurveRadius:0.###} L{r.PreTransitionCurve:0.###}/{r.SufTransitionCurve:0.###} a{r.DeflectionAngle:0.###} T{r.PreTangentLength:0.###}/{r.NextTangentLength:0.###} C{r.CurveLength:0.###} {r.StrZHFlag}{r.ZHStation:0.###}-{r.StrHZFlag}{r.HZStation:0.###}");
+
+        private static string Row(PDB r) => FormattableString.Invariant(
+            $"{r.StrGradientChangePointStationFlag}{r.GradientChangePointStation:0.###} z{r.DesignElevation:0.###} L{r.Length:0.#} i{r.Slope:0.###} R{r.VerticalCurveRadius:0} Lc{r.VerticalCurveLength:0.#}");
+
+        // The texts of the saved design, in order.
+        private static List<string> Texts(string saved) =>
+            Regex.Matches(saved, "^text .*? text=(\"[^\"]*\"|\\S+)", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value.Trim('"')).ToList();
+
+        // Runs the call and closes the message box it shows; returns the message.
+        private static string Message(Action call)
+        {
+            string text = null;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        text = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                call();
+            }
+            return text;
+        }
+
+        [Fact]
+        public void ExportGivesTheCurveGradeAndBreakChainTablesOfAnAlignment()
+        {
+            var al = Single(Open(Curvy));
+
+            Assert.Equal(new[]
+            {
+                "0,0 R0 L0/0 a0 T0/0 C0 K0-K0",
+                "1000,0 R300 L100/100 a-90 T351.341/351.341 C571.239 DK1848.659-DK2419.898",
+                "1000,1000 R300 L80/80 a78.69 T286.646/286.646 C492.02 DK2781.911-DK3273.931",
+                "2000,1200 R0 L0/0 a0 T0/0 C0 DK4007.089-4007.089",
+            }, Pmx(al).Select(Row));
+            Assert.Equal(new[]
+            {
+                "K0 z100 L500 i20 R0 Lc0",
+                "DK1700 z110 L500 i-10 R10000 Lc300",
+                "DK2200 z105 L500 i20 R10000 Lc300",
+                "DK2700 z115 L0 i0 R0 Lc0",
+            }, Pdb(al).Select(Row));
+            Assert.Equal(new[] { "K0=K0..300", "K300=DK1500..1500" }, Chains(al).Select(c => $"{c.Zlcgh}{c.Dhzlc}={c.Ylcgh}{c.Dhylc}..{c.NextDldZlc}"));
+            Assert.Equal(new[] { 300.0, 300.0 }, Tool.GetCircularArcPMX(al).Select(a => a.Radius));
+        }
+
+        [Fact]
+        public void StraightAlignmentGivesItsEndRowsAndAGradeWithoutCurveOrNoProfileNoGrades()
+        {
+            var al = Single(Open("alignment id=5 model=Default name=A1 pi=0,0;600,0 vpi=0,100,0;600,103,0 start=2000\n" +
+                "alignment id=6 model=Default-3D name=A2 pi=0,0;600,0\n"));
+
+            Assert.Equal(new[] { "0,0 R0 L0/0 a0 T0/0 C0 K2000-K2000", "600,0 R0 L0/0 a0 T0/0 C0 K2600-2600" }, Pmx(al).Select(Row));
+            Assert.Empty(Tool.GetCircularArcPMX(al));
+            Assert.Equal(new[] { "K2000 z100 L600 i5 R0 Lc0", "K2600 z103 L0 i0 R0 Lc0" }, Pdb(al).Select(Row));
+
+            var noProfile = new ConsensusConnection(HostApp.Current.File.ModelByName("Default-3D")).GetActiveGeometricModel().Alignments.Single();
+            var rows = new List<PDB>();
+            Assert.False(Tool.GetZDM(ref rows, noProfile));
+            Assert.Empty(rows);
+        }
+
+        [Fact]
+        public void CreateAlignmentBuildsPlanStationingAnnotationAndProfileFromTables()
+        {
+            var host = Open("alignment id=5 model=Default name=Old pi=0,0;10,0\n");
+            var pmx = new List<PMX>
+            {
+                new PMX { CoordinateE = 0, CoordinateN = 0, HZStation = 1000, StrHZFlag = "DK" },
+                new PMX { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 500 },
+                new PMX { CoordinateE = 1000, CoordinateN = 1000, HZStation = 2765.398, StrHZFlag = "DK" },
+            };
+            // A long chain: DK1+300 = DK1+280.
+            var chains = new List<BreakChain> { new BreakChain { Dhzlc = 1300, Dhylc = 1280, Zlcgh = "DK", Ylcgh = "DK", NextDldZlc = 2765.398 } };
+            var pdb = new List<PDB>
+            {
+                new PDB { GradientChangePointStation = 1000, DesignElevation = 100 },
+                new PDB { GradientChangePointStation = 1200, DesignElevation = 104, VerticalCurveRadius = 10000 },
+                new PDB { GradientChangePointStation = 1500, DesignElevation = 98, VerticalCurveRadius = 10000 },
+                new PDB { GradientChangePointStation = 2700, DesignElevation = 100 },
+            };
+
+            Tool.CreateAlignment(pmx, pdb, chains, Single(host));
+
+            // The 3D attachment is hidden once the alignment is built.
+            Assert.False(host.ActiveModel.GetDgnAttachments().Single().IsDisplayed);
+            string saved = host.SaveText();
+            var al = Single(HostApp.OpenText(saved));
+            Assert.Equal("Alignment6", al.Name);
+            Assert.Equal(1785.398, al.LinearGeometry.Length, 3);
+            // The arc turns left, from the first leg onto the second.
+            Assert.Equal("500,0 1000,500 1000,1000", string.Join(" ", ((LinearComplex)al.LinearGeometry).GetSubLinearElements()
+                .Select(e => FormattableString.Invariant($"{e.EndPoint.Coordinates.X:0.###},{e.EndPoint.Coordinates.Y:0.###}"))));
+            // A chain is added at each end; repeated prefixes are made unique.
+            Assert.Equal(new[] { "DK1+000@0", "DKK1+280@300", "DKKK2+765.398@1785.398" },
+                al.Stationing.StationEquations.Select(e => FormattableString.Invariant($"{e.Name}@{e.DistanceAlong:0.###}")));
+            // Stations map to distances along through the chains, the first chain's from the start.
+            Assert.Equal("0,100,0;200,104,10000;520,98,10000;1720,100,0", Regex.Match(saved, "vpi=(\\S+)").Groups[1].Value);
+            Assert.Matches("^cell id=\\d+ model=Default name=Alignment6AlignmentAnnotation", saved.Split('\n').Single(l => l.StartsWith("cell")));
+            Assert.Equal(new[] { "DK1", "1", "2", "DK1+300.000", "=DK1+280.000", "3", "4" }, Texts(saved).Take(7));
+        }
+
+        [Fact]
+        public void AlignmentPlaneFromItsOwnCurveTableGivesTheSameTableBack()
+        {
+            var host = Open(Curvy);
+            var pmx = Pmx(Single(host));
+
+            Assert.Equal(new List<int> { 5, 6 }, Tool.CreateAlignmentPlane(pmx, Single(host)));
+
+            string saved = host.SaveText();
+            Assert.Contains("name=Alignment6 feature=\"Alignment\\\\LateralLine\"", saved);
+            Assert.DoesNotContain("name=A1", saved);
+            var al = Single(HostApp.OpenText(saved));
+            // Left and right curves with their spirals, stationed from 0 without equations.
+            Assert.Equal(pmx.Take(3).Select(r => Row(r).Substring(0, Row(r).LastIndexOf(' '))), Pmx(al).Take(3).Select(r => Row(r).Substring(0, Row(r).LastIndexOf(' '))));
+            Assert.Equal("2000,1200 R0 L0/0 a0 T0/0 C0 K2807.089-2807.089", Row(Pmx(al)[3]));
+        }
+
+        [Fact]
+        public void CreatePmxBuildsTangentsAndArcsOfSecondRowsAndATwoRowTableIsOneLine()
+        {
+            var host = Open("");
+            var rows = new List<PMXSecond>
+            {
+                new PMXSecond { CoordinateE = 0, CoordinateN = 0 },
+                new PMXSecond { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 400 },
+                new PMXSecond { CoordinateE = 1000, CoordinateN = -1000 },
+            };
+
+            var al = Tool.CreatePMX(rows);
+
+            var parts = ((LinearComplex)al.LinearGeometry).GetSubLinearElements();
+            Assert.Equal(new[] { "Line", "CircularArc", "Line" }, parts.Select(p => p.GetType().Name));
+            // A right turn: the arc runs clockwise from (600,0) to (1000,-400).
+            Assert.Equal(-Math.PI / 2, ((CircularArc)parts[1]).SweepAngle, 9);
+            Assert.Equal(1000, parts[2].EndPoint.Coordinates.X, 6);
+            Assert.Equal(-1000, parts[2].EndPoint.Coordinates.Y, 6);
+            Assert.Contains("feature=\"Alignment\\\\Geom_Baseline\"", host.SaveText());
+
+            Assert.IsType<Line>(Tool.CreatePMX(rows.Take(2).ToList()).LinearGeometry);
+            Assert.Null(Tool.CreatePMX(rows.Take(1).ToList()));
+            Assert.Equal("Alignment\\LateralLine", AlignmentTool.GetFeatureDefinitionName("Lateral"));
+            Assert.Null(AlignmentTool.GetFeatureDefinitionName("Bridge"));
+        }
+
+        [Fact]
+        public void AlignmentPlaneFromATableOfOneRowIsRefused()
+        {
+            var host = Open(Curvy);
+            var pmx = Pmx(Single(host)).Take(1).ToList();
+            List<int> ids = null;
+
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => ids = Tool.CreateAlignmentPlane(pmx, Single(host))));
+            Assert.Equal(new List<int> { 5 }, ids);
+        }
+
+        [Fact]
+        public void ReplaceAlignmentPlaneDrawsTheStrokedTableAsALineString()
+        {
+            var host = Open(Curvy);
+            var al = Single(host);
+            var pmx = Pmx(al);
+
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx.Take(1).ToList(), al)));
+            Assert.Contains("name=A1", host.SaveText());
+
+            ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx, al);
+
+            string saved = host.SaveText();
+            Assert.DoesNotContain("alignment id=5", saved);
+            var points = Regex.Match(saved, "^linestring id=6 model=Default : (.*)$", RegexOptions.Multiline).Groups[1].Value.Trim()
+                .Split(' ').Select(p => p.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToList();
+            Assert.Equal(new[] { 0.0, 0, 0 }, points[0]);
+            Assert.Equal(new[] { 2000.0, 1200, 0 }, points.Last());
+            double length = points.Skip(1).Select((p, i) => Math.Sqrt(Math.Pow(p[0] - points[i][0], 2) + Math.Pow(p[1] - points[i][1], 2))).Sum();
+            // As long as the alignment it came from: the clothoids join up with the tangents.
+            Assert.Equal(2807.089, length, 3);
+        }
+
+        [Fact]
+        public void StationAnnotationAlongABreakChainTicksEachIntervalAndLabelsKilometres()
+        {
+            var host = Open("alignment id=5 model=Default name=A1 pi=0,0;2450,0\n");
+            var chains = new List<BreakChain> { new BreakChain { Dhzlc = 0, Dhylc = 0, Zlcgh = "DK", Ylcgh = "DK", NextDldZlc = 2450 } };
+
+            AlignmentAnnotationUtil.AddStationAnnotationZENMENEX(Single(host), chains, 5, 100);
+
+            string saved = host.SaveText();
+            var cell = Regex.Match(saved, "^cell id=(\\d+) model=Default name=A1AlignmentAnnotation", RegexOptions.Multiline);
+            Assert.True(cell.Success);
+            var ticks = Regex.Matches(saved, "^line .*level=\"Alignment Annotation\" parent=" + cell.Groups[1].Value + " : (\\S+) ", RegexOptions.Multiline);
+            Assert.Equal(25, ticks.Count);
+            Assert.Equal("2400,-2.5,0", ticks[24].Groups[1].Value);
+            Assert.Equal("DK0 1 2 3 4 5 6 7 8 9 DK1 1 2 3 4 5 6 7 8 9 DK2 1 2 3 4", string.Join(" ", Texts(saved)));
+        }
+
+        [Fact]
+        public void StationAnnotationFromTheStationingLabelsEachIntervalAndTheEnd()
+        {
+            var host = Open("alignment id=5 model=Default name=A1 pi=0,0;1250,0 start=1000\n");
+
+            AlignmentAnnotationUtil.AddStationAnnotation(Single(host), 5, 500);
+
+            string saved = host.SaveText();
+            Assert.Contains("name=\"A1 Annotation\"", saved);
+            Assert.Equal(new[] { "1+000.0", "1+500.0", "2+000.0", "2+250.0" }, Texts(saved));
+        }
+    }
+}
