@@ -978,9 +978,9 @@ namespace Zenmenex.Kernel
                 jx.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(Ay.DistanceAlong);
                 LinearPoint left = m_alignment.LinearGeometry.ProjectPointOnPerpendicular(jx);
 
-                // The offset magnitude is the 3D distance from cenPt, so it includes height
-                // difference; its sign is negative where the centreline offset is positive.
-                offset = Math.Round(jx.Distance(cenPt), 4);
+                // The offset magnitude is the plan distance from cenPt; its sign is negative
+                // where the centreline offset is positive.
+                offset = Math.Round(jx.DistanceXY(cenPt), 4);
                 if (left.Offset > 0)
                 {
                     offset = -offset;
@@ -1266,8 +1266,8 @@ namespace Zenmenex.Kernel
                 return null;
             }
 
-            // First throws when no alignment matches; the caller has no catch around it.
-            return m.Alignments.First(a => (long)a.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
+            // No alignment with the id gives null.
+            return m.Alignments.FirstOrDefault(a => (long)a.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
         }
 
         /// <summary>
@@ -1352,9 +1352,8 @@ namespace Zenmenex.Kernel
 
                 if (horiAlignment == null)
                 {
-                    // First throws when no alignment in the active file or its attachments has
-                    // this id, so the null check after it never sees null.
-                    var firstAlign = GetAllAlignmentInDefaultModel().First(m => (long)m.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
+                    // Null when no alignment in the active file or its attachments has this id.
+                    var firstAlign = GetAllAlignmentInDefaultModel().FirstOrDefault(m => (long)m.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
                     if (firstAlign != null)
                     {
                         return firstAlign;
@@ -1367,7 +1366,7 @@ namespace Zenmenex.Kernel
             LinearEntity3d linear = LinearEntity3d.CreateFromElement(cs, horiAlignment);
             if (linear == null)
             {
-                var firstAlign = GetAllAlignmentInDefaultModel().First(m => (long)m.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
+                var firstAlign = GetAllAlignmentInDefaultModel().FirstOrDefault(m => (long)m.ActiveLinearEntity3d.Element.ElementId == AlignmentID);
                 if (firstAlign != null)
                 {
                     return firstAlign;
@@ -2212,6 +2211,7 @@ namespace Zenmenex.Kernel
 
             // 法向量和切向量所在的线必须确保相交,线路边坡线和边坡点对应起来
             param.Normalvec.Clear();
+            param.Tangentvec.Clear();
             foreach (DPoint3d pt in param.jx_ps)
             {
                 if (m_aligment == null)
@@ -2304,9 +2304,8 @@ namespace Zenmenex.Kernel
             { // 路基边坡点二维集合
                 DPoint3d pt = m_aligment.LinearGeometry.GetPointAtDistanceOffset(dis, 0).Coordinates;
                 DPoint3d jx = al.LinearGeometry.ProjectPointOnPerpendicular(pt).Coordinates;
-                // Elevation is read at the centreline's station on the side alignment's profile,
-                // not at the side alignment's own station.
-                jx.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(dis);
+                // Elevation is read on the side alignment's profile at its own station.
+                jx.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(al.LinearGeometry.ProjectPointOnPerpendicular(jx).DistanceAlong);
                 pts.Add(jx);
 
                 var fp = m_aligment.LinearGeometry.ProjectPointOnPerpendicular(jx);
@@ -2344,9 +2343,9 @@ namespace Zenmenex.Kernel
                 {
                     DPoint3d ptTag = m_aligment.LinearGeometry.GetPointAtDistanceOffset(dis, 0).Coordinates;
                     jxpoint0 = al.LinearGeometry.ProjectPointOnPerpendicular(ptTag).Coordinates;
-                    // In the fallback the profile is read at the centreline station, in the
-                    // crossing case at the ramp's own station.
-                    jxpoint0.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(dis);
+                    // In the fallback, as in the crossing case, the profile is read at the ramp's
+                    // own station.
+                    jxpoint0.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(al.LinearGeometry.ProjectPointOnPerpendicular(ptTag).DistanceAlong);
                 }
                 else
                 {
@@ -2381,7 +2380,7 @@ namespace Zenmenex.Kernel
             {
                 DPoint3d ptTag = m_aligment.LinearGeometry.GetPointAtDistanceOffset(item, 0).Coordinates;
                 jxpoint0 = al.LinearGeometry.ProjectPointOnPerpendicular(ptTag).Coordinates;
-                jxpoint0.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(item);
+                jxpoint0.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(al.LinearGeometry.ProjectPointOnPerpendicular(ptTag).DistanceAlong);
             }
             else
             {

@@ -349,7 +349,7 @@ namespace Bentley.TerrainModelNET
 
         internal bool TryZ(double x, double y, out double z)
         {
-            foreach (int i in index.Query(new Envelope(x, x, y, y)))
+            foreach (int i in index.Query(new Envelope(x - Eps, x + Eps, y - Eps, y + Eps)))
             {
                 DPoint3d a = vertices[triangles[i][0]], b = vertices[triangles[i][1]], c = vertices[triangles[i][2]];
                 double det = (b.X - a.X) * (c.Y - a.Y) - (c.X - a.X) * (b.Y - a.Y);
