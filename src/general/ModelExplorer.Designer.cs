@@ -175,7 +175,6 @@ namespace general
         private void CreateTree()
         {
             treeView1.Nodes.Clear();
-            projectName = ZenmenexData.RailWayProjectName.或权线;
             switch (projectName)
             {
                 case ZenmenexData.RailWayProjectName.站场:
