@@ -378,12 +378,24 @@ namespace Bentley.DgnPlatformNET
     public static class SelectionSetManager
     {
         internal static readonly List<Element> Selected = new List<Element>();
+        private static readonly List<DgnModelRef> refs = new List<DgnModelRef>();
+
+        /// <summary>An entry is an element seen through a model ref (the same element through an attachment is another entry).</summary>
         public static StatusInt AddElement(Element element, DgnModelRef modelRef)
         {
-            if (!Selected.Any(e => e.Model == element.Model && e.Id == element.Id)) { Selected.Add(element); }
+            for (int i = 0; i < Selected.Count; i++)
+            {
+                if (Selected[i].Model == element.Model && Selected[i].Id == element.Id && refs[i] == modelRef) { return StatusInt.Success; }
+            }
+            Selected.Add(element);
+            refs.Add(modelRef);
             return StatusInt.Success;
         }
-        public static void EmptyAll() { Selected.Clear(); }
+        public static void EmptyAll()
+        {
+            Selected.Clear();
+            refs.Clear();
+        }
     }
 
     public static class NotificationManager
