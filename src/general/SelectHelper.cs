@@ -22,7 +22,7 @@ namespace general
         {
             List<Element> allElementss = new List<Element>();
 
-            if (ModelExplorer.Instance == null)
+            if (ModelExplorer.Instance != null)
             {
                 ModelExplorer.Instance.RefreshTree();
             }

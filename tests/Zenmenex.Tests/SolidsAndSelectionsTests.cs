@@ -171,5 +171,99 @@ namespace Zenmenex.Tests
             // Ranges that only touch do not overlap.
             Assert.Null(BedHelper.GetStationParam(new List<double> { 500, 600 }));
         }
+
+        // An alignment along +X, side ditches on "subgrade", site parts on "site", a slope part on "slope" with
+        // its joint line, a terrain, and a named group of sections.
+        private const string Parts =
+            "level subgrade id=81\nlevel slope id=82\nlevel site id=83\nlevel \"Joint Line\" id=70\n" +
+            "alignment id=20 model=Default name=A1 pi=0,0;1000,0 vpi=0,100,0;1000,100,0\n" +
+            "cell id=30 model=Default level=subgrade name=SideDitch : 100,5,0\nec 30 SiderDitchParamter Stations=[d:100|d:200]\n" +
+            "cell id=31 model=Default level=subgrade name=SideDitch : 250,5,0\nec 31 SiderDitchParamter Stations=[d:250|d:400]\n" +
+            "cell id=32 model=Default level=subgrade name=LoadBase : 100,5,0\nec 32 BedSurfaceParameter Stations=[d:100|d:150]\n" +
+            "line id=33 model=Default level=site : 0,0,0 1,0,0\nec 33 SubgradeSiteParam is_fill=s:True Stations=[d:100|d:200]\n" +
+            "line id=34 model=Default level=site : 0,0,0 1,0,0\nec 34 SubgradeSiteParam is_fill=s:False Stations=[d:100|d:200]\n" +
+            "line id=35 model=Default level=site : 0,0,0 1,0,0\nec 35 SubgradeSiteParam is_fill=s:False Stations=[d:100|d:900]\n" +
+            "linestring id=40 model=Default level=\"Joint Line\" : 0,-5,100 1000,-5,100\nec 40 JointLineParam AlignmentID=i:20\n" +
+            "cell id=41 model=Default level=slope name=SideDitch : 100,-5,100\n" +
+            "ec 41 SiderDitchParamter Stations=[d:100|d:200] lr=i:1 JointLineID=i:40 SecEachNums=[i:2|i:3] " +
+            "SecPts=[s:100000,-5000,100000|s:100000,-8000,98000|s:200000,-5000,100000|s:200000,-8000,98000|s:200000,-10000,97000]\n" +
+            "terrain id=45 model=Default name=Ground : 0,-50,100 1000,-50,100 1000,50,100 0,50,100\n" +
+            "alignment id=21 model=Default name=A2 pi=0,10;1000,10\nec 21 SubGradeSec SecEleIDs=[i:30]\n" +
+            "alignment id=22 model=Default name=A3 pi=0,20;1000,20\nec 22 SubGradeSec SecEleIDs=[]\n" +
+            "group Secs id=50 model=Default members=30\nec 50 SubGradeSec Stations=[d:150]\n";
+
+        [Fact]
+        public void ElementsOnALevelComeFromTheProjectTreeAsTheModelIsNow()
+        {
+            var host = TestHost.Start("level water id=13\ncell id=1 model=Default level=water name=SideDitch : 0,0,0\n" +
+                "linestring id=2 model=Default level=water parent=1 : 0,0,0 100,0,0\nline id=7 model=Default level=water : 10,20,1 60,30,2\n" +
+                "alignment id=20 model=Default name=A1 pi=0,0;1000,0\n");
+            host.RunLine("zenmenex modelexplorer 路基");
+            try
+            {
+                Assert.Equal(new long[] { 1, 7 }, SelectHelper.GetAllElementsFromLayerName("water").Select(e => (long)e.ElementId));
+
+                // Drawn after the tree was built, and found: the tree is refreshed before it is read.
+                var added = new LineElement(GeometryHelper.DgnModel3d, Get(7), new DSegment3d(new DPoint3d(0, 0, 0), new DPoint3d(5000, 0, 0)));
+                added.AddToModel();
+                Assert.Equal(new[] { 1, 7, (long)added.ElementId }, SelectHelper.GetAllElementsFromLayerName("water").Select(e => (long)e.ElementId));
+                Get(1).DeleteFromModel();
+                Assert.Equal(new[] { 7, (long)added.ElementId }, SelectHelper.GetAllElementsFromLayerName("water").Select(e => (long)e.ElementId));
+
+                // The tree holds no alignment nodes, so no alignment is listed through it.
+                Assert.Empty(SelectHelper.GetAllAlignment());
+            }
+            finally
+            {
+                ModelExplorer.Instance.TopLevelControl?.Dispose();
+            }
+        }
+
+        [Fact]
+        public void PartsOfATypeWhollyInsideTheRangeAreFoundAndTheViewsRestored()
+        {
+            var host = TestHost.Start(Parts + "active Plan\n");
+
+            var found = SelectHelper.GetAllElementsBetweenStations(RoadSubgradName.SideDitch, new List<double> { 50, 300 });
+
+            Assert.Equal(new long[] { 30 }, found.Select(e => (long)e.ElementId));
+            // From the 2D model: the 3D views are asked for, view 2 is switched on, then view 1 is active again.
+            Assert.Contains("vba: no macro named TwoView3D is loaded", HostLog.Lines);
+            Assert.Contains("view 2 on", host.SaveText());
+            Assert.Equal(1, host.File.ActiveView.ViewNumber);
+        }
+
+        [Fact]
+        public void SitePartsInsideTheRangeSkipFillsAndAnUnparameterisedOneSpoilsAll()
+        {
+            TestHost.Start(Parts);
+            Assert.Equal(new long[] { 34 }, SelectHelper.GetElementsBetweenStations(new List<double> { 50, 500 }, "site").Select(e => (long)e.ElementId));
+
+            new LineElement(GeometryHelper.DgnModel3d, Get(33), new DSegment3d(new DPoint3d(0, 0, 0), new DPoint3d(1000, 0, 0))).AddToModel();
+            Assert.Null(SelectHelper.GetElementsBetweenStations(new List<double> { 50, 500 }, "site"));
+        }
+
+        [Fact]
+        public void OuterSlopePointsAreTakenAtTheSectionsNearTheStations()
+        {
+            TestHost.Start(Parts);
+
+            var pts = SelectHelper.CreateSlopeSecEles(new List<double> { 100, 150, 200.5, 700 }, 1);
+
+            Assert.Equal(new[] { "100000,-8000,98000", "200000,-10000,97000" }, pts.Select(p => p.X + "," + p.Y + "," + p.Z));
+            Assert.Empty(SelectHelper.CreateSlopeSecEles(new List<double> { 100 }, 0));
+        }
+
+        [Fact]
+        public void TerrainsOfTheModelAndTheAlignmentsSectionGroupAreFound()
+        {
+            var host = TestHost.Start(Parts);
+            Assert.Single(SelectHelper.GetReferences(host.ActiveModel));
+
+            // The alignment's SubGradeSec names its first section; the parameters come from that section's group.
+            Assert.Equal(new[] { 150.0 }, SelectHelper.GetSubGradeSec(BELLEROUtil.GetAlignmentFromID(21)).Stations);
+            Assert.Null(SelectHelper.GetSubGradeSec(BELLEROUtil.GetAlignmentFromID(22)));
+            Assert.Null(SelectHelper.GetSubGradeSec(BELLEROUtil.GetAlignmentFromID(20)));
+        }
     }
 }
