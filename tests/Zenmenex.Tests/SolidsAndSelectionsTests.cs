@@ -38,9 +38,9 @@ namespace Zenmenex.Tests
             Assert.Null(BoolMeshHelp.SubstractSolid2(Get(1), Get(2)));
             Assert.Null(BoolMeshHelp.UnionSolid2(Get(1), Get(2)));
 
-            Assert.Equal(new[] { "MeshBoolIntersection", "MeshBoolIntersectionLine", "MeshBoolDifference2", "MeshBoolUnion2" },
+            // Each boolean gets the ids of two fresh meshes (old first), never the solids' own ids; the meshes are gone again.
+            Assert.Equal(new[] { "MeshBoolIntersection(7, 6)", "MeshBoolIntersectionLine(9, 8)", "MeshBoolDifference2(11, 10)", "MeshBoolUnion2(13, 12)" },
                 HostLog.Lines.Where(l => l.StartsWith("MeshBool")).Select(l => l.Split(':')[0]));
-            // The temporary meshes are gone again.
             Assert.Equal(new[] { "solidid=1", "solidid=2", "lineid=5" }, Kinds(host));
         }
 

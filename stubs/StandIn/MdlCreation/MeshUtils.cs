@@ -39,16 +39,16 @@ namespace MdlCreation
             return (ulong)result.Id;
         }
 
-        public static ulong MeshBoolIntersection(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolIntersection));
-        public static ulong MeshBoolIntersectionLine(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolIntersectionLine));
-        public static ulong MeshBoolDifference(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolDifference));
-        public static ulong MeshBoolDifference2(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolDifference2));
-        public static ulong MeshBoolUnion(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolUnion));
-        public static ulong MeshBoolUnion2(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolUnion2));
+        public static ulong MeshBoolIntersection(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolIntersection), meshA, meshB);
+        public static ulong MeshBoolIntersectionLine(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolIntersectionLine), meshA, meshB);
+        public static ulong MeshBoolDifference(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolDifference), meshA, meshB);
+        public static ulong MeshBoolDifference2(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolDifference2), meshA, meshB);
+        public static ulong MeshBoolUnion(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolUnion), meshA, meshB);
+        public static ulong MeshBoolUnion2(ulong meshA, ulong meshB) => NoResult(nameof(MeshBoolUnion2), meshA, meshB);
 
-        private static ulong NoResult(string operation)
+        private static ulong NoResult(string operation, ulong meshA, ulong meshB)
         {
-            HostLog.Write(operation + ": no solids kernel here, no result");
+            HostLog.Write(operation + "(" + meshA + ", " + meshB + "): no solids kernel here, no result");
             return 0;
         }
     }
