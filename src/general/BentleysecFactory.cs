@@ -267,14 +267,14 @@ namespace general
 				startPoint.Z = secDZ.ZZGC + 1;
 				DPoint3d textPoint = SelectUtil.GetUORPoint(startPoint);
 				string content = secDZ.ZZGC.ToString();
-				valElement = AnnotationHelper.Instance.WriteTextString(content, textPoint, this.DgnModel3d, style, normalVec, null);
+				valElement = AnnotationHelper.Instance.WriteTextString(content, textPoint, this.DgnModel3d, style, normalVec);
 				elems.Add(valElement);
 				secParam.Elevation = secDZ.ZZGC;
 				startPoint.Z = secDZ.ZZGC - 0.5;
 				textPoint = SelectUtil.GetUORPoint(startPoint);
 				string stationStr = string.Empty;
 				stationStr = GeometryHelper.GetStationFromDistanceAlong(m_aligment, distance);
-				valElement = AnnotationHelper.Instance.WriteTextString(stationStr, textPoint, this.DgnModel3d, style, normalVec, null);
+				valElement = AnnotationHelper.Instance.WriteTextString(stationStr, textPoint, this.DgnModel3d, style, normalVec);
 				elems.Add(valElement);
 				secParam.MarkStationPosition = textPoint;
 				secParam.StationStr = stationStr;
@@ -312,13 +312,13 @@ namespace general
 						point = DPoint3d.Add(point, normalVec, dis);
 						dis = point.Distance(textPoint);
 					}
-					valElement = AnnotationHelper.Instance.WriteTextString(zcInfo.Text, point, this.DgnModel3d, style, normalVec, null);
+					valElement = AnnotationHelper.Instance.WriteTextString(zcInfo.Text, point, this.DgnModel3d, style, normalVec);
 					elems.Add(valElement);
 				}
 				foreach (ZCInfo zcInfo2 in secDZ.DWInfos)
 				{
 					DPoint3d point2 = this.GetTextPoint(ref normalVec, ref cenPt, secDZ.ZZGC, zcInfo2.Coordinates);
-					valElement = AnnotationHelper.Instance.WriteTextString(zcInfo2.Text, point2, this.DgnModel3d, style, normalVec, null);
+					valElement = AnnotationHelper.Instance.WriteTextString(zcInfo2.Text, point2, this.DgnModel3d, style, normalVec);
 					elems.Add(valElement);
 				}
 				DPoint3d cellPt = m_aligment.LinearGeometry.StartPoint.Coordinates;
@@ -516,13 +516,13 @@ namespace general
 			return ptarray.ToList<DPoint3d>();
 		}
 		/// <summary>
-		/// The station is converted to a distance along, and the point is taken at zero offset. Its
-		/// normal and tangent define the section plane.
+		/// The station is a distance along (the readers have converted it), and the point is taken at
+		/// zero offset. Its normal and tangent define the section plane.
 		/// </summary>
 		public void GetLXCenPtAndNormalVec(Alignment alignment, double station, out DVector3d normalVec, out DVector3d tangentVec, out DPoint3d cenPt)
 		{
 			LinearElement lxElement = alignment.LinearGeometry;
-			double distance = GeometryHelper.GetDistanceAlongFromStation(alignment, station);
+			double distance = station;
 			LinearPoint startLP = lxElement.GetPointAtDistanceOffset(distance, 0.0);
 			normalVec = startLP.NormalVector;
 			tangentVec = startLP.TangentVector;
@@ -724,7 +724,7 @@ namespace general
 				normalVec = -normalVec;
 				DgnTextStyle style = AnnotationHelper.Instance.GetTextStyle(this.DgnModel3d);
 				DPoint3d startPoint = cenPt;
-				double distance = GeometryHelper.GetDistanceAlongFromStation(m_aligment, secDZ.Station);
+				double distance = secDZ.Station;
 				// Sections whose station cannot be placed on the alignment (negative distance) are
 				// dropped. The returned list can therefore be shorter than secs.
 				if (!(distance < 0.0))
@@ -1200,15 +1200,9 @@ namespace general
                         if (double.TryParse(properties[3], out xl))
                         {
                             double dis = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationName, xl);
-                            // A zero distance counts as a mismatch only when the mileage itself is
-                            // non-zero, so a section at mileage 0 is still accepted. A result of
-                            // -1000 is also rejected, and either case abandons the whole file.
-                            if (dis == 0 && xl != 0)
-                            {
-                                MessageBox.Show("桩号不匹配");
-                                return false;
-                            }
-                            else if (dis == -1000)
+                            // A result of -1000 (not on the alignment) is rejected and abandons
+                            // the whole file; distance 0 is the alignment's start.
+                            if (dis == -1000)
                             {
                                 MessageBox.Show("桩号不匹配");
                                 return false;

@@ -1559,7 +1559,7 @@ namespace Zenmenex.Kernel
             // This shape is added to the model as a side effect, coloured 6, before its area is
             // read.
             baseShape.AddToModel();
-            baseArea = GetArea(baseShape);
+            baseArea = GetAreaProperties(baseShape);
             baseArea = Math.Round(baseArea, 2);
 
             List<DPoint3d> ps = new List<DPoint3d>();

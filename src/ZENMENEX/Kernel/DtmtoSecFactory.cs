@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 using Bentley.Windowing;
-using Bentley.MicroStation.Windowing;
-using Bentley.MicroStation.Windowing.DockableWindows;
 using Zenmenex.Kernel;
 using Bentley.CifNET.GeometryModel.SDK;
 using Bentley.DgnPlatformNET;
@@ -89,7 +87,8 @@ namespace Zenmenex.Kernel
             {
                 // The first and last chainages are kept as given. Interior ones snap down to a
                 // multiple of secSpace in station terms. With secSpace 20, station 12345.6 becomes
-                // 12340, mapped back to distance along.
+                // 12340, mapped back to distance along. A snapped station that is not on the
+                // alignment (in the gap of a station equation) leaves the chainage as it is.
                 if (thestation != stations[0] && thestation != stations[1])
                 {
                     string stationID;
@@ -98,7 +97,8 @@ namespace Zenmenex.Kernel
                     if (station % secSpace != 0)
                     {
                         station = station - station % secSpace;
-                        thestation = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationID, station);
+                        double snapped = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationID, station);
+                        thestation = snapped < 0 ? thestation : snapped;
                     }
                 }
 
@@ -175,8 +175,8 @@ namespace Zenmenex.Kernel
 
 
                 LineStringElement element = new LineStringElement(model, null, allpts.ToArray());
-                // The profile elevation is sampled at x = secSpace, not at the current chainage.
-                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(secSpace) * 1000 + 0.5) / 1000;
+                // The profile elevation is sampled at the current chainage.
+                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(thestation) * 1000 + 0.5) / 1000;
                 startPoint.Z = startPoint.Z / uorPerMeter;
                 //精度控制，大于1mm就要切断,10m内不能存在 m级精度，mm级直接丢掉即可。
                 startPoint.Z = Math.Floor(startPoint.Z * 1000 + 0.5) / 1000;
@@ -390,7 +390,7 @@ namespace Zenmenex.Kernel
             countMile = relateStartMileGrown;
             for (thestation = relateStartMileGrown; thestation <= relateEndMileGrown; thestation = thestation + disSecs)
             {
-                progressBar.UpdateProcessBar(100 * (int)disSecs / (int)centerLine.LinearGeometry.Length);
+                progressBar.UpdateProcessBar(100 * (int)thestation / (int)centerLine.LinearGeometry.Length);
                 LinearPoint linePoint = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, 0);
                 DPoint3d linePnt = new DPoint3d(linePoint.Coordinates.X * uorPerMeter, linePoint.Coordinates.Y * uorPerMeter, 0);
                 startPoint = dtm.DrapePoint(linePnt).Coordinates;
@@ -449,18 +449,18 @@ namespace Zenmenex.Kernel
                 drapedCountL += 1;
 
                 LineStringElement element = new LineStringElement(model3d, null, allpts.ToArray());
-                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(disSecs) * 1000 + 0.5) / 1000;
+                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(thestation) * 1000 + 0.5) / 1000;
                 countMile = thestation;
                 string stationID = ("CK");
                 if (al.Stationing != null)
                 {
-                    LinearPoint lp = al.LinearGeometry.GetPointAtDistanceOffset(relStartMileGrown, 0);
+                    LinearPoint lp = al.LinearGeometry.GetPointAtDistanceOffset(thestation, 0);
                     StationRegion sr = al.Stationing.GetStationRegionFromDistanceAlong(lp.DistanceAlong);
                     double mileStr = al.Stationing.DistanceAlong;
                     // countMile comes from the station region, so sections written on chained
                     // (segmented) stationing show the station and not the raw distance.
                     countMile = sr.Station;//考虑分段桩号修改
-                    string strStationSave = GeometryHelper.GetStationFromDistanceAlong(al, relStartMileGrown);
+                    string strStationSave = GeometryHelper.GetStationFromDistanceAlong(al, thestation);
                     int indexK = strStationSave.IndexOf("K");
                     // stationID is everything up to and including the first 'K'. A station string
                     // without 'K' gives an empty ID.
@@ -483,8 +483,6 @@ namespace Zenmenex.Kernel
                 sw.WriteLine(lastStr);
                 sw.Flush();
 
-                // Advances in step with thestation, so the next station lookup follows the current
-                // section.
                 relStartMileGrown += disSecs;
 
 
