@@ -403,6 +403,7 @@ namespace Zenmenex.Tests
             Assert.Equal("1:1.5", slope[0].Description);
             Assert.Equal(3, slope.Count); // label, arrow, head
             Assert.Empty(A.DrawSlopeRate(P(0, 5, 100), P(0, 8, 100), new DVector3d(0, 1)));
+            Assert.EndsWith("%", A.DrawSlopeRate(P(0, 0, 100), P(0, 15, 100.01), new DVector3d(0, 1))[0].Description); // 1:1500 as a percentage
         }
 
         [Fact]

@@ -1164,10 +1164,6 @@ namespace Zenmenex.Kernel
             double per = Math.Round(distance / height, 2);
             double timesPerMeter = GeometryHelper.DgnModel3d.GetModelInfo().UorPerMaster;
             string percent;
-            if (per > 100)
-            {
-                per = 10 / (per / timesPerMeter);
-            }
             percent = "1:" + per.ToString();
             // When the ratio exceeds 10 the label changes to a whole-number percentage of rise
             // over run. Example: 40 over 2 gives 5%.
