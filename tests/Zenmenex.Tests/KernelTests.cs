@@ -236,7 +236,7 @@ namespace Zenmenex.Tests
 
             U.GetJxpsVec(param, c1);
             Near(150, 0, 101.5, param.jx_ps[1]);
-            Near(0, -1, 0, param.Normalvec[1]);
+            Near(0, 1, 0, param.Normalvec[1]);
         }
 
         [Fact]

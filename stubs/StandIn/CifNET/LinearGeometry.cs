@@ -6,7 +6,8 @@
 // - distances along are plan (XY) lengths, directions are radians counterclockwise from the X axis;
 // - a signed offset is NEGATIVE to the LEFT of the direction of travel and POSITIVE to the RIGHT
 //   (the callers: JoinLineFactory `Offset < 0 ? 0 : 1` with lr 0 = left normal, DtmtoSecFactory
-//   `-leftWidth` / `rightWidth`); LinearPoint.NormalVector points to the positive (right) side;
+//   `-leftWidth` / `rightWidth`); LinearPoint.NormalVector points LEFT, to the negative side
+//   (BentleysecFactory reverses it so that a section file's positive offsets fall on the right);
 // - Hand.Right = Hand.Clockwise and Hand.Left = Hand.CounterClockwise; the hand alone decides which
 //   way an arc or spiral turns (the sign of a radius argument is ignored);
 // - the elements a LinearComplex hands out tell distances along the whole chain (an alignment's
@@ -31,7 +32,7 @@ namespace Bentley.CifNET.LinearGeometry
             DistanceAlong = distanceAlong;
             Offset = offset;
             TangentVector = new DVector3d(Math.Cos(direction), Math.Sin(direction));
-            NormalVector = new DVector3d(Math.Sin(direction), -Math.Cos(direction));
+            NormalVector = new DVector3d(-Math.Sin(direction), Math.Cos(direction));
         }
 
         public DPoint3d Coordinates { get; }
