@@ -6,6 +6,7 @@ using general;
 using StandIn;
 using Xunit;
 using Zenmenex.Kernel;
+using ZENMENEX.Kernel;
 using ZenmenexData;
 
 namespace Zenmenex.Tests
@@ -95,6 +96,55 @@ namespace Zenmenex.Tests
             mesh.AddToModel();
 
             Assert.Contains("mesh id=" + (long)mesh.ElementId + " model=Default faces=0,1,2,3 : 0,0,0 1,0,0 1,1,0 0,1,0", host.SaveText());
+        }
+
+        // A 1 m cube; a cell of a 1×1×2 extrusion and a 2×1×3 ruled sweep; a mesh; an empty cell; a cell of a
+        // cube, a 10×10 shape, a 10×10 mesh and a line.
+        private const string Volumes =
+            "solid id=1 model=Default type=extrusion vector=0,0,1 capped=1 boundary=outer : 0,0,0 1,0,0 1,1,0 0,1,0 0,0,0\n" +
+            "cell id=10 model=Default name=Pier : 0,0,0\n" +
+            "solid id=11 model=Default parent=10 type=extrusion vector=0,0,2 capped=1 boundary=outer : 0,0,0 1,0,0 1,1,0 0,1,0 0,0,0\n" +
+            "solid id=12 model=Default parent=10 type=ruledsweep counts=5,5 boundary=outer,outer capped=1 : 0,0,0 2,0,0 2,1,0 0,1,0 0,0,0 0,0,3 2,0,3 2,1,3 0,1,3 0,0,3\n" +
+            "mesh id=20 model=Default faces=0,1,2,3 : 0,0,0 1,0,0 1,1,0 0,1,0\n" +
+            "cell id=30 model=Default name=Empty : 0,0,0\n" +
+            "cell id=40 model=Default name=Mixed : 0,0,0\n" +
+            "solid id=41 model=Default parent=40 type=extrusion vector=0,0,1 capped=1 boundary=outer : 0,0,0 1,0,0 1,1,0 0,1,0 0,0,0\n" +
+            "shape id=42 model=Default parent=40 : 0,0,0 10,0,0 10,10,0 0,10,0 0,0,0\n" +
+            "mesh id=43 model=Default parent=40 faces=0,1,2,3 : 0,0,0 10,0,0 10,10,0 0,10,0\n" +
+            "line id=44 model=Default parent=40 : 0,0,0 1,0,0\n";
+
+        [Fact]
+        public void VolumeOfASolidACellAndAMesh()
+        {
+            TestHost.Start(Volumes);
+
+            Assert.Equal(1, VolumeHelper.GetVolume(Get(1)), 9);
+            Assert.Equal(8, VolumeHelper.GetVolume(Get(10)), 9);
+            Assert.Equal(0, VolumeHelper.GetVolume(Get(20)));
+        }
+
+        [Fact]
+        public void SolidsAsTheKernelMakesThemHaveTheirVolume()
+        {
+            TestHost.Start("alignment id=20 model=Default name=A1 pi=0,0;1000,0\n");
+            Assert.Equal(4, VolumeHelper.GetVolume(Block()), 9);
+            Assert.Equal(System.Math.PI / 2, VolumeHelper.GetVolume(BELLEROUtil.CreateCone(new DPoint3d(0, 0, 0), new DVector3d(1, 0), DVector3d.UnitZ, 500, 2000)), 9);
+
+            // A ruled sweep through two 1×1 m sections 10 m apart, in the orphan cell SubgradeTop.
+            System.Func<double, List<DPoint3d>> section = x => new[] { (0, 0), (1, 0), (1, 1), (0, 1) }.Select(p => new DPoint3d(x, p.Item1 * 1000, p.Item2 * 1000)).ToList();
+            Assert.Equal(10, VolumeHelper.GetVolume(BELLEROUtil.CreateSurface(BELLEROUtil.GetAlignmentFromID(20), new List<List<DPoint3d>> { section(0), section(10000) })), 9);
+        }
+
+        [Fact]
+        public void WhatHasNoVolumeCountsNothing()
+        {
+            TestHost.Start(Volumes);
+
+            Assert.Equal(0, VolumeHelper.GetVolume(Get(30)));
+            Assert.Equal(0, VolumeHelper.GetVolume(null));
+            Assert.Equal(0, VolumeHelper.GetVolume(Get(42)));
+            // Only the cube counts: a shape, a mesh or a line inside the cell adds nothing.
+            Assert.Equal(1, VolumeHelper.GetVolume(Get(40)), 9);
         }
 
         [Fact]

@@ -159,7 +159,7 @@ namespace Zenmenex.Kernel
                 }
             }
 
-            if(double.TryParse(sVolume,out area))
+            if(i > 0 && double.TryParse(sVolume,out area))
             {
                 // Volume is in cubic UORs, so it is divided by UORs per meter cubed. Example: 3e9
                 // with 1000 UORs per meter gives 3 cubic meters.

@@ -34,7 +34,7 @@ namespace ZENMENEX.Kernel
                 }
                 else
                 {
-                    return AnnotationHelper.Instance.GetVolume(element);
+                    return AnnotationHelper.Instance.GetVolumeProperties(element);
                 }
 
             }
@@ -75,7 +75,7 @@ namespace ZENMENEX.Kernel
             {
                 try
                 {
-                    var df = AnnotationHelper.Instance.GetVolume(item);
+                    var df = AnnotationHelper.Instance.GetVolumeProperties(item);
                     volume += df;
                     // A child measured directly skips the body conversion below, so it is never
                     // counted twice.
@@ -96,7 +96,7 @@ namespace ZENMENEX.Kernel
                 {
                     try
                     {
-                        var df = AnnotationHelper.Instance.GetVolume(do_e);
+                        var df = AnnotationHelper.Instance.GetVolumeProperties(do_e);
                         volume += df;
 
                     }
