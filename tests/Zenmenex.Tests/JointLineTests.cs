@@ -36,13 +36,8 @@ namespace Zenmenex.Tests
         {
             var tool = new JointTool { CommandOption = option };
             tool.InstallTool();
-            Feed(host, lines);
+            TestHost.Feed(host, lines);
             return tool;
-        }
-
-        private static void Feed(HostApp host, params string[] lines)
-        {
-            foreach (var line in lines) { host.RunLine(line); }
         }
 
         private static InteractiveDrawingFrom Form => Application.OpenForms.OfType<InteractiveDrawingFrom>().Single();
@@ -59,7 +54,7 @@ namespace Zenmenex.Tests
             Assert.Equal("K 0+100.000", Form.mStation.Text);
             Assert.Equal("5", Form.mLength.Text);
 
-            Feed(host, "xy=200,5,0", "xy=300,5.5,0", "reset");
+            TestHost.Feed(host, "xy=200,5,0", "xy=300,5.5,0", "reset");
 
             Assert.Equal(1, tool.Persisted);
             Assert.Null(host.ActiveTool);
@@ -82,7 +77,7 @@ namespace Zenmenex.Tests
             // The station lock is released by the click; the length lock stays.
             host.RunLine("xy=190,-2,0");
             Assert.False(Form.mStationLocked.Checked);
-            Feed(host, "xy=250,3,0", "reset");
+            TestHost.Feed(host, "xy=250,3,0", "reset");
 
             Assert.Contains("color=5 : 100,-5,101 150,-7,101.5 250,7,102.5\n", host.SaveText());
             Assert.Contains("lr=\"i:1\" startStaton=\"d:100\" endStaton=\"d:250\"", host.SaveText());
@@ -100,7 +95,7 @@ namespace Zenmenex.Tests
 
             tool = Run(host, "Other", "xy=500,0.2,0", "xy=100,5,0", "xy=200,5,0");
             Assert.Equal(1, Prompts("请选择起点."));
-            Feed(host, "reset");
+            TestHost.Feed(host, "reset");
             Assert.Equal(0, tool.Persisted);
             Assert.DoesNotContain("Joint Line", host.SaveText());
         }
@@ -115,7 +110,7 @@ namespace Zenmenex.Tests
             host.Motion(new DPoint3d(300000, -5000, 0));
             var outline = host.Drawn.OfType<LineStringElement>().Select(SelectUtil.GetLineElementPts).First();
             Assert.Equal(new[] { 100.0, 200, 300, 100 }, outline.Select(p => p.X / 1000));
-            Feed(host, "reset");
+            TestHost.Feed(host, "reset");
         }
 
         [Fact]
@@ -126,7 +121,7 @@ namespace Zenmenex.Tests
             Assert.Equal(1, Prompts("请选择地膜."));
             Assert.Equal(0, Prompts("请选择起点."));
 
-            Feed(host, "xy=200,50,0", "xy=100,5,0", "xy=200,5,0", "reset");
+            TestHost.Feed(host, "xy=200,50,0", "xy=100,5,0", "xy=200,5,0", "reset");
             Assert.Equal(1, tool.Persisted);
             Assert.Contains("color=5 : 100,5,101 200,5,102\n", host.SaveText());
         }

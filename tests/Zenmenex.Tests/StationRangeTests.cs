@@ -63,11 +63,6 @@ namespace Zenmenex.Tests
             Form.mStationLocked.Checked = true;
         }
 
-        private static void Run(HostApp host, params string[] lines)
-        {
-            foreach (var line in lines) { host.RunLine(line); }
-        }
-
         /// <summary>The tool is no longer installed and its form is closed.</summary>
         private static void AssertExited(HostApp host)
         {
@@ -139,7 +134,7 @@ namespace Zenmenex.Tests
             var tool = StartStationTool(host, RoadSubgradName.NONE, "xy=200,5,0");
             Assert.Equal("prompt: 请选择一条路线.", LastPrompt);
 
-            Run(host, "xy=400,0.2,0", "xy=120,3,0", "reset", "xy=150,3,0");
+            TestHost.Feed(host, "xy=400,0.2,0", "xy=120,3,0", "reset", "xy=150,3,0");
             Assert.Null(tool.Stations);
             AssertExited(host);
         }
@@ -169,7 +164,7 @@ namespace Zenmenex.Tests
             var host = TestHost.Start("active Plan\n" + Road.Replace("model=Default level", "model=Plan level"));
             var tool = StartProjectTool(RoadSubgradName.SUBGRADE);
 
-            Run(host, "xy=200,5.1,0", "xy=120,4,0");
+            TestHost.Feed(host, "xy=200,5.1,0", "xy=120,4,0");
             Assert.Equal("prompt: 请选择终点桩号.", LastPrompt);
             Lock("K 0+080");
             host.RunLine("xy=130,8,0");
@@ -214,7 +209,7 @@ namespace Zenmenex.Tests
             Assert.Equal("prompt: 请选择中间路线.", LastPrompt);
             Assert.Equal(new[] { 5L }, SelectionSetManager.Selected.Select(e => (long)e.ElementId));
 
-            Run(host, "xy=400,0.1,0", "xy=120,4,0", "xy=80,4,0");
+            TestHost.Feed(host, "xy=400,0.1,0", "xy=120,4,0", "xy=80,4,0");
             Assert.Null(tool.Stations);
             Assert.Same(tool, host.ActiveTool);
             host.RunLine("reset");
@@ -227,7 +222,7 @@ namespace Zenmenex.Tests
             var tool = StartProjectTool(RoadSubgradName.NONE);
             tool.Throws = true;
 
-            Run(host, "xy=200,5.1,0", "xy=120,4,0", "xy=80,6,0");
+            TestHost.Feed(host, "xy=200,5.1,0", "xy=120,4,0", "xy=80,6,0");
 
             AssertExited(host);
         }

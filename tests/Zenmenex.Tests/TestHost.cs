@@ -21,6 +21,12 @@ namespace Zenmenex.Tests
             return host;
         }
 
+        /// <summary>Runs typed lines in the host, one after another.</summary>
+        internal static void Feed(HostApp host, params string[] lines)
+        {
+            foreach (var line in lines) { host.RunLine(line); }
+        }
+
         /// <summary>The saved design read back.</summary>
         internal static HostApp Reopen(HostApp host) => HostApp.OpenText(host.SaveText());
     }
