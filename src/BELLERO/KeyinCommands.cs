@@ -15,13 +15,14 @@ namespace BELLERO
         /// </summary>
         public static void ShowModelExplorer(string unparsed)
         {
-            RailWayProjectName projectName;
-            if (!Enum.TryParse(unparsed.Trim(), out projectName) || !Enum.IsDefined(typeof(RailWayProjectName), projectName))
+            // Only a project type's name is taken, not a number or a list of names.
+            string name = unparsed.Trim();
+            if (!Enum.IsDefined(typeof(RailWayProjectName), name))
             {
                 NotificationManager.OutputPrompt("项目类型: 站场, 路基 或 或权线");
                 return;
             }
-            ModelExplorer.Instance.ShowHelloORDModelExplorer(projectName);
+            ModelExplorer.Instance.ShowHelloORDModelExplorer((RailWayProjectName)Enum.Parse(typeof(RailWayProjectName), name));
         }
     }
 }

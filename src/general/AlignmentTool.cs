@@ -243,14 +243,15 @@ namespace general
                 }
             }
 
-            // A closing row holds the end point of the last element, with the same station in both
-            // its ZH and HZ fields.
+            // A closing row holds the end point of the last element, with the same prefix and station
+            // in both its ZH and HZ fields.
             pmx = new PMX();
             LinearPoint end = subLinearElements[subLinearElements.Count() - 1].EndPoint;
             string[] strStation = GeometryHelper.GetStation(al, end).Split(new char[] { ' ', '+' });
             string stationFlag; double stationDis;
             SplitStationStr(strStation, out stationFlag, out stationDis);
             pmx.StrZHFlag = stationFlag;
+            pmx.StrHZFlag = stationFlag;
             pmx.ZHStation = stationDis;
             pmx.CoordinateE = end.Coordinates.X;
             pmx.CoordinateN = end.Coordinates.Y;
@@ -443,6 +444,12 @@ namespace general
         /// <param name="mianAl"></param>
         public void CreateAlignment(List<PMX> PMXs, List<PDB> ZDMs, List<BreakChain> BreakChains, Alignment mianAl)
         {
+            int count = PMXs.Count();
+            if (count < 2)
+            {
+                MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
+                return;
+            }
             if (mianAl != null)
             {
                 if (mianAl.ActiveLinearEntity3d != null)
@@ -459,12 +466,6 @@ namespace general
             ProgressUtil pro = ProgressUtil.Instance;
             pro.StartProgressBar("正在创建路线...", 0, 100);
             double multi = 1.0 / Bentley.CifNET.Formatting.FormatSettingsConstants.GetMasterUnitsToMeters();
-            int count = PMXs.Count();
-            if (count < 2)
-            {
-                MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
-                return;
-            }
 
             DPoint3d p = new DPoint3d();
 
@@ -737,6 +738,12 @@ namespace general
         public List<int> CreateAlignmentPlane(List<PMX> PMXs, Alignment mianAl)
         {
             List<int> suoYinGouJian = new List<int>();
+            int count = PMXs.Count();
+            if (count < 2)
+            {
+                MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
+                return suoYinGouJian;
+            }
             if (mianAl != null)
             {
                 // The id of the deleted alignment is returned first and the new alignment's id
@@ -756,12 +763,6 @@ namespace general
                 conn.StartTransientMode();
             }
             catch { }
-            int count = PMXs.Count();
-            if (count < 2)
-            {
-                MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
-                return suoYinGouJian;
-            }
             //创建平面主中线
             AlignmentEdit mianPMX = CreatePMX(PMXs);
             string strFeature = GetFeatureDefinitionName("LateralLine");
@@ -1049,7 +1050,7 @@ namespace general
                             Line line1 = Line.Create1(pointScour, ZH);
                             // The entry spiral starts at ZH with zero curvature, along the
                             // direction of the preceding tangent.
-                            Spiral spiral = new Spiral(ZH, 0, curvature, preTransitionCurve, line1.Direction, SpiralType.Bloss, hand);
+                            Spiral spiral = new Spiral(ZH, 0, curvature, preTransitionCurve, line1.Direction, SpiralType.Clothoid, hand);
 
                             // The arc start direction is the spiral end tangent turned by a
                             // quarter turn toward the curve centre.
@@ -1065,7 +1066,7 @@ namespace general
                             // The exit spiral runs from the arc's curvature back to zero, starting
                             // where the arc ends and along the arc's final direction.
                             Spiral spiral2 = new Spiral(circularArc.EndPoint.Coordinates, -curvature, 0, sufTransitionCurve,
-                                circularArc.StartDirection + circularArc.SweepAngle, SpiralType.Bloss, hand);
+                                circularArc.StartDirection + circularArc.SweepAngle, SpiralType.Clothoid, hand);
                             linearElements.Add(line1);
                             linearElements.Add(spiral);
                             linearElements.Add(circularArc);

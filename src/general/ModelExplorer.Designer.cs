@@ -220,6 +220,7 @@ namespace general
         {
             TreeNode rootNode = new TreeNode("铁路工程");
             treeView1.Nodes.Add(rootNode);
+            CreateSegAlignmentTreeNode("路线");
             //construct subtree of "断面"
             CreateSegTreeNode(rootNode, "subgradeSec", "断面");
             CreateSegTreeNode(rootNode, "earth", "土石方工程");

@@ -12,8 +12,8 @@ namespace general
         {
             Bentley.DgnPlatformNET.Elements.Element element = model.FindElementById((ElementId)elementId);
             DRange3d range;
-            element.CalcElementRange(out range);
-            ZoomViewInActiveModel((DPoint3d)(range.High - range.Low), range.Low);
+            if (element.CalcElementRange(out range) == StatusInt.Success)
+                ZoomViewInActiveModel((DPoint3d)(range.High - range.Low), range.Low);
         }
     }
 }

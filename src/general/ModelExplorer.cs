@@ -887,9 +887,10 @@ namespace general
             //turn the Point to Control
             Position = treeView1.PointToClient(Position);
             TreeNode parenetNode = treeView1.GetNodeAt(Position);
-            // Dropping onto the dragged node itself or onto its direct child is refused. Deeper
-            // descendants are not checked.
-            if (parenetNode != null && parenetNode.Parent != dragNode && parenetNode != dragNode)
+            // Dropping onto the dragged node itself or onto any of its descendants is refused.
+            TreeNode ancestor = parenetNode?.Parent;
+            while (ancestor != null && ancestor != dragNode) ancestor = ancestor.Parent;
+            if (parenetNode != null && ancestor != dragNode && parenetNode != dragNode)
             {
                 TreeNode parent = dragNode;      //获取拖拽对象
                 // The node must be removed from its old collection first, because a TreeNode can

@@ -100,7 +100,7 @@ namespace Zenmenex.Tests
                 "0,0 R0 L0/0 a0 T0/0 C0 K0-K0",
                 "1000,0 R300 L100/100 a-90 T351.341/351.341 C571.239 DK1848.659-DK2419.898",
                 "1000,1000 R300 L80/80 a78.69 T286.646/286.646 C492.02 DK2781.911-DK3273.931",
-                "2000,1200 R0 L0/0 a0 T0/0 C0 DK4007.089-4007.089",
+                "2000,1200 R0 L0/0 a0 T0/0 C0 DK4007.089-DK4007.089",
             }, Pmx(al).Select(Row));
             Assert.Equal(new[]
             {
@@ -119,7 +119,7 @@ namespace Zenmenex.Tests
             var al = Single(Open("alignment id=5 model=Default name=A1 pi=0,0;600,0 vpi=0,100,0;600,103,0 start=2000\n" +
                 "alignment id=6 model=Default-3D name=A2 pi=0,0;600,0\n"));
 
-            Assert.Equal(new[] { "0,0 R0 L0/0 a0 T0/0 C0 K2000-K2000", "600,0 R0 L0/0 a0 T0/0 C0 K2600-2600" }, Pmx(al).Select(Row));
+            Assert.Equal(new[] { "0,0 R0 L0/0 a0 T0/0 C0 K2000-K2000", "600,0 R0 L0/0 a0 T0/0 C0 K2600-K2600" }, Pmx(al).Select(Row));
             Assert.Empty(Tool.GetCircularArcPMX(al));
             Assert.Equal(new[] { "K2000 z100 L600 i5 R0 Lc0", "K2600 z103 L0 i0 R0 Lc0" }, Pdb(al).Select(Row));
 
@@ -183,7 +183,7 @@ namespace Zenmenex.Tests
             var al = Single(HostApp.OpenText(saved));
             // Left and right curves with their spirals, stationed from 0 without equations.
             Assert.Equal(pmx.Take(3).Select(r => Row(r).Substring(0, Row(r).LastIndexOf(' '))), Pmx(al).Take(3).Select(r => Row(r).Substring(0, Row(r).LastIndexOf(' '))));
-            Assert.Equal("2000,1200 R0 L0/0 a0 T0/0 C0 K2807.089-2807.089", Row(Pmx(al)[3]));
+            Assert.Equal("2000,1200 R0 L0/0 a0 T0/0 C0 K2807.089-K2807.089", Row(Pmx(al)[3]));
         }
 
         [Fact]
@@ -214,14 +214,31 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
-        public void AlignmentPlaneFromATableOfOneRowIsRefused()
+        public void AlignmentFromItsOwnTablesKeepsTheEndPrefixAndJoins()
+        {
+            var host = Open(Curvy);
+            var al = Single(host);
+
+            // Clothoids: the stand-in refuses a plan whose elements leave gaps.
+            Tool.CreateAlignment(Pmx(al), Pdb(al), Chains(al), al);
+
+            var rebuilt = Single(HostApp.OpenText(host.SaveText()));
+            Assert.StartsWith("DKK4+007.08", rebuilt.Stationing.StationEquations.Last().Name);
+            Assert.Equal(new[] { "DK4+007.089", "=DK4+007.089" }, Texts(host.SaveText()).Skip(Texts(host.SaveText()).Count - 2));
+        }
+
+        [Fact]
+        public void AlignmentOrPlaneFromATableOfOneRowIsRefusedAndTheOldAlignmentKept()
         {
             var host = Open(Curvy);
             var pmx = Pmx(Single(host)).Take(1).ToList();
             List<int> ids = null;
 
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => Tool.CreateAlignment(pmx, Pdb(Single(host)), Chains(Single(host)), Single(host))));
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "正在创建路线...");
             Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => ids = Tool.CreateAlignmentPlane(pmx, Single(host))));
-            Assert.Equal(new List<int> { 5 }, ids);
+            Assert.Empty(ids);
+            Assert.Contains("alignment id=5 model=Default name=A1", host.SaveText());
         }
 
         [Fact]

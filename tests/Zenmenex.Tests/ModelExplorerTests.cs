@@ -68,13 +68,13 @@ namespace Zenmenex.Tests
             Form window = (Form)explorer.TopLevelControl;
             Assert.Equal("项目结构树", window.Text);
             Assert.Contains(window, Application.OpenForms.Cast<Form>().Where(f => f.Visible));
-            Assert.Equal("铁路工程", Texts(tree.Nodes));
+            Assert.Equal("铁路工程,路线", Texts(tree.Nodes));
 
             host.RunLine("zenmenex modelexplorer 站场");
             Assert.Same(explorer, ModelExplorer.Instance);
             Assert.False(window.IsDisposed);
             // The open panel keeps its tree until 刷新 reads the new project type.
-            Assert.Equal("铁路工程", Texts(tree.Nodes));
+            Assert.Equal("铁路工程,路线", Texts(tree.Nodes));
             Press("toolStripButton1");
             Assert.Equal("站场", Texts(tree.Nodes));
         }
@@ -83,8 +83,9 @@ namespace Zenmenex.Tests
         public void KeyinWithoutAKnownProjectTypeOpensNothing()
         {
             host = TestHost.Start(Design);
-            host.RunLine("zenmenex modelexplorer 隧道");
-            Assert.Contains("prompt: 项目类型: 站场, 路基 或 或权线", HostLog.Lines);
+            // A number or a list of names is no project type's name either.
+            TestHost.Feed(host, "zenmenex modelexplorer 隧道", "zenmenex modelexplorer 1", "zenmenex modelexplorer 站场,路基");
+            Assert.Equal(3, HostLog.Lines.Count(l => l == "prompt: 项目类型: 站场, 路基 或 或权线"));
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Visible && f.Text == "项目结构树");
         }
 
@@ -112,6 +113,12 @@ namespace Zenmenex.Tests
             Assert.Equal("桥梁工程", Texts(tree.Nodes));
             Assert.Equal("1号桥", Texts(Node("桥梁工程").Nodes));
             Assert.Equal(7L, (long)((Bentley.DgnPlatformNET.Elements.Element)Node("桥梁工程", "1号桥").Nodes[0].Tag).ElementId);
+            // The group's own element has no range, so a double-click on it leaves the zoomed view.
+            tree.SelectedNode = Node("桥梁工程", "1号桥").Nodes[0];
+            Raise("OnDoubleClick", EventArgs.Empty);
+            tree.SelectedNode = Node("桥梁工程", "1号桥");
+            Raise("OnDoubleClick", EventArgs.Empty);
+            Assert.Equal(new Bentley.GeometryNET.DPoint3d(50000, 10000, 1000), host.File.ActiveView.Delta);
 
             host.RunLine("zenmenex modelexplorer 站场");
             Press("toolStripButton1");
@@ -143,6 +150,15 @@ namespace Zenmenex.Tests
             Assert.Same(ditch, tree.SelectedNode);
             Assert.Equal(Color.CornflowerBlue, ditch.BackColor);
             Assert.True(ditch.Parent.IsExpanded);
+        }
+
+        [Fact]
+        public void SubgradeTreeListsTheAlignmentsAndSelectingOneSelectsItsElement()
+        {
+            Open("路基", Design + "alignment id=30 model=Default name=A1 pi=0,0;1000,0\nalignment id=31 model=Default name=A2 pi=0,50;1000,50\n");
+            Assert.Equal("铁路路线1,铁路路线2", Texts(Node("路线").Nodes));
+            tree.SelectedNode = Node("路线", "铁路路线2");
+            Assert.Equal(31L, (long)SelectionSetManager.Selected.Last().ElementId);
         }
 
         [Fact]
@@ -210,7 +226,7 @@ namespace Zenmenex.Tests
                 Drop(ditch, new Point(slope.Bounds.X + 2, slope.Bounds.Y + 2));
                 Assert.Same(slope, ditch.Parent);
                 Drop(ditch, new Point(2, tree.ClientSize.Height - 2));
-                Assert.Equal("铁路工程,侧沟", Texts(tree.Nodes));
+                Assert.Equal("铁路工程,路线,侧沟", Texts(tree.Nodes));
 
                 Raise("OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, ditch.Bounds.X + 2, ditch.Bounds.Y + 2, 0));
                 EventHandler answer = null;
@@ -278,6 +294,11 @@ namespace Zenmenex.Tests
             TreeNode surface = earth.Nodes[0];
             Drop(earth, new Point(surface.Bounds.X + 2, surface.Bounds.Y + 2));
             Assert.Same(Node("铁路工程"), earth.Parent);
+            // Nor onto a node two levels below it.
+            surface.Nodes[0].EnsureVisible();
+            Drop(earth, new Point(surface.Nodes[0].Bounds.X + 2, surface.Nodes[0].Bounds.Y + 2));
+            Assert.Same(Node("铁路工程"), earth.Parent);
+            Assert.Same(earth, surface.Parent);
 
             tree.SelectedNode = Node("铁路工程", "排水工程", "侧沟");
             host.File.Models[0].FindElementById((ElementId)7L).DeleteFromModel();
@@ -287,7 +308,7 @@ namespace Zenmenex.Tests
             InNewFolder(() =>
             {
                 Press("readButton");
-                Assert.Equal("铁路工程", Texts(tree.Nodes));
+                Assert.Equal("铁路工程,路线", Texts(tree.Nodes));
             });
         }
     }

@@ -260,8 +260,8 @@ namespace Zenmenex.Tests
                 Get(1).DeleteFromModel();
                 Assert.Equal(new[] { 7, (long)added.ElementId }, SelectHelper.GetAllElementsFromLayerName("water").Select(e => (long)e.ElementId));
 
-                // The tree holds no alignment nodes, so no alignment is listed through it.
-                Assert.Empty(SelectHelper.GetAllAlignment());
+                // The alignments are listed through the tree's alignment nodes.
+                Assert.Equal(new long[] { 20 }, SelectHelper.GetAllAlignment().Select(a => (long)a.Element.ElementId));
             }
             finally
             {

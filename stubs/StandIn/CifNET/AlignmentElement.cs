@@ -15,7 +15,7 @@
 //                                 arc:x0,y0,direction,R,sweep        (start tangent; sweep signed,
 //                                                                     counterclockwise positive)
 //                                 clothoid:x0,y0,direction,R0,R1,L,turn  (R 0 = straight end;
-//                                 bloss:x0,y0,direction,R0,R1,L,turn      turn 1 = left, -1 = right)
+//                                                                     turn 1 = left, -1 = right)
 //                                 linestring:x,y,z,x,y,z,…
 //   vpi=d,z,R;…                   profile vertical intersection points: distance along, elevation,
 //                                 vertical curve radius (circular; 0 at the ends); none: no profile
@@ -171,7 +171,7 @@ namespace Bentley.CifNET.GeometryModel.SDK
                     return "arc:" + Numbers(new[] { p.X, p.Y, Deg(a.StartDirection), a.Radius, a.SweepAngle * 180 / Math.PI });
                 case Spiral s:
                     var q = s.StartPoint.Coordinates;
-                    return (s.Type == SpiralType.Bloss ? "bloss:" : "clothoid:") +
+                    return "clothoid:" +
                         Numbers(new[] { q.X, q.Y, Deg(s.Direction), s.StartRadius, s.EndRadius, s.Length, s.Hand == Hand.CounterClockwise ? 1 : -1 });
                 case LineString3d ls:
                     return "linestring:" + Numbers(ls.Vertices.SelectMany(v => new[] { v.X, v.Y, v.Z }));
@@ -192,9 +192,8 @@ namespace Bentley.CifNET.GeometryModel.SDK
                 case "arc":
                     return CircularArc.FromTangent(new DPoint3d(v[0], v[1]), Rad(v[2]), v[3], Rad(v[4]));
                 case "clothoid":
-                case "bloss":
                     return new Spiral(new DPoint3d(v[0], v[1]), v[3], v[4], v[5], Rad(v[2]),
-                        kind == "bloss" ? SpiralType.Bloss : SpiralType.Clothoid, v[6] < 0 ? Hand.Clockwise : Hand.CounterClockwise);
+                        SpiralType.Clothoid, v[6] < 0 ? Hand.Clockwise : Hand.CounterClockwise);
                 case "linestring":
                     return new LineString3d(Enumerable.Range(0, v.Length / 3).Select(i => new DPoint3d(v[3 * i], v[3 * i + 1], v[3 * i + 2])).ToArray());
                 default:

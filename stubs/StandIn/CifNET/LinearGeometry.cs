@@ -1,5 +1,5 @@
 // Stand-in for the host's API (Bentley.CifNET.LinearGeometry): plan geometry of alignments and line
-// strings (line, circular arc, clothoid/Bloss spiral, complex chain, line string) with real math.
+// strings (line, circular arc, clothoid spiral, complex chain, line string) with real math.
 // Not the real library.
 //
 // Conventions (all in the XY plane; Z is carried along, interpolated on line strings):
@@ -21,7 +21,7 @@ namespace Bentley.CifNET.LinearGeometry
 {
     public enum Hand { Clockwise = 0, CounterClockwise = 1, Right = Clockwise, Left = CounterClockwise }
 
-    public enum SpiralType { Clothoid, Bloss }
+    public enum SpiralType { Clothoid }
 
     /// <summary>A point on a linear element: where it is, its distance along, offset and directions.</summary>
     public class LinearPoint
@@ -313,7 +313,7 @@ namespace Bentley.CifNET.LinearGeometry
 
     /// <summary>
     /// A transition spiral: curvature runs from 1/startRadius to 1/endRadius (radius 0 = straight)
-    /// linearly in the distance (clothoid) or as 3t²-2t³ (Bloss); position by numeric integration.
+    /// linearly in the distance (clothoid); position by numeric integration.
     /// </summary>
     public class Spiral : LinearElement
     {
@@ -323,7 +323,6 @@ namespace Bentley.CifNET.LinearGeometry
         private readonly DPoint3d start;
         private readonly double direction, length, k0, k1, turn;
         private readonly double startRadius, endRadius;
-        private readonly SpiralType type;
         private readonly DPoint3d[] nodes;
         private readonly double step;
 
@@ -334,7 +333,6 @@ namespace Bentley.CifNET.LinearGeometry
             this.endRadius = Math.Abs(endRadius);
             this.length = Math.Abs(length);
             direction = startDirection;
-            this.type = type;
             turn = hand == Hand.CounterClockwise ? 1 : -1;
             k0 = this.startRadius == 0 ? 0 : 1 / this.startRadius;
             k1 = this.endRadius == 0 ? 0 : 1 / this.endRadius;
@@ -348,7 +346,6 @@ namespace Bentley.CifNET.LinearGeometry
 
         internal double StartRadius => startRadius;
         internal double EndRadius => endRadius;
-        internal SpiralType Type => type;
         internal Hand Hand => turn > 0 ? Hand.CounterClockwise : Hand.Clockwise;
 
         /// <summary>Tangent direction at the start.</summary>
@@ -361,8 +358,7 @@ namespace Bentley.CifNET.LinearGeometry
         {
             if (length == 0) { return direction; }
             double t = s / length;
-            double shape = type == SpiralType.Bloss ? t * t * t - t * t * t * t / 2 : t * t / 2;
-            return direction + turn * length * (k0 * t + (k1 - k0) * shape);
+            return direction + turn * length * (k0 * t + (k1 - k0) * t * t / 2);
         }
 
         private DPoint3d Integrate(DPoint3d from, double s0, double s1)
@@ -442,13 +438,18 @@ namespace Bentley.CifNET.LinearGeometry
             for (int i = 0; i < this.elements.Length; i++) { starts[i + 1] = starts[i] + this.elements[i].Length; }
         }
 
-        /// <summary>
-        /// The elements one after another, each where it is: a gap between an end and the next start
-        /// is kept (the callers' tolerance implies no refusal; their spirals leave such gaps).
-        /// </summary>
+        /// <summary>Throws when an element starts farther than the tolerance (XY) from the end of the one before.</summary>
         public static LinearComplex Create1(LinearElement[] elements, bool a, bool b, double tolerance)
         {
             if (elements == null || elements.Length == 0) { throw new ArgumentException("LinearComplex: no elements"); }
+            for (int i = 1; i < elements.Length; i++)
+            {
+                double gap = elements[i - 1].EndPoint.Coordinates.DistanceXY(elements[i].StartPoint.Coordinates);
+                if (gap > tolerance)
+                {
+                    throw new ArgumentException($"LinearComplex: element {i} starts {gap:0.######} from the end of element {i - 1} (gap tolerance {tolerance})");
+                }
+            }
             return new LinearComplex(elements);
         }
 

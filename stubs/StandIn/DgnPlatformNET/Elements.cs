@@ -183,8 +183,9 @@ namespace Bentley.DgnPlatformNET.Elements
 
         public StatusInt CalcElementRange(out DRange3d range)
         {
+            // An element with no geometry has no range, and the host reports that as a failure.
             range = Range();
-            return StatusInt.Success;
+            return range.IsNull ? StatusInt.Error : StatusInt.Success;
         }
 
         public bool ExposeChildren(ExposeChildrenReason reason) => Children.Count > 0;
