@@ -222,9 +222,10 @@ namespace Zenmenex.Tests
             // Clothoids: the stand-in refuses a plan whose elements leave gaps.
             Tool.CreateAlignment(Pmx(al), Pdb(al), Chains(al), al);
 
-            var rebuilt = Single(HostApp.OpenText(host.SaveText()));
-            Assert.StartsWith("DKK4+007.08", rebuilt.Stationing.StationEquations.Last().Name);
-            Assert.Equal(new[] { "DK4+007.089", "=DK4+007.089" }, Texts(host.SaveText()).Skip(Texts(host.SaveText()).Count - 2));
+            string saved = host.SaveText();
+            Assert.StartsWith("DKK4+007.08", Single(HostApp.OpenText(saved)).Stationing.StationEquations.Last().Name);
+            var texts = Texts(saved);
+            Assert.Equal(new[] { "DK4+007.089", "=DK4+007.089" }, texts.Skip(texts.Count - 2));
         }
 
         [Fact]
