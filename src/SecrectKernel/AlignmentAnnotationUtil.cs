@@ -50,7 +50,7 @@ namespace SecrectKernel
                     cellContents.Add(element);
                     // The first entry has no break, so only a kilometre label is drawn at the
                     // start of the line.
-                    string stationStr = string.Format(connection + "{0}", (int)(endann / 1000+0.01));
+                    string stationStr = string.Format(connection + "{0}", (int)((endann + 0.01) / 1000));
                     element = DrawTextAnnotation(dgnModel, connection0, stationStr, textStyle, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
@@ -92,9 +92,9 @@ namespace SecrectKernel
                     LinearPoint offsetPt = alignmentElem.GetPointAtDistanceOffset(offset, 0.0);
                     Element element = DrawLineAnnotation(dgnModel, offsetPt, flagLineLength, elementTemplate);
                     cellContents.Add(element);
-                    // The 0.01 absorbs floating error just below a whole kilometre. For example,
-                    // 1999.999 / 1000 + 0.01 truncates to 2 rather than 1.
-                    int station1 = (int)(station / 1000 + 0.01);
+                    // The 0.01 m absorbs floating error just below a whole kilometre, so 1999.999
+                    // counts as kilometre 2 while a tick at 1995 stays in kilometre 1.
+                    int station1 = (int)((station + 0.01) / 1000);
                     string stationStr = "";
                     // Exact kilometre marks get the prefixed kilometre number. Other ticks get
                     // only the index of the interval inside the kilometre, e.g. 1240 at interval

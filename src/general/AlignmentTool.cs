@@ -450,15 +450,6 @@ namespace general
                 MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
                 return;
             }
-            if (mianAl != null)
-            {
-                if (mianAl.ActiveLinearEntity3d != null)
-                {
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
-                }
-                mianAl.Element.DeleteFromModel();
-            }
-
             //开始创建
             ConsensusConnectionEdit conn = ConsensusConnectionEdit.GetActive();
             conn.StartTransientMode();
@@ -473,6 +464,15 @@ namespace general
             pro.UpdateProcessBar(0 * stage, null);
             //创建平面主中线
             AlignmentEdit mianPMX = CreatePMX(PMXs);
+            // The old alignment is deleted only once the new plan is built, so a failure keeps it.
+            if (mianAl != null)
+            {
+                if (mianAl.ActiveLinearEntity3d != null)
+                {
+                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                }
+                mianAl.Element.DeleteFromModel();
+            }
             // Progress is reported as percent times stage; the stage value is 2, so the overall
             // range is 0..200.
             pro.UpdateProcessBar(15 * stage, null);
@@ -531,13 +531,13 @@ namespace general
                 }
 
 
-                // Repeated prefixes are made unique by appending their last character again. The
-                // scan restarts at j = 0, but the j++ that follows means index 0 is not checked
-                // again.
+                // Repeated prefixes are made unique by appending their last character again; an
+                // empty prefix has no last character and stays empty. The scan restarts at j = 0,
+                // but the j++ that follows means index 0 is not checked again.
                 int jk = stationFHead.Count();
                 for (int j = 0; j < jk; j++)
                 {
-                    if (stationF == stationFHead[j])
+                    if (!string.IsNullOrEmpty(stationF) && stationF == stationFHead[j])
                     {
                         stationF += stationF.Remove(0, stationF.Count() - 1);
                         j = 0;
@@ -573,6 +573,8 @@ namespace general
             }
             catch (Exception ex)
             {
+                pro.EndProgressBar();
+                MessageBox.Show("创建里程标注失败：" + ex.Message);
                 return;
             }
 
@@ -744,18 +746,6 @@ namespace general
                 MessageBox.Show("曲线表中交点坐标太少（至少应有两个交点）！");
                 return suoYinGouJian;
             }
-            if (mianAl != null)
-            {
-                // The id of the deleted alignment is returned first and the new alignment's id
-                // second. Ids are truncated to int.
-                suoYinGouJian.Add((int)(long)mianAl.Element.ElementId);
-                if (mianAl.ActiveLinearEntity3d != null)
-                {
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
-                }
-                mianAl.Element.DeleteFromModel();
-            }
-
             //开始创建
             ConsensusConnectionEdit conn = ConsensusConnectionEdit.GetActive();
             try
@@ -765,6 +755,17 @@ namespace general
             catch { }
             //创建平面主中线
             AlignmentEdit mianPMX = CreatePMX(PMXs);
+            if (mianAl != null)
+            {
+                // The old alignment is deleted only once the new plan is built. Its id is returned
+                // first and the new alignment's id second. Ids are truncated to int.
+                suoYinGouJian.Add((int)(long)mianAl.Element.ElementId);
+                if (mianAl.ActiveLinearEntity3d != null)
+                {
+                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                }
+                mianAl.Element.DeleteFromModel();
+            }
             string strFeature = GetFeatureDefinitionName("LateralLine");
             mianPMX.SetFeatureDefinition(strFeature);
             mianPMX.AddStationing(0, 0, true);
@@ -1018,18 +1019,24 @@ namespace general
                             // Spiral parameters from the classic shift formulas: p is the inward
                             // shift of the circle, q the tangent offset of the spiral start, alpha
                             // the spiral deflection l/(2R). Example: l = 100, R = 800 gives p ≈
-                            // 0.521, q ≈ 49.99, alpha = 0.0625 rad. Only the pre-transition length
-                            // feeds these, so an unequal post-transition length is not reflected
-                            // in t.
+                            // 0.521, q ≈ 49.99, alpha = 0.0625 rad. The pre-transition length feeds
+                            // these and the post-transition length p2, q2 and alpha2; unequal shifts
+                            // lengthen one tangent (t, t2) and shorten the other.
                             double p = (Math.Pow(preTransitionCurve, 2) / 24 / curveRadius - Math.Pow(preTransitionCurve, 4) /
                                 2688 / Math.Pow(curveRadius, 3));
                             double q = (preTransitionCurve / 2 - Math.Pow(preTransitionCurve, 3) / 240 / Math.Pow(curveRadius, 2));
                             double alpha = preTransitionCurve / 2 / curveRadius;
-                            double t = (curveRadius + p) * Math.Tan(Math.Abs(deflectionAngle.Radians / 2)) + q;
+                            double p2 = (Math.Pow(sufTransitionCurve, 2) / 24 / curveRadius - Math.Pow(sufTransitionCurve, 4) /
+                                2688 / Math.Pow(curveRadius, 3));
+                            double q2 = (sufTransitionCurve / 2 - Math.Pow(sufTransitionCurve, 3) / 240 / Math.Pow(curveRadius, 2));
+                            double alpha2 = sufTransitionCurve / 2 / curveRadius;
+                            double dp = p == p2 ? 0 : (p - p2) / Math.Sin(Math.Abs(deflectionAngle.Radians));
+                            double t = (curveRadius + p) * Math.Tan(Math.Abs(deflectionAngle.Radians / 2)) + q - dp;
+                            double t2 = (curveRadius + p2) * Math.Tan(Math.Abs(deflectionAngle.Radians / 2)) + q2 + dp;
                             double arcLength = Math.PI * Math.Abs(deflectionAngle.Degrees) * curveRadius / 180.0;
 
                             DPoint3d ZH = DPoint3d.Add(virtualPoints[i - 1], preVector, fromOneElementToNextElement - t);
-                            DPoint3d HZ = DPoint3d.Add(virtualPoints[i], newVector, t);
+                            DPoint3d HZ = DPoint3d.Add(virtualPoints[i], newVector, t2);
 
                             var unitvector = (deflectionAngle.Radians > 0) ? preVector.Rotate90CCWXY() :
                                 preVector.Rotate90CWXY();
@@ -1057,10 +1064,10 @@ namespace general
                             double dis1 = (deflectionAngle.Radians > 0) ? (spiral.Direction + spiral.SweepAngle + Math.PI / 2) : (spiral.Direction +
                                 spiral.SweepAngle - Math.PI / 2);
                             // The circular arc sweeps the total deflection minus both spiral
-                            // deflections (2·alpha), so a deflection smaller than 2·alpha leaves
-                            // no room for the arc.
-                            double virtualDegree = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - 2 * alpha :
-                                Math.Abs(deflectionAngle.Radians + 2 * alpha);
+                            // deflections (alpha + alpha2), so a deflection smaller than their sum
+                            // leaves no room for the arc.
+                            double virtualDegree = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - alpha - alpha2 :
+                                Math.Abs(deflectionAngle.Radians + alpha + alpha2);
                             CircularArc circularArc = CircularArc.Create12(spiral.EndPoint.Coordinates, curveRadius,
                                 dis1, virtualDegree, hand);
                             // The exit spiral runs from the arc's curvature back to zero, starting

@@ -233,7 +233,9 @@ namespace general
             {
                 Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)reduceEles.ElementId));
                 // Destructive: the original solid is removed once its mesh exists, and both
-                // operands are deleted after the intersection. Callers lose both inputs.
+                // operands are deleted after the intersection. Callers lose both inputs. An operand
+                // that gives no mesh is kept, and nothing is intersected.
+                if (meshElement == null) return null;
                 reduceEles.DeleteFromModel();
                 reduceEles = meshElement;
             }
@@ -244,6 +246,7 @@ namespace general
             if (!(oldEl is MeshHeaderElement))
             {
                 Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)oldEl.ElementId));
+                if (meshElement == null) return null;
                 oldEl.DeleteFromModel();
                 oldEl = meshElement;
             }
@@ -279,9 +282,12 @@ namespace general
                 deleteReduce2 = false;
             }
 
-            // Returns early when conversion fails, without cleanup. Any element added above stays
-            // in the model.
-            if (reduceMeshEle == null) return null;
+            // Returns early when conversion fails; the cutter is deleted if asked, as below.
+            if (reduceMeshEle == null)
+            {
+                if (deleteReduce) reduceOriginEle.DeleteFromModel();
+                return null;
+            }
 
 
 
@@ -302,9 +308,14 @@ namespace general
                 deleteOld = false;
             }
 
-            // If the old element's conversion fails here, the temporary reduce mesh is not
-            // deleted.
-            if (oldMeshEle == null || reduceMeshEle == null) return null;
+            // If the old element's conversion fails here, the temporary reduce mesh goes, and the
+            // cutter if asked.
+            if (oldMeshEle == null || reduceMeshEle == null)
+            {
+                if (deleteReduce2) reduceMeshEle.DeleteFromModel();
+                if (deleteReduce) reduceOriginEle.DeleteFromModel();
+                return null;
+            }
 
             int subtractId = (int)MeshUtils.MeshBoolDifference((ulong)oldMeshEle.ElementId, (ulong)reduceMeshEle.ElementId);
 

@@ -914,7 +914,7 @@ namespace general
             {
                 TreeNode treeNode = new TreeNode();
                 // Every element must carry Name and Text attributes. A missing attribute throws,
-                // and readButton's catch leaves the already-cleared tree partly loaded.
+                // and readButton's catch reports it, the already-cleared tree partly loaded.
                 treeNode.Name = childNode.Attributes["Name"].Value;
                 treeNode.Text = childNode.Attributes["Text"].Value;
                 nodes.Add(treeNode);
@@ -1023,8 +1023,10 @@ namespace general
                 //关闭文件
                 sw.Close();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("保存失败：" + ex.Message);
+            }
         }
 
         private void readButton_Click(object sender, EventArgs e)
@@ -1044,12 +1046,13 @@ namespace general
                 doc.XmlResolver = null;
                 doc.Load("TreeXml.xml");
                 RecursionTreeControl(doc.DocumentElement, treeView1.Nodes);
-                // TopNode is null when the file holds no nodes, and that case ends in the
-                // swallowed exception.
-                treeView1.TopNode.Expand();
+                // TopNode is null when the file holds no nodes, which leaves nothing to expand.
+                treeView1.TopNode?.Expand();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("读取失败：" + ex.Message);
+            }
         }
         /// <summary>
         /// Create the layer node on segment node.

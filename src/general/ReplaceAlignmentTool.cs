@@ -43,15 +43,6 @@ namespace general
         }
         bool ReplacePMX(List<PMX> pmxs, Alignment mianAl)
         {
-            if (mianAl != null)
-            {
-                if (mianAl.ActiveLinearEntity3d != null)
-                {
-                    // The old centreline is deleted before any geometry is built, so a failure
-                    // further on leaves the alignment with no drawn centreline.
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
-                }
-            }
             // This factor is the reciprocal of metres per master unit. For example, master units
             // in millimetres give 0.001, so the factor is 1000.
             double dimMasterToSu = 1.0 / FormatSettingsConstants.GetMasterUnitsToMeters();
@@ -143,18 +134,25 @@ namespace general
                         }
                         else
                         {
-                            // p is the inward shift of the circle and k the tangent offset, both
-                            // computed from l01 only. For example, l01=60 and r=300 give p≈0.4998
-                            // and k≈29.99.
+                            // p is the inward shift of the circle and k the tangent offset, from
+                            // l01 for the entry and from l02 (p2, k2) for the exit. For example,
+                            // l01=60 and r=300 give p≈0.4998 and k≈29.99.
                             double p = System.Math.Pow(l01, 2) / 24 / r - System.Math.Pow(l01, 4) / (2688 * System.Math.Pow(r, 3));
                             double k = l01 / 2 - System.Math.Pow(l01, 3) / (240 * System.Math.Pow(r, 2));
+                            double p2 = System.Math.Pow(l02, 2) / 24 / r - System.Math.Pow(l02, 4) / (2688 * System.Math.Pow(r, 3));
+                            double k2 = l02 / 2 - System.Math.Pow(l02, 3) / (240 * System.Math.Pow(r, 2));
 
-                            // angleTheta is the angle the spiral turns through. For example,
-                            // 60/(2·300)=0.1 rad.
+                            // angleTheta is the angle the entry spiral turns through, angleTheta2
+                            // the exit's. For example, 60/(2·300)=0.1 rad.
                             double angleTheta = l01 / (2 * r);
-                            double ttt = (r + p) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k;
+                            double angleTheta2 = l02 / (2 * r);
+                            // Unequal shifts move the circle along the legs, lengthening one tangent
+                            // and shortening the other.
+                            double dp = p == p2 ? 0 : (p - p2) / System.Math.Sin(System.Math.Abs(radian.Radians));
+                            double ttt = (r + p) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k - dp;
+                            double ttt2 = (r + p2) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k2 + dp;
                             DPoint3d JXE = DPoint3d.Add(zds[i - 1], dd1, (ls1 - ttt));
-                            DPoint3d JYD = DPoint3d.Add(zds[i], dd2, ttt);
+                            DPoint3d JYD = DPoint3d.Add(zds[i], dd2, ttt2);
 
                             Hand hand = radian.Radians > 0 ? Hand.CounterClockwise : Hand.Clockwise;
                             // The spiral radius is negated for positive (counterclockwise)
@@ -165,10 +163,8 @@ namespace general
 
 
                             double direc = radian.Radians > 0 ? spiral1.Direction + spiral1.SweepAngle + System.Math.PI / 2 : spiral1.Direction + spiral1.SweepAngle - System.Math.PI / 2;
-                            // The circular arc sweeps the deflection minus two spiral angles, and
-                            // both are taken from l01. l02 only sets the length of the exit
-                            // spiral.
-                            double sw = radian.Radians > 0 ? radian.Radians - 2 * angleTheta : System.Math.Abs(radian.Radians + 2 * angleTheta);
+                            // The circular arc sweeps the deflection minus the two spiral angles.
+                            double sw = radian.Radians > 0 ? radian.Radians - angleTheta - angleTheta2 : System.Math.Abs(radian.Radians + angleTheta + angleTheta2);
 
                             CircularArc cir1 = CircularArc.Create12(spiral1.EndPoint.Coordinates, r, direc, sw, hand );
 
@@ -213,6 +209,15 @@ namespace general
                 // Points are converted to UORs before the element is created in the alignment's
                 // model.
                 CC.Add(BELLEROUtil.GetUORPoint(item));
+            }
+            if (mianAl != null)
+            {
+                if (mianAl.ActiveLinearEntity3d != null)
+                {
+                    // The old centreline is deleted only once the new geometry is built, so a
+                    // failure on the way keeps it.
+                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                }
             }
             new LineStringElement(mianAl.Element.DgnModel, null, CC.ToArray()).AddToModel();
 

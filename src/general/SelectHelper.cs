@@ -85,7 +85,7 @@ namespace general
             foreach (Element ele in eles)
             {
                 SubgradeBaseEntity base1 = BELLEROUtil.GetRailParamFromElement(ele);
-                if (base1.Stations.Count == 0)
+                if (base1 == null || base1.Stations.Count == 0)
                     continue;
 
                 // An element matches only when its whole station range lies inside the requested

@@ -70,25 +70,13 @@ namespace Zenmenex.Tests
         private static List<string> Texts(string saved) =>
             Regex.Matches(saved, "^text .*? text=(\"[^\"]*\"|\\S+)", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value.Trim('"')).ToList();
 
-        // Runs the call and closes the message box it shows; returns the message.
-        private static string Message(Action call)
-        {
-            string text = null;
-            using (var timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        text = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
-                        box.Close();
-                    }
-                };
-                timer.Start();
-                call();
-            }
-            return text;
-        }
+        // The points of the line string id=6 of the saved design, and the length along them.
+        private static List<double[]> LineString(string saved) =>
+            Regex.Match(saved, "^linestring id=6 model=Default : (.*)$", RegexOptions.Multiline).Groups[1].Value.Trim()
+                .Split(' ').Select(p => p.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToList();
+
+        private static double Length(List<double[]> points) =>
+            points.Skip(1).Select((p, i) => Math.Sqrt(Math.Pow(p[0] - points[i][0], 2) + Math.Pow(p[1] - points[i][1], 2))).Sum();
 
         [Fact]
         public void ExportGivesTheCurveGradeAndBreakChainTablesOfAnAlignment()
@@ -129,18 +117,24 @@ namespace Zenmenex.Tests
             Assert.Empty(rows);
         }
 
+        // A left arc of radius 500 at (1000,0), stationed from 1+000 to 2+765.398 with the prefix given.
+        private static List<PMX> ArcTable(string prefix) => new List<PMX>
+        {
+            new PMX { CoordinateE = 0, CoordinateN = 0, HZStation = 1000, StrHZFlag = prefix },
+            new PMX { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 500 },
+            new PMX { CoordinateE = 1000, CoordinateN = 1000, HZStation = 2765.398, StrHZFlag = prefix },
+        };
+
+        // A long chain: 1+300 = 1+280.
+        private static List<BreakChain> LongChain(string prefix) =>
+            new List<BreakChain> { new BreakChain { Dhzlc = 1300, Dhylc = 1280, Zlcgh = prefix, Ylcgh = prefix, NextDldZlc = 2765.398 } };
+
         [Fact]
         public void CreateAlignmentBuildsPlanStationingAnnotationAndProfileFromTables()
         {
             var host = Open("alignment id=5 model=Default name=Old pi=0,0;10,0\n");
-            var pmx = new List<PMX>
-            {
-                new PMX { CoordinateE = 0, CoordinateN = 0, HZStation = 1000, StrHZFlag = "DK" },
-                new PMX { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 500 },
-                new PMX { CoordinateE = 1000, CoordinateN = 1000, HZStation = 2765.398, StrHZFlag = "DK" },
-            };
-            // A long chain: DK1+300 = DK1+280.
-            var chains = new List<BreakChain> { new BreakChain { Dhzlc = 1300, Dhylc = 1280, Zlcgh = "DK", Ylcgh = "DK", NextDldZlc = 2765.398 } };
+            var pmx = ArcTable("DK");
+            var chains = LongChain("DK");
             var pdb = new List<PDB>
             {
                 new PDB { GradientChangePointStation = 1000, DesignElevation = 100 },
@@ -235,11 +229,71 @@ namespace Zenmenex.Tests
             var pmx = Pmx(Single(host)).Take(1).ToList();
             List<int> ids = null;
 
-            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => Tool.CreateAlignment(pmx, Pdb(Single(host)), Chains(Single(host)), Single(host))));
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", TestHost.Message(() => Tool.CreateAlignment(pmx, Pdb(Single(host)), Chains(Single(host)), Single(host))));
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "正在创建路线...");
-            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => ids = Tool.CreateAlignmentPlane(pmx, Single(host))));
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", TestHost.Message(() => ids = Tool.CreateAlignmentPlane(pmx, Single(host))));
             Assert.Empty(ids);
             Assert.Contains("alignment id=5 model=Default name=A1", host.SaveText());
+        }
+
+        [Fact]
+        public void AlignmentWithoutStationPrefixesNamesItsEquationsByStationAlone()
+        {
+            var host = Open("alignment id=5 model=Default name=Old pi=0,0;10,0\n");
+            var pdb = new List<PDB> { new PDB { GradientChangePointStation = 1000, DesignElevation = 100 }, new PDB { GradientChangePointStation = 2700, DesignElevation = 100 } };
+
+            Tool.CreateAlignment(ArcTable(""), pdb, LongChain(""), Single(host));
+
+            Assert.Equal(new[] { "1+000@0", "1+280@300", "2+765.398@1785.398" }, Single(HostApp.OpenText(host.SaveText())).Stationing.StationEquations
+                .Select(e => FormattableString.Invariant($"{e.Name}@{e.DistanceAlong:0.###}")));
+        }
+
+        // A left curve with spirals of 100 and 60 m, a right one with only an 80 m exit spiral.
+        private const string Unequal = "alignment id=5 model=Default name=A1 pi=0,0;1000,0,300,100,60;1000,1000,300,0,80;2000,1200\n";
+
+        private static List<PMX> UnequalTable() => new List<PMX>
+        {
+            new PMX { CoordinateE = 0, CoordinateN = 0 },
+            new PMX { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 300, PreTransitionCurve = 100, SufTransitionCurve = 60 },
+            new PMX { CoordinateE = 1000, CoordinateN = 1000, CurveRadius = 300, SufTransitionCurve = 80 },
+            new PMX { CoordinateE = 2000, CoordinateN = 1200 },
+        };
+
+        [Fact]
+        public void UnequalTransitionsEndOnTheOutgoingTangent()
+        {
+            var host = Open(Unequal);
+            double length = Single(host).LinearGeometry.Length;
+
+            // The plan joins up (the stand-in refuses gaps) and is as long as the alignment drawn from the same table.
+            Tool.CreateAlignmentPlane(UnequalTable(), Single(host));
+            Assert.Equal(length, Single(HostApp.OpenText(host.SaveText())).LinearGeometry.Length, 3);
+
+            host = Open(Unequal);
+            ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(UnequalTable(), Single(host));
+            Assert.Equal(length, Length(LineString(host.SaveText())), 3);
+        }
+
+        [Fact]
+        public void ATableThatCannotBeBuiltKeepsTheOldAlignment()
+        {
+            // The spirals at (1000,0) turn more than its deflection, so the plan does not join.
+            const string design = "alignment id=5 model=Default name=A1 pi=0,0;1000,0;2000,100\n";
+            var pmx = new List<PMX>
+            {
+                new PMX { CoordinateE = 0, CoordinateN = 0 },
+                new PMX { CoordinateE = 1000, CoordinateN = 0, CurveRadius = 300, PreTransitionCurve = 100, SufTransitionCurve = 100 },
+                new PMX { CoordinateE = 2000, CoordinateN = 100 },
+            };
+
+            var host = Open(design);
+            Assert.ThrowsAny<ArgumentException>(() => ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx, Single(host)));
+            Assert.Contains("alignment id=5", host.SaveText());
+            Assert.ThrowsAny<ArgumentException>(() => Tool.CreateAlignmentPlane(pmx, Single(host)));
+            Assert.Contains("alignment id=5", host.SaveText());
+            Assert.ThrowsAny<ArgumentException>(() => Tool.CreateAlignment(pmx, new List<PDB>(), new List<BreakChain>(), Single(host)));
+            ProgressUtil.Instance.EndProgressBar();
+            Assert.Contains("alignment id=5", host.SaveText());
         }
 
         [Fact]
@@ -249,20 +303,18 @@ namespace Zenmenex.Tests
             var al = Single(host);
             var pmx = Pmx(al);
 
-            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", Message(() => ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx.Take(1).ToList(), al)));
+            Assert.Equal("曲线表中交点坐标太少（至少应有两个交点）！", TestHost.Message(() => ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx.Take(1).ToList(), al)));
             Assert.Contains("name=A1", host.SaveText());
 
             ReplaceAlignmentTool.Instance.ReplaceAlignmentPlane(pmx, al);
 
             string saved = host.SaveText();
             Assert.DoesNotContain("alignment id=5", saved);
-            var points = Regex.Match(saved, "^linestring id=6 model=Default : (.*)$", RegexOptions.Multiline).Groups[1].Value.Trim()
-                .Split(' ').Select(p => p.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray()).ToList();
+            var points = LineString(saved);
             Assert.Equal(new[] { 0.0, 0, 0 }, points[0]);
             Assert.Equal(new[] { 2000.0, 1200, 0 }, points.Last());
-            double length = points.Skip(1).Select((p, i) => Math.Sqrt(Math.Pow(p[0] - points[i][0], 2) + Math.Pow(p[1] - points[i][1], 2))).Sum();
             // As long as the alignment it came from: the clothoids join up with the tangents.
-            Assert.Equal(2807.089, length, 3);
+            Assert.Equal(2807.089, Length(points), 3);
         }
 
         [Fact]
@@ -280,6 +332,18 @@ namespace Zenmenex.Tests
             Assert.Equal(25, ticks.Count);
             Assert.Equal("2400,-2.5,0", ticks[24].Groups[1].Value);
             Assert.Equal("DK0 1 2 3 4 5 6 7 8 9 DK1 1 2 3 4 5 6 7 8 9 DK2 1 2 3 4", string.Join(" ", Texts(saved)));
+        }
+
+        [Fact]
+        public void StationAnnotationTicksJustBeforeAKilometreStayInIt()
+        {
+            var host = Open("alignment id=5 model=Default name=A1 pi=0,0;30,0\n");
+            var chains = new List<BreakChain> { new BreakChain { Dhzlc = 990, Dhylc = 990, Zlcgh = "DK", Ylcgh = "DK", NextDldZlc = 1010 } };
+
+            AlignmentAnnotationUtil.AddStationAnnotationZENMENEX(Single(host), chains, 5, 5);
+
+            // The start DK0+990, then 995 (the 199th tick of kilometre 0), 1000 and 1005.
+            Assert.Equal("DK0 199 DK1 1", string.Join(" ", Texts(host.SaveText())));
         }
 
         [Fact]

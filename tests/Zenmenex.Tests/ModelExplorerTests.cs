@@ -254,6 +254,18 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
+        public void ATreeThatCannotBeSavedSaysSo()
+        {
+            Open("路基");
+            InNewFolder(() =>
+            {
+                // A folder where the file would go.
+                Directory.CreateDirectory("TreeXml.xml");
+                Assert.StartsWith("保存失败：", TestHost.Message(() => Press("saveButton")));
+            });
+        }
+
+        [Fact]
         public void CleanDeletesTheNamedGroupsWithoutMembersAndRebuildsTheTree()
         {
             Open("或权线");

@@ -65,6 +65,15 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
+        public void DestructiveIntersectionKeepsBothInputsWhenOneGivesNoMesh()
+        {
+            var host = TestHost.Start(Cubes);
+
+            Assert.Null(BoolMeshHelp.IntersectSolid(Get(1), Get(5)));
+            Assert.Equal(new[] { "solidid=1", "solidid=2", "lineid=5" }, Kinds(host));
+        }
+
+        [Fact]
         public void UnsavedOrUnmeshableOperandsAreRefusedAndMeshInputsKept()
         {
             var host = TestHost.Start(Cubes);
@@ -280,6 +289,15 @@ namespace Zenmenex.Tests
             // From the 2D model: the 3D views are asked for, view 2 is switched on, then view 1 is active again.
             Assert.Contains("vba: no macro named TwoView3D is loaded", HostLog.Lines);
             Assert.Contains("view 2 on", host.SaveText());
+            Assert.Equal(1, host.File.ActiveView.ViewNumber);
+        }
+
+        [Fact]
+        public void APartWithoutParametersIsPassedOverAndTheViewsRestored()
+        {
+            var host = TestHost.Start(Parts + "cell id=36 model=Default level=subgrade name=SideDitch : 300,5,0\nactive Plan\n");
+
+            Assert.Equal(new long[] { 30 }, SelectHelper.GetAllElementsBetweenStations(RoadSubgradName.SideDitch, new List<double> { 50, 300 }).Select(e => (long)e.ElementId));
             Assert.Equal(1, host.File.ActiveView.ViewNumber);
         }
 

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using StandIn;
 using Xunit;
 
@@ -25,6 +28,26 @@ namespace Zenmenex.Tests
         internal static void Feed(HostApp host, params string[] lines)
         {
             foreach (var line in lines) { host.RunLine(line); }
+        }
+
+        /// <summary>Runs the call and closes the message box it shows; returns the message.</summary>
+        internal static string Message(Action call)
+        {
+            string text = null;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        text = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                call();
+            }
+            return text;
         }
 
         /// <summary>The saved design read back.</summary>
