@@ -106,9 +106,19 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
+        public void AModelWithAttachmentsFindsItsOwnElementsAndSkipsAnUnloadedOne()
+        {
+            // Plan2 attaches a model the file does not hold.
+            var host = TestHost.Start(Design + "model Plan2 2d attach=Missing\n" +
+                "line id=80 model=Plan : 0,0,0 1,0,0\nline id=81 model=Plan2 : 0,0,0 1,0,0\n");
+            Assert.Equal(80, (long)U.GetElementFromID(80, GeometryHelper.DgnModel2d).ElementId);
+            Assert.Equal(81, (long)U.GetElementFromID(81, host.File.ModelByName("Plan2")).ElementId);
+        }
+
+        [Fact]
         public void PartTypesComeFromCellNamesAndEcClasses()
         {
-            Start();
+            TestHost.Start(Design + "level Other id=72\ncell id=49 model=Default level=Other name=CuttingSlope : 60,10,0\n");
             Assert.True(U.GetEnum(E(40), out var type, out var text));
             Assert.Equal(RoadSubgradName.CuttingSlope, type);
             Assert.Equal(U.GetDescriptionByEnum(RoadSubgradName.CuttingSlope), text);
@@ -116,10 +126,14 @@ namespace Zenmenex.Tests
             Assert.Equal(new long[] { 40 }, U.GetAllElementsFromLayer(RoadSubgradName.CuttingSlope).Select(e => (long)e.ElementId));
             Assert.Equal(new long[] { 40 }, U.GetAllElementsBetweenStations(RoadSubgradName.CuttingSlope, L(0, 200)).Select(e => (long)e.ElementId));
             Assert.Empty(U.GetAllElementsBetweenStations(RoadSubgradName.CuttingSlope, L(60, 200)));
+            // A part whose parameters cannot be read is skipped.
+            Assert.Empty(U.GetAllElementsBetweenStations(RoadSubgradName.CuttingSlope, L(0, 200), "Other"));
 
             // A cell of no known part still counts, named by its cell name, with no parameters.
             Assert.True(U.GetEnum(E(42), out type, out text));
             Assert.Equal("Unknown", text);
+            Assert.Equal(-1, (int)type);
+            Assert.Empty(U.GetAllElementsFromLayer(RoadSubgradName.NONE));
             Assert.Null(U.GetRailParamFromElement(E(42)));
             // A pipe cell, and an element in no group, are no part.
             Assert.False(U.GetEnum(E(47), out type, out text));
@@ -256,6 +270,7 @@ namespace Zenmenex.Tests
             param.Stations = L(120, 320);
             Assert.False(U.GetJxpsVec(param, c1, (LineStringElement)E(50)));
             Near(300, 5, 103, param.jx_ps[1]);
+            Assert.Equal(2, param.Normalvec.Count);
             Assert.Equal(new[] { 100.0, 300 }, param.Stations);
 
             var built = new SubgradeBaseEntity();
@@ -284,6 +299,8 @@ namespace Zenmenex.Tests
             Near(250, 7, 102.5, U.GetLine3dPt(l10, 150, 2000));
             Near(250, 12, 92.5, U.GetLine3dPt(c1, l10, l11, 150));
             Near(250, 12, 92.5, U.GetLine3dPt(l10, l11, 150));
+            // A section through a vertex of the other line meets both its segments there.
+            Near(200, 5, 102, U.GetLine3dPt(l11, l10, 200));
             Near(150, 5, 101.5, U.GetLine3dPt2(c1, l10, 150));
 
             var part = U.GetMutLinesPts(c1, l10, 300, 100);
@@ -315,6 +332,8 @@ namespace Zenmenex.Tests
             // With an alignment: its stored section stations.
             var joint = new JointLineParam { AlignmentID = 20 };
             Assert.Equal(L(0, 5, 10, 12), U.GetSecStation(joint, L(0, 12), false));
+            // An id naming no alignment gives the same default stations.
+            Assert.Equal(L(0, 5, 10, 12), U.GetSecStation(new JointLineParam { AlignmentID = 99 }, L(0, 12), false));
             ECClassHandler.SetMainInfoObject(Al("C1").Element, new SubGradeSec { Stations = L(2, 6, 30) });
             Assert.Equal(L(0, 2, 6, 12), U.GetSecStation(joint, L(0, 12), false));
 

@@ -617,8 +617,8 @@ namespace Zenmenex.Kernel
 
             // 多个交点，要找到最近地面线上的点。
             DPoint3d resultPt = new DPoint3d();
-            // Keyed by distance, so two hits at exactly the same distance throw on the duplicate
-            // key.
+            // Keyed by distance; a hit at the same distance as an earlier one (a vertex shared by
+            // two segments) replaces it.
             Dictionary<double, DPoint3d> disPts = new Dictionary<double, DPoint3d>();
             for (int i = 0; i < pts.Count - 1; i++)
             {
@@ -630,7 +630,7 @@ namespace Zenmenex.Kernel
                     if (Math.Abs(dis1 + dis2 - dis0) < 1)
                     {
                         double dispt = secpt0.Distance(resultPt);
-                        disPts.Add(dispt, resultPt);
+                        disPts[dispt] = resultPt;
                     }
                 }
             }
@@ -1470,16 +1470,16 @@ namespace Zenmenex.Kernel
                 return false;
             }
 
-            // Hits are tested against the pt to pt1 segment with a tolerance of 1000 working units
-            // on the length sum, i.e. 1 m where UorPerMeter is 1000.
+            // Hits are tested against the pt to pt1 segment with a tolerance of tollence metres on
+            // the length sum.
             if (DocDTM.IntersetVector(ref resultPt, pt, pt1))
             {
                 double dis = pt.Distance(pt1);
                 double dis1 = pt.Distance(resultPt);
                 double dis2 = pt1.Distance(resultPt);
 
-                // 1米
-                if (Math.Abs(dis1 + dis2 - dis) < 1000)
+                // 默认1米
+                if (Math.Abs(dis1 + dis2 - dis) < tollence * UorPerMeter())
                 {
                     return true;
                 }
@@ -1825,7 +1825,7 @@ namespace Zenmenex.Kernel
                 string typeName;
                 RoadSubgradName pName;
                 // Only elements whose part type resolves to projectName are kept; cells with
-                // unknown names report success but keep the default type value.
+                // unknown names report success with no type (-1).
                 bool bo = BELLEROUtil.GetEnum(element, out pName, out typeName);
                 if (bo && pName == projectName)
                 {
@@ -1848,10 +1848,9 @@ namespace Zenmenex.Kernel
             List<Element> al = new List<Element>();
             foreach (var element in GetAllElementsFromLayer(projectName, levelName))
             {
-                // GetRailParamFromElement can return null, which would throw on the Stations
-                // access.
+                // An element whose parameters cannot be read is skipped.
                 SubgradeBaseEntity railP = GetRailParamFromElement(element);
-                if (railP.Stations.Count == 0)
+                if (railP == null || railP.Stations.Count == 0)
                 {
                     continue;
                 }
@@ -2101,8 +2100,8 @@ namespace Zenmenex.Kernel
                         else
                         {
                             // Section stations come from the SubGradeSec stored on the alignment
-                            // element; a missing alignment throws here.
-                            var sec = ECClassHandler.GetMainInfoObject<SubGradeSec>(GetAlignmentFromID(jointLineParam.AlignmentID).Element);
+                            // element; a missing alignment has none.
+                            var sec = ECClassHandler.GetMainInfoObject<SubGradeSec>(GetAlignmentFromID(jointLineParam.AlignmentID)?.Element);
                             List<double> al = new List<double>();
                             if (sec != null)
                             {
@@ -2142,6 +2141,7 @@ namespace Zenmenex.Kernel
             param.jx_ps = pts;
             // pts must hold at least one point; an empty list throws here.
             DPoint3d secpt0 = pts[0];
+            param.Normalvec.Clear();
 
             for (int i = 0; i < pts.Count - 1; i++)
             {
@@ -2635,8 +2635,9 @@ namespace Zenmenex.Kernel
             {
                 foreach (var dgnModel in model.GetDgnAttachments())
                 {
-                    // With attachments only the attachments are searched, never the model itself.
-                    ele = dgnModel.GetDgnModel().FindElementById((ElementId)(long)intId);
+                    // With attachments the loaded attachments are searched first, then the model
+                    // itself.
+                    ele = dgnModel.GetDgnModel()?.FindElementById((ElementId)(long)intId);
                     if (ele != null)
                     {
                         return ele;
@@ -2649,7 +2650,7 @@ namespace Zenmenex.Kernel
                 ElementId intIdP = new ElementId(ref intIdTempP);
                 return model.FindElementById(intIdP);
             }
-            return ele;
+            return model.FindElementById((ElementId)(long)intId);
         }
         /// <summary>
         /// 转化为坐标系.
@@ -3361,7 +3362,7 @@ namespace Zenmenex.Kernel
         /// <returns>返回布尔值.</returns>
         public static bool GetEnum(Element ele, out RoadSubgradName subgradeName, out string nodeName)
         {
-            // -1 marks no type; it is left when nothing matches.
+            // -1 marks no type; a failed parse sets 0, so a cell of no known type gets -1 again.
             subgradeName = (RoadSubgradName)(-1);
             nodeName = string.Empty;
             if (ele is CellHeaderElement)
@@ -3375,6 +3376,7 @@ namespace Zenmenex.Kernel
                 }
                 else if (nodeName != "pipe")
                 {
+                    subgradeName = (RoadSubgradName)(-1);
                     return true;
                 }
             }
@@ -3444,7 +3446,7 @@ namespace Zenmenex.Kernel
 
             try
             {
-                // Unlike GetAlignmentFromModel, a missing id returns null instead of throwing.
+                // As in GetAlignmentFromModel, a missing id returns null.
                 return m.Alignments.First(p => (long)p.Element.ElementId == AlignmentID);
             }
             catch (System.Exception)
