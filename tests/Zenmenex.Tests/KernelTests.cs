@@ -438,6 +438,12 @@ namespace Zenmenex.Tests
             Assert.Equal(new long[] { 5, 11 }, NameGroupHelper.GetGroupElements(group, model).Select(e => (long)e.ElementId));
             Assert.NotNull(NameGroupHelper.GetNamedGroup(group, model));
 
+            // A member already deleted is passed over; the others go with the group.
+            var pair = NameGroupHelper.CreateNameGroup(model, "G2", new List<Element> { E(40), E(42) });
+            E(40).DeleteFromModel();
+            Assert.True(NameGroupHelper.DeleteGroupElement(pair, model));
+            Assert.Null(E(42));
+
             Assert.True(NameGroupHelper.DeleteGroupElement(group, model));
             var reopened = TestHost.Reopen(host).SaveText();
             Assert.DoesNotContain("G11", reopened);

@@ -321,6 +321,23 @@ namespace Zenmenex.Tests
             Assert.Equal(new[] { "0 0 K", "0 20 K", "0 40 K", "0 100 K", "0 215 DK", "0 220 DK", "0 240 DK", "0 245 DK" }, lines.Where(l => l.StartsWith("0 ")).Select(l => l.Replace("  1 <1>", "")));
         }
 
+        [Fact]
+        public void GenerateSecTToAFileCountsFromTheSmallestMileageOfAnyAnnotationCell()
+        {
+            // Stationed from -1000 at x = -1000: a cell with no mileage, a kilometre mark K-1 and a
+            // later one K0 with its 500 m mark; the sections count from K-1.
+            TestHost.Start("alignment id=5 model=Default name=A1 pi=-1000,0;1000,0 vpi=-1000,100,0;1000,110,0 start=-1000\n"
+                + "cell id=20 model=Default name=Pier : 0,0,0\ntext id=21 model=Default parent=20 text=Pier : 0,0,0\n"
+                + "cell id=30 model=Default name=Ann : 0,0,0\ntext id=31 model=Default parent=30 text=K-1 : 0,0,0\n"
+                + "cell id=40 model=Default name=Ann : 0,0,0\ntext id=41 model=Default parent=40 text=K0 : 0,0,0\ntext id=42 model=Default parent=40 text=5 : 0,0,0" + Ground);
+            string path = Path.Combine(Dir, "annotated.sec");
+            Directory.CreateDirectory(Dir);
+            Modal(() => DtmtoSecFactory.Instance.GenerateSecT(BELLEROUtil.GetAllAlignmentInDefaultModel().Single(), Dtm(), path, "DK", 20, 0, 40, GeometryHelper.DgnModel3d));
+
+            var lines = File.ReadAllLines(path, Encoding.GetEncoding("gb2312"));
+            Assert.Equal(new[] { "0 0 K  1 <1>", "0 20 K  1 <1>", "0 40 K  1 <1>" }, lines.Where(l => l.StartsWith("0 ")));
+        }
+
         // ---- job 5: section drawing and areas ----
 
         [Fact]
@@ -447,6 +464,7 @@ namespace Zenmenex.Tests
             Near(P(5, 0, 5), A.CrossPointPlane(P(0, 0, 0), P(1, 0, 1), P(5, -5, 5), P(5, 5, 5)));
             Assert.Equal(DPoint3d.Zero, A.CrossPointPlane(P(0, 0, 0), P(1, 0, 1), P(5, -5, 5), P(5, 5, 5), true));
             Assert.Equal(DPoint3d.Zero, A.CrossPointPlane(P(0, 0, 0), P(10, 0, 10), P(5, 1, 5), P(5, 5, 5), true, true));
+            Near(P(5, 0, 0), A.CrossPointPlane(P(0, 0, 0), P(10, 0, 0), P(5, -5, 5), P(5, 5, 5))); // a level AB meets it below a level CD
 
             var zigzag = new LineStringElement(GeometryHelper.DgnModel3d, null, new[] { P(0, 0, 0), P(10, 10, 0), P(20, 0, 0) });
             var line = new LineStringElement(GeometryHelper.DgnModel3d, null, new[] { P(0, 5, 0), P(20, 5, 0) });

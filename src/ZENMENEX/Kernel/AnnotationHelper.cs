@@ -346,12 +346,16 @@ namespace Zenmenex.Kernel
         }
 
         /// <summary>
-        /// Always builds a new style object under the given name and adds it to the file; the
-        /// height is one unit less than the width. Example: value 5 gives height 4 and width 5.
+        /// Reuses the style of that name if the file has it; otherwise builds it and adds it to the
+        /// file, the height one unit less than the width. Example: value 5 gives height 4 and width 5.
         /// </summary>
         public DgnTextStyle GetTextStyle(DgnModel dgnModel, string styleName, double value = 5)
         {
             DgnTextStyle textStyle = DgnTextStyle.GetByName(styleName, dgnModel.GetDgnFile());
+            if (textStyle != null)
+            {
+                return textStyle;
+            }
 
             textStyle = new DgnTextStyle(styleName, dgnModel.GetDgnFile());
             textStyle.SetProperty(TextStyleProperty.Height, value - 1);
@@ -450,18 +454,19 @@ namespace Zenmenex.Kernel
                 pointA = temp1;
                 pointB = temp2;
                 vec1 = pointC - pointD;
+                vec1.TryNormalize(out vec1);
                 if (vec1 == DVector3d.UnitZ || vec1 == -DVector3d.UnitZ)
                 {
                     return DPoint3d.Zero;
                 }
             }
-            // vec4 lies horizontal and at right angles to CD, so the plane through C with that
+            // vec3 lies horizontal and at right angles to CD, so the plane through C with that
             // normal is the vertical plane that holds CD.
             DVector3d vec3 = vec1.CrossProduct(DVector3d.UnitZ);
             DVector3d vec4 = vec3.CrossProduct(vec1);
 
             //通过C D两点和CD直线垂直面 的一个面
-            DPlane3d plane = new DPlane3d(pointC, vec4);
+            DPlane3d plane = new DPlane3d(pointC, vec3);
 
             DVector3d vec2 = pointA - pointB;       //定义向量1  和向量2  用于构建延长线
             // The ray starts one AB length beyond A, pointing along A-B, so its line passes

@@ -495,22 +495,22 @@ namespace Zenmenex.Kernel
         }
 
         /// <summary>
-        /// Scans every cell in the active model. Each cell overwrites the result, so the last cell
-        /// found sets the start mileage.
+        /// Scans every cell in the active model and keeps the smallest mileage found in any of
+        /// them; 0 when no cell holds one.
         /// </summary>
         private double GetAnnotionELementStartMile()
         {
-            double startMileGrown = 0;
+            double startMileGrown = double.MaxValue;
             Bentley.CifNET.GeometryModel.SDK.GeometricModel model = new Bentley.CifNET.SDK.ConsensusConnection(Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel()).GetActiveGeometricModel();
             foreach (Element item in model.DgnModel.GetElements())
             {
                 if (item.ElementType.ToString() == "CellHeader")
                 {
                     var cellEle = (CellHeaderElement)model.DgnModel.FindElementById(item.ElementId) as CellHeaderElement;
-                    startMileGrown = queryCellChildrenRorMinMileGrown(cellEle);
+                    startMileGrown = Math.Min(startMileGrown, queryCellChildrenRorMinMileGrown(cellEle));
                 }
             }
-            return startMileGrown;
+            return startMileGrown == double.MaxValue ? 0 : startMileGrown;
         }
         /// <summary>
         ///找到cell中标注元素的最小里程
@@ -528,14 +528,13 @@ namespace Zenmenex.Kernel
                 if (ienumerator.Current.ElementType.ToString() == "Text")
                 {
                     string text = ienumerator.Current.Description;//找到'k'
-                    // gChar > 0 requires at least one character before the K, so text that begins
-                    // with K falls into the ':' branch.
                     int gChar = text.ToUpper().LastIndexOf('K');
-                    if (gChar > 0)
+                    if (gChar >= 0)
                     {
                         string strKLabel = text.Substring(0, gChar + 1);
                         string strKValue = text.Substring(gChar + 1, text.Length - gChar - 1);
-                        if (strKValue.Contains("+") || strKValue.Contains("-"))
+                        // '+' parts kilometres from metres; a '-' without it is the kilometre's sign.
+                        if (strKValue.Contains("+"))
                         {//里程标
                             int indexMeter = strKValue.LastIndexOf('+');
                             string strK = strKValue.Substring(0, indexMeter);
@@ -560,19 +559,24 @@ namespace Zenmenex.Kernel
                     else
                     {
                         gChar = text.LastIndexOf(':');
-                        double milegrown = double.Parse(text.Substring(gChar + 1, text.Length - gChar - 1));
-                        milegrown = milegrown * 100;
-                        milegrown = beginMile + milegrown;
-                        milegrowns.Add(milegrown);
+                        double milegrown;
+                        // A text that is no number is no mileage, and is passed over.
+                        if (double.TryParse(text.Substring(gChar + 1, text.Length - gChar - 1), out milegrown))
+                        {
+                            milegrown = milegrown * 100;
+                            milegrown = beginMile + milegrown;
+                            milegrowns.Add(milegrown);
+                        }
                     }
 
                 }
 
             }
-            double milegrownMin = milegrowns.Min();
+            // A cell without a mileage gives double.MaxValue, which no smallest mileage takes.
+            double milegrownMin = milegrowns.DefaultIfEmpty(double.MaxValue).Min();
             var dicFilter = dicMileKeyAndKiloLab
                                 .Select(x => new { x = x.Key, y = x.Value })
-                                .OrderBy(x => x.y).First();
+                                .OrderBy(x => x.y).FirstOrDefault();
 
             return milegrownMin; //找最小一个里程。
         }

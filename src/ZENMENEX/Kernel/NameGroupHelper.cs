@@ -86,7 +86,11 @@ namespace Zenmenex.Kernel
                 //删除名称组中的元素
                 foreach (Element ele in elements)
                 {
-                    ele.DeleteFromModel();
+                    // A member already deleted from the model reads back as null.
+                    if (ele != null)
+                    {
+                        ele.DeleteFromModel();
+                    }
                 }
                 return true;
             }

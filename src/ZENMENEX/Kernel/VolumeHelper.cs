@@ -90,7 +90,10 @@ namespace ZENMENEX.Kernel
                 SolidKernelEntity se = null;
                 // Fallback route: builds a solid from the child and turns it into a temporary
                 // element in the 3D model just to query its volume.
-                Convert1.ElementToBody(out se, item, true, true, true);
+                if (Convert1.ElementToBody(out se, item, true, true, true) != BentleyStatus.Success)
+                {
+                    continue;
+                }
                 var do_e = DraftingElementSchema.ToElement(GeometryHelper.DgnModel3d, se, null);
                 if (do_e != null)
                 {
