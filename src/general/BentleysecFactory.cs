@@ -324,7 +324,7 @@ namespace general
 				DPoint3d cellPt = m_aligment.LinearGeometry.StartPoint.Coordinates;
 				// Every section's cell uses the alignment start point as its origin. The cell name
 				// is the alignment name followed by the station text.
-				CellHeaderElement valCell = new CellHeaderElement(this.DgnModel3d, m_aligment.Name + stationStr, cellPt, DMatrix3d.Zero, elems);
+				CellHeaderElement valCell = new CellHeaderElement(this.DgnModel3d, m_aligment.Name + stationStr, cellPt, DMatrix3d.Identity, elems);
 				valCell.AddToModel();
 				// Per-section parameters are attached to the cell, so later tools can read them
 				// without reparsing the file.
@@ -1216,17 +1216,15 @@ namespace general
                         double zzgc = 0;
                         bool f = false;
                         // The elevation record is the first two-field line whose first field, with
-                        // its surrounding quotes removed, parses as a number. The flag keeps its
-                        // last value between lines, so both conditions must hold on the same line.
+                        // its surrounding quotes removed, parses as a number. The flag is set anew
+                        // on each line, so both conditions must hold on the same line.
                         do
                         {
                             line = sr1.ReadLine();
                             line.Trim();
                             properties = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                            if (properties[0].Length > 2)
-                            {
-                                f = double.TryParse(properties[0].Substring(1, properties[0].Length - 2), out zzgc);
-                            }
+                            f = properties.Length > 0 && properties[0].Length > 2
+                                && double.TryParse(properties[0].Substring(1, properties[0].Length - 2), out zzgc);
                         } while (!(properties.Length == 2 && f));
 
 

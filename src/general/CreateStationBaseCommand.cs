@@ -288,7 +288,7 @@ namespace general
                         {
                             return;
                         }
-                        ConsensusConnection consensusConnection = new ConsensusConnection(getCursorElement.DgnModelRef);
+                        using ConsensusConnection consensusConnection = new ConsensusConnection(getCursorElement.DgnModelRef);
                         Alignment alignment;
                         if (getCursorElement.ParentElement == null)
                         {

@@ -96,11 +96,13 @@ namespace general
                             case RoadSubgradName.DitchEarthFillAndCutParameter:
                             case RoadSubgradName.LongSandColumnParameter:
                                 {
-                                    form = new SuspensionIconForm();
-                                    form.Text = cellHeader.CellName;
-                                    if (System.Windows.Forms.DialogResult.OK == form.ShowDialog())
+                                    using (form = new SuspensionIconForm())
                                     {
-                                        ModifyElement(ele, form.operation);
+                                        form.Text = cellHeader.CellName;
+                                        if (System.Windows.Forms.DialogResult.OK == form.ShowDialog())
+                                        {
+                                            ModifyElement(ele, form.operation);
+                                        }
                                     }
                                     break;
                                 }

@@ -170,8 +170,8 @@ namespace general
                             }
                         }
 
-                        // Only the first alignment located is kept; GetAlignment below replaces it
-                        // anyway when the joint line names a valid alignment.
+                        // Kept only when no alignment is held yet; GetAlignment below replaces it
+                        // with the picked one.
                         if (m_aligment == null)
                         {
                             m_aligment = al;
@@ -190,9 +190,10 @@ namespace general
                             item.ReplaceInModel(enew);
                         }
 
-                        // The joint line's stored alignment must now have an active profile; if
-                        // not, the state stays at SelectAlignment and the user is asked again.
-                        if (GetAlignment(jointLine))
+                        // The picked alignment stands in for the joint line's stored one and must
+                        // have an active profile; if not, the state stays at SelectAlignment and
+                        // the user is asked again.
+                        if (GetAlignment(jointLine, al))
                         {
                             SelectionSetManager.EmptyAll();//清除设置的模型，接下来再选择桩号
                             NotificationManager.OutputPrompt("请选择起点桩号.");
@@ -244,6 +245,7 @@ namespace general
                         {
                             isCreated = false;
                             this.ExitTool();
+                            return false;
                         }
 
                         if (isCreated)
@@ -354,7 +356,7 @@ namespace general
                             }
                         }
 
-                        ConsensusConnection mCon = new ConsensusConnection(ele.DgnModelRef);
+                        using ConsensusConnection mCon = new ConsensusConnection(ele.DgnModelRef);
                         Alignment al = ele.ParentElement == null ? Alignment.CreateFromElement(mCon, ele) : Alignment.CreateFromElement(mCon, ele.ParentElement);
                         if (al == null)
                         {
@@ -603,11 +605,11 @@ namespace general
         }
 
         /// <summary>
-        /// Returns true only when the element carries joint-line EC data, its alignment can be
-        /// found by ID, and that alignment has an active profile; m_aligment is replaced whenever
-        /// the alignment is found.
+        /// Returns true only when the element carries joint-line EC data, its alignment (the
+        /// picked one if given, else the one found by ID) exists, and that alignment has an active
+        /// profile; m_aligment is replaced whenever the alignment is found.
         /// </summary>
-        private bool GetAlignment(Element el)
+        private bool GetAlignment(Element el, Alignment picked = null)
         {
             if (el == null) return false;
 
@@ -616,7 +618,7 @@ namespace general
             {
                 return false;
             }
-            Alignment al = BELLEROUtil.GetAlignmentFromID(jointL.AlignmentID);
+            Alignment al = picked ?? BELLEROUtil.GetAlignmentFromID(jointL.AlignmentID);
             if (al == null)
             {
                 return false;

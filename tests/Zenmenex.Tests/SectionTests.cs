@@ -126,6 +126,16 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
+        public void RwsgBlankLinesBeforeTheElevationAreSkipped()
+        {
+            var al = Start();
+            var secs = new List<SGSection>();
+            string section = RwsgSection("DK", 1200, 101.5).Replace("\"x\",1\n", "\n,,\n\"x\",1\n");
+            Assert.True(BentleysecFactory.ReadFromRwsgFile(WriteFile("blank.rwsg", Rwsg(section)), al, ref secs));
+            Assert.Equal(101.5, secs.Single().SectionDZ.ZZGC);
+        }
+
+        [Fact]
         public void ReadersRefuseFilesWhoseStationsDoNotFitTheAlignment()
         {
             var al = Start();

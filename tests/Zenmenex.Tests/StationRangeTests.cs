@@ -216,6 +216,23 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
+        public void APickedCentrelineWithAProfileStandsInForTheJointLinesOwn()
+        {
+            // The joint line names A1, which has no profile; A2 runs 20 m right of A1 with one.
+            var host = TestHost.Start(Road.Replace(" vpi=0,100,0;1000,110,0", "")
+                + "alignment id=9 model=Default name=A2 pi=0,-20;1000,-20 vpi=0,100,0;1000,110,0\n");
+            var tool = StartProjectTool(RoadSubgradName.NONE);
+
+            TestHost.Feed(host, "xy=200,5.1,0", "xy=400,-20.1,0");
+            Assert.Equal("prompt: 请选择起点桩号.", LastPrompt);
+            TestHost.Feed(host, "xy=120,4,0", "xy=80,6,0");
+
+            Assert.Equal(new[] { 120.0, 80.0 }, tool.Stations);
+            Assert.Equal(-25, tool.Offset, 9);
+            AssertExited(host);
+        }
+
+        [Fact]
         public void AFailedCreationStillExitsTheTool()
         {
             var host = TestHost.Start(Road);

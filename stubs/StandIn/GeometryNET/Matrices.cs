@@ -17,7 +17,7 @@ namespace Bentley.GeometryNET
         }
 
         public static DMatrix3d Zero => default;
-        internal static DMatrix3d Identity => new DMatrix3d(1, 0, 0, 0, 1, 0, 0, 0, 1);
+        public static DMatrix3d Identity => new DMatrix3d(1, 0, 0, 0, 1, 0, 0, 0, 1);
         internal static DMatrix3d UniformScale(double s) => new DMatrix3d(s, 0, 0, 0, s, 0, 0, 0, s);
         internal static DMatrix3d FromColumns(DVector3d x, DVector3d y, DVector3d z) =>
             new DMatrix3d(x.X, y.X, z.X, x.Y, y.Y, z.Y, x.Z, y.Z, z.Z);
