@@ -122,7 +122,7 @@ namespace SecrectKernel
             double master_Unit = dgnModel.GetModelInfo().UorPerMaster;
             DPoint3d endPoint = alignment.LinearGeometry.StartPoint.Coordinates;
             DPoint3d cellOrigin = new DPoint3d(endPoint.X * master_Unit, endPoint.Y * master_Unit, endPoint.Z * master_Unit);
-            new CellHeaderElement(dgnModel, alignment.Name + "AlignmentAnnotation", cellOrigin, DMatrix3d.Zero, cellContents).AddToModel();
+            new CellHeaderElement(dgnModel, alignment.Name + "AlignmentAnnotation", cellOrigin, DMatrix3d.Identity, cellContents).AddToModel();
         }
 
         public static void AddStationAnnotation(Alignment alignment, double flagLineLength, double interval)
@@ -219,7 +219,7 @@ namespace SecrectKernel
             double master_Unit = dgnModel.GetModelInfo().UorPerMaster;
             DPoint3d endPoint = alignment.LinearGeometry.StartPoint.Coordinates;
             DPoint3d cellOrigin = new DPoint3d(endPoint.X * master_Unit, endPoint.Y * master_Unit, endPoint.Z * master_Unit);
-            new CellHeaderElement(dgnModel, alignment.Name + " Annotation", cellOrigin, DMatrix3d.Zero, cellContents).AddToModel();
+            new CellHeaderElement(dgnModel, alignment.Name + " Annotation", cellOrigin, DMatrix3d.Identity, cellContents).AddToModel();
         }
 
         /// <summary>
