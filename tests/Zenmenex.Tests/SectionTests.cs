@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Bentley.CifNET.GeometryModel.SDK;
@@ -44,24 +43,6 @@ namespace Zenmenex.Tests
             string path = Path.Combine(Dir, name);
             File.WriteAllText(path, text, Encoding.Default);
             return path;
-        }
-
-        /// <summary>Runs act, closing each message box it shows; returns their texts.</summary>
-        private static List<string> Modal(Action act)
-        {
-            var seen = new List<string>();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    seen.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) ?? form.Text);
-                    form.Close();
-                }
-            };
-            timer.Start();
-            try { act(); } finally { timer.Dispose(); }
-            return seen;
         }
 
         private static SGSection Sec(double station, double zzgc, params double[] xy)
@@ -112,7 +93,7 @@ namespace Zenmenex.Tests
             var al = Start();
             var secs = new List<SGSection>();
             string path = WriteFile("a.rwsg", Rwsg(RwsgSection("DK", 1200, 101.5), RwsgSection("DK", 1000, 99)));
-            Assert.Empty(Modal(() => Assert.True(BentleysecFactory.ReadFromRwsgFile(path, al, ref secs))));
+            Assert.Empty(TestHost.Modal(() => Assert.True(BentleysecFactory.ReadFromRwsgFile(path, al, ref secs))));
 
             // File order is kept; a section at the alignment's start station (distance 0) is accepted.
             Assert.Equal(new[] { 200, 0.0 }, secs.Select(s => s.Station));
@@ -141,20 +122,20 @@ namespace Zenmenex.Tests
             var al = Start();
             var secs = new List<SGSection>();
             string beyond = SecJ17.Replace("0 1100 DK", "0 2100 DK");
-            Assert.Empty(Modal(() => Assert.False(BentleysecFactory.ReadFromFile(WriteFile("bad.sec", Header + beyond), al, ref secs))));
+            Assert.Empty(TestHost.Modal(() => Assert.False(BentleysecFactory.ReadFromFile(WriteFile("bad.sec", Header + beyond), al, ref secs))));
             Assert.Empty(secs);
 
             // Once more than one section is read, a bad one stops the reading but keeps what was read.
             string twoThenBad = Header + SecJ17 + SecJ17.Replace("0 1100", "0 1120") + beyond + SecJ17;
-            var msgs = Modal(() => Assert.True(BentleysecFactory.ReadFromFile(WriteFile("part.sec", twoThenBad), al, ref secs)));
+            var msgs = TestHost.Modal(() => Assert.True(BentleysecFactory.ReadFromFile(WriteFile("part.sec", twoThenBad), al, ref secs)));
             Assert.Equal(new[] { 100, 120.0 }, secs.Select(s => s.Station));
             Assert.Equal("K 1+120.000后面地址数据存在错误,没有全部读完地质线!", msgs.Single());
 
             secs.Clear();
-            msgs = Modal(() => Assert.False(BentleysecFactory.ReadFromRwsgFile(WriteFile("bad.rwsg", Rwsg(RwsgSection("DK", 1100, 1), RwsgSection("DK", 900, 1))), al, ref secs)));
+            msgs = TestHost.Modal(() => Assert.False(BentleysecFactory.ReadFromRwsgFile(WriteFile("bad.rwsg", Rwsg(RwsgSection("DK", 1100, 1), RwsgSection("DK", 900, 1))), al, ref secs)));
             Assert.Equal("桩号不匹配", msgs.Single());
             // The dialog forms: a dialog closed without a file reads nothing.
-            Assert.Equal("未选择文件或者文件不存在！", Modal(() => Assert.False(F.ReadSecFile(ref secs, al))).Last());
+            Assert.Equal("未选择文件或者文件不存在！", TestHost.Modal(() => Assert.False(F.ReadSecFile(ref secs, al))).Last());
         }
 
         // ---- job 2: terrain from sections ----
@@ -306,7 +287,7 @@ namespace Zenmenex.Tests
             var dtm = Dtm();
             string path = Path.Combine(Dir, "out.sec");
             Directory.CreateDirectory(Dir);
-            var msgs = Modal(() => DtmtoSecFactory.Instance.GenerateSecT(al, dtm, path, "DK", 20, 0, 120, GeometryHelper.DgnModel3d));
+            var msgs = TestHost.Modal(() => DtmtoSecFactory.Instance.GenerateSecT(al, dtm, path, "DK", 20, 0, 120, GeometryHelper.DgnModel3d));
 
             Assert.Equal("输出完毕！", msgs.Single());
             var lines = File.ReadAllLines(path, Encoding.GetEncoding("gb2312"));
@@ -342,7 +323,7 @@ namespace Zenmenex.Tests
                 + "cell id=40 model=Default name=Ann : 0,0,0\ntext id=41 model=Default parent=40 text=K0 : 0,0,0\ntext id=42 model=Default parent=40 text=5 : 0,0,0" + Ground);
             string path = Path.Combine(Dir, "annotated.sec");
             Directory.CreateDirectory(Dir);
-            Modal(() => DtmtoSecFactory.Instance.GenerateSecT(BELLEROUtil.GetAllAlignmentInDefaultModel().Single(), Dtm(), path, "DK", 20, 0, 40, GeometryHelper.DgnModel3d));
+            TestHost.Modal(() => DtmtoSecFactory.Instance.GenerateSecT(BELLEROUtil.GetAllAlignmentInDefaultModel().Single(), Dtm(), path, "DK", 20, 0, 40, GeometryHelper.DgnModel3d));
 
             var lines = File.ReadAllLines(path, Encoding.GetEncoding("gb2312"));
             Assert.Equal(new[] { "0 0 K  1 <1>", "0 20 K  1 <1>", "0 40 K  1 <1>" }, lines.Where(l => l.StartsWith("0 ")));

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using StandIn;
 using Xunit;
@@ -30,25 +32,26 @@ namespace Zenmenex.Tests
             foreach (var line in lines) { host.RunLine(line); }
         }
 
-        /// <summary>Runs the call and closes the message box it shows; returns the message.</summary>
-        internal static string Message(Action call)
+        /// <summary>Runs act, closing each message box it shows; returns their texts.</summary>
+        internal static List<string> Modal(Action act)
         {
-            string text = null;
-            using (var timer = new Timer { Interval = 50 })
+            var seen = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
             {
-                timer.Tick += (s, e) =>
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                 {
-                    foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        text = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
-                        box.Close();
-                    }
-                };
-                timer.Start();
-                call();
-            }
-            return text;
+                    seen.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) ?? form.Text);
+                    form.Close();
+                }
+            };
+            timer.Start();
+            try { act(); } finally { timer.Dispose(); }
+            return seen;
         }
+
+        /// <summary>Runs the call and closes the message box it shows; returns the message.</summary>
+        internal static string Message(Action call) => Modal(call).LastOrDefault();
 
         /// <summary>The saved design read back.</summary>
         internal static HostApp Reopen(HostApp host) => HostApp.OpenText(host.SaveText());
