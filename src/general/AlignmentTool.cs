@@ -573,9 +573,8 @@ namespace general
             }
             catch (Exception ex)
             {
-                pro.EndProgressBar();
+                // The annotation is reported and left out; the profile is still built.
                 MessageBox.Show("创建里程标注失败：" + ex.Message);
-                return;
             }
 
             pro.UpdateProcessBar(30 * stage, null);//得到阶段中的某阶段整体计算时间

@@ -224,32 +224,48 @@ namespace general
         public static Element IntersectSolid(Element oldEl, Element reduceEles)
         {
             // An element that is not yet in the model is added first, because SolidToMesh works on
-            // an element ID.
+            // an element ID; it is taken out again when nothing is intersected.
+            bool addedReduce = false;
+            bool addedOld = false;
             if (reduceEles.ElementId == 0)
             {
                 reduceEles.AddToModel();
+                addedReduce = true;
             }
+            Element reduceSolid = null;
             if (!(reduceEles is MeshHeaderElement))
             {
                 Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)reduceEles.ElementId));
-                // Destructive: the original solid is removed once its mesh exists, and both
-                // operands are deleted after the intersection. Callers lose both inputs. An operand
-                // that gives no mesh is kept, and nothing is intersected.
-                if (meshElement == null) return null;
-                reduceEles.DeleteFromModel();
+                // Destructive: the original solids are removed once both meshes exist, and both
+                // operands are deleted after the intersection. Callers lose both inputs. When an
+                // operand gives no mesh, both are kept, and nothing is intersected.
+                if (meshElement == null)
+                {
+                    if (addedReduce) reduceEles.DeleteFromModel();
+                    return null;
+                }
+                reduceSolid = reduceEles;
                 reduceEles = meshElement;
             }
             if (oldEl.ElementId == 0)
             {
                 oldEl.AddToModel();
+                addedOld = true;
             }
             if (!(oldEl is MeshHeaderElement))
             {
                 Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)oldEl.ElementId));
-                if (meshElement == null) return null;
+                if (meshElement == null)
+                {
+                    if (reduceSolid != null) reduceEles.DeleteFromModel();
+                    if (addedReduce) (reduceSolid ?? reduceEles).DeleteFromModel();
+                    if (addedOld) oldEl.DeleteFromModel();
+                    return null;
+                }
                 oldEl.DeleteFromModel();
                 oldEl = meshElement;
             }
+            if (reduceSolid != null) reduceSolid.DeleteFromModel();
             Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolIntersection((ulong)oldEl.ElementId, (ulong)reduceEles.ElementId));
             oldEl.DeleteFromModel();
             reduceEles.DeleteFromModel();
@@ -291,9 +307,11 @@ namespace general
 
 
 
+            bool addedOld = false;
             if (oldOriginEl.ElementId == 0)
             {
                 oldOriginEl.AddToModel();
+                addedOld = true;
             }
 
             Element oldMeshEle = null;
@@ -308,12 +326,13 @@ namespace general
                 deleteOld = false;
             }
 
-            // If the old element's conversion fails here, the temporary reduce mesh goes, and the
-            // cutter if asked.
+            // If the old element's conversion fails here, the temporary reduce mesh goes, the
+            // cutter if asked, and the old element if it was added above.
             if (oldMeshEle == null || reduceMeshEle == null)
             {
                 if (deleteReduce2) reduceMeshEle.DeleteFromModel();
                 if (deleteReduce) reduceOriginEle.DeleteFromModel();
+                if (addedOld) oldOriginEl.DeleteFromModel();
                 return null;
             }
 

@@ -914,7 +914,7 @@ namespace general
             {
                 TreeNode treeNode = new TreeNode();
                 // Every element must carry Name and Text attributes. A missing attribute throws,
-                // and readButton's catch reports it, the already-cleared tree partly loaded.
+                // and readButton's catch reports it, the tree left as it was.
                 treeNode.Name = childNode.Attributes["Name"].Value;
                 treeNode.Text = childNode.Attributes["Text"].Value;
                 nodes.Add(treeNode);
@@ -1038,14 +1038,19 @@ namespace general
                 {
                     return;
                 }
-                // The tree is cleared before loading, so a load that fails leaves it empty or
-                // partial, not restored.
-                treeView1.Nodes.Clear();
                 // With no resolver, the document cannot pull in external DTDs or entities while
                 // loading.
                 doc.XmlResolver = null;
                 doc.Load("TreeXml.xml");
-                RecursionTreeControl(doc.DocumentElement, treeView1.Nodes);
+                // The nodes are read under a detached node first, so a load that fails leaves the
+                // tree as it was.
+                TreeNode loaded = new TreeNode();
+                RecursionTreeControl(doc.DocumentElement, loaded.Nodes);
+                TreeNode[] loadedNodes = new TreeNode[loaded.Nodes.Count];
+                loaded.Nodes.CopyTo(loadedNodes, 0);
+                loaded.Nodes.Clear();
+                treeView1.Nodes.Clear();
+                treeView1.Nodes.AddRange(loadedNodes);
                 // TopNode is null when the file holds no nodes, which leaves nothing to expand.
                 treeView1.TopNode?.Expand();
             }

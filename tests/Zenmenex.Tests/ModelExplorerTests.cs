@@ -250,6 +250,10 @@ namespace Zenmenex.Tests
                 File.WriteAllText("TreeXml.xml", "<Tree><Node Name=\"a\" Text=\"A\"><Node Name=\"b\" Text=\"B\"/></Node></Tree>");
                 Press("readButton");
                 Assert.Equal("B", Texts(Node("A").Nodes));
+                // A node without a text: the read is refused and the tree stays as it was.
+                File.WriteAllText("TreeXml.xml", "<Tree><Node Name=\"x\" Text=\"X\"/><Node Name=\"y\"/></Tree>");
+                Assert.StartsWith("读取失败：", TestHost.Message(() => Press("readButton")));
+                Assert.Equal("A", Texts(tree.Nodes));
             });
         }
 

@@ -65,11 +65,15 @@ namespace Zenmenex.Tests
         }
 
         [Fact]
-        public void DestructiveIntersectionKeepsBothInputsWhenOneGivesNoMesh()
+        public void DestructiveBooleansKeepTheirInputsWhenOneGivesNoMesh()
         {
             var host = TestHost.Start(Cubes);
 
             Assert.Null(BoolMeshHelp.IntersectSolid(Get(1), Get(5)));
+            Assert.Null(BoolMeshHelp.IntersectSolid(Get(5), Get(1)));
+            // An unsaved operand, added only to be meshed, is taken out again.
+            var unsaved = new LineElement(GeometryHelper.DgnModel3d, null, new DSegment3d(0, 0, 0, 1000, 1000, 0));
+            Assert.Null(BoolMeshHelp.SubstractSolid(unsaved, Get(2), false));
             Assert.Equal(new[] { "solidid=1", "solidid=2", "lineid=5" }, Kinds(host));
         }
 
