@@ -5,7 +5,7 @@
 // Conventions (all in the XY plane; Z is carried along, interpolated on line strings):
 // - distances along are plan (XY) lengths, directions are radians counterclockwise from the X axis;
 // - a signed offset is NEGATIVE to the LEFT of the direction of travel and POSITIVE to the RIGHT
-//   (the callers: JoinLineFactory `Offset < 0 ? 0 : 1` with lr 0 = left normal, DtmtoSecFactory
+//   (the callers: JointLineFactory `Offset < 0 ? 0 : 1` with lr 0 = left normal, DtmtoSecFactory
 //   `-leftWidth` / `rightWidth`); LinearPoint.NormalVector points LEFT, to the negative side
 //   (BentleysecFactory reverses it so that a section file's positive offsets fall on the right);
 // - Hand.Right = Hand.Clockwise and Hand.Left = Hand.CounterClockwise; the hand alone decides which
