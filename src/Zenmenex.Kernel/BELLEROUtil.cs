@@ -34,7 +34,7 @@ namespace Zenmenex.Kernel
     public partial class BELLEROUtil
     {
         private static List<Element> eles = new List<Element>();
-        private static List<DTM> tettainDTMs = new List<DTM>();
+        private static List<DTM> terrainDTMs = new List<DTM>();
         private static List<DTMElement> dtmElements = new List<DTMElement>();
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Zenmenex.Kernel
                 // Casts a vertical probe from pt up 10 units and takes the first terrain whose hit
                 // has non-zero Z; a terrain hit exactly at elevation zero is treated as no hit and
                 // skipped.
-                if (dtm.GetDTM().IntersetVector(ref resultPt, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10)))
+                if (dtm.GetDTM().IntersectVector(ref resultPt, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10)))
                 {
                     if (resultPt.Z != 0)
                     {
@@ -81,7 +81,7 @@ namespace Zenmenex.Kernel
                 // Same vertical probe as GetDTMElementForPoint: first terrain with a non-zero hit
                 // elevation wins, so the order of the scan decides ties between overlapping
                 // terrains.
-                if (dtm.GetDTM().IntersetVector(ref resultPt, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10)))
+                if (dtm.GetDTM().IntersectVector(ref resultPt, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10)))
                 {
                     if (resultPt.Z != 0)
                     {
@@ -109,7 +109,7 @@ namespace Zenmenex.Kernel
             {
                 var temp = element as DTMElement;
                 dtmElements.Add(temp);
-                tettainDTMs.Add(temp.GetDTM());
+                terrainDTMs.Add(temp.GetDTM());
             }
 
             return StatusInt.Success;
@@ -122,7 +122,7 @@ namespace Zenmenex.Kernel
         /// <returns>返回图形参考集合.</returns>
         public static List<Element> GetReferencesElementNet(DgnModel model)
         {
-            // Only eles is reset here; dtmElements and tettainDTMs keep growing across calls until
+            // Only eles is reset here; dtmElements and terrainDTMs keep growing across calls until
             // their own entry point resets them.
             eles = new List<Element>();
             ScanDTM(model);
@@ -143,7 +143,7 @@ namespace Zenmenex.Kernel
         {
             // Resets only the DTM list, so the returned list holds the terrains from the active
             // model followed by those from each attachment in attachment order.
-            tettainDTMs = new List<DTM>();
+            terrainDTMs = new List<DTM>();
             ScanDTM(model);
             DgnModelRef doc = model;
             var dgnAttachments = doc.GetDgnAttachments();
@@ -152,7 +152,7 @@ namespace Zenmenex.Kernel
                 ScanDTM(attachment);
             }
 
-            return tettainDTMs;
+            return terrainDTMs;
         }
 
         /// <summary>
@@ -1459,9 +1459,9 @@ namespace Zenmenex.Kernel
         /// <param name="pt">起点坐标.</param>
         /// <param name="pt1">终点坐标.</param>
         /// <param name="dtm">dtm地形.</param>
-        /// <param name="tollence">地形误差.</param>
+        /// <param name="tolerance">地形误差.</param>
         /// <returns>返回是否存在交点.</returns>
-        public static bool DtmIntersetOnLine(out DPoint3d resultPt, DPoint3d pt, DPoint3d pt1, DTM dtm, double tollence = 1.0)
+        public static bool DtmIntersectOnLine(out DPoint3d resultPt, DPoint3d pt, DPoint3d pt1, DTM dtm, double tolerance = 1.0)
         {
             DTM DocDTM = dtm;
             resultPt = new DPoint3d();
@@ -1470,16 +1470,16 @@ namespace Zenmenex.Kernel
                 return false;
             }
 
-            // Hits are tested against the pt to pt1 segment with a tolerance of tollence metres on
+            // Hits are tested against the pt to pt1 segment with a tolerance of tolerance metres on
             // the length sum.
-            if (DocDTM.IntersetVector(ref resultPt, pt, pt1))
+            if (DocDTM.IntersectVector(ref resultPt, pt, pt1))
             {
                 double dis = pt.Distance(pt1);
                 double dis1 = pt.Distance(resultPt);
                 double dis2 = pt1.Distance(resultPt);
 
                 // 默认1米
-                if (Math.Abs(dis1 + dis2 - dis) < tollence * UorPerMeter())
+                if (Math.Abs(dis1 + dis2 - dis) < tolerance * UorPerMeter())
                 {
                     return true;
                 }
@@ -2135,7 +2135,7 @@ namespace Zenmenex.Kernel
         /// <param name="pts">去线路上的点集合.</param>
         /// <param name="lr">左右侧.</param>
         /// <param name="m_aligment">传入线路.</param>
-        public static void GetPailWayParam(SubgradeBaseEntity param, List<DPoint3d> pts, int lr, Alignment m_aligment)
+        public static void GetRailWayParam(SubgradeBaseEntity param, List<DPoint3d> pts, int lr, Alignment m_aligment)
         {
             param.lr = lr; // Set Left Right
             param.jx_ps = pts;
@@ -2203,7 +2203,7 @@ namespace Zenmenex.Kernel
             {
                 // On mismatch the stored points are kept and normals rebuilt from them, and false
                 // is returned.
-                GetPailWayParam(param, param.jx_ps, param.lr, m_aligment);
+                GetRailWayParam(param, param.jx_ps, param.lr, m_aligment);
                 return false;
             }
 
@@ -3517,7 +3517,7 @@ namespace Zenmenex.Kernel
 
             foreach (var item in ss)
             {
-                bool a = item.GetDTM().IntersetVector(ref res, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10));
+                bool a = item.GetDTM().IntersectVector(ref res, pt, DPoint3d.Add(pt, DVector3d.UnitZ, 10));
 
                 if (a && res.Z != 0)
                 {

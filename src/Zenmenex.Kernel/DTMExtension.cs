@@ -20,7 +20,7 @@ namespace Zenmenex.Kernel
         /// segment). False, leaving intersection as it was, when the line misses the surface or
         /// start and end are the same point.
         /// </summary>
-        public static bool IntersetVector(this DTM dtm, ref DPoint3d intersection, DPoint3d start, DPoint3d end)
+        public static bool IntersectVector(this DTM dtm, ref DPoint3d intersection, DPoint3d start, DPoint3d end)
         {
             double dx = end.X - start.X;
             double dy = end.Y - start.Y;

@@ -16,13 +16,13 @@ namespace Zenmenex.Kernel
         {
             InitializeComponent();
             AttachAsTopLevelForm(SSSystem.sAddin, true);
-            doNotDisplayOffse = true;
+            doNotDisplayOffset = true;
         }
 
         /// <summary>
         /// Hides the length row (shown only to tools that use an offset).
         /// </summary>
-        public bool doNotDisplayOffse
+        public bool doNotDisplayOffset
         {
             set
             {

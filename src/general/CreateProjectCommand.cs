@@ -238,7 +238,7 @@ namespace general
                             // has used view 2.
                             if (subgradeName == RoadSubgradName.SUBGRADE || subgradeName == RoadSubgradName.FILLER)
                             {
-                                SetAvtiveViewPortTool.SetViewport(1);
+                                SetActiveViewPortTool.SetViewport(1);
                             }
                         }
                         catch (Exception)
@@ -681,7 +681,7 @@ namespace general
             if (subgradeName == RoadSubgradName.SUBGRADE || subgradeName == RoadSubgradName.FILLER)
             {
                 Bentley.MstnPlatformNET.Session.Instance.Keyin("VIEW ON " + 2.ToString());
-                SetAvtiveViewPortTool.SetViewport(2);//设置活跃窗口
+                SetActiveViewPortTool.SetViewport(2);//设置活跃窗口
             }
         }
 

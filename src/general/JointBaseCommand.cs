@@ -8,7 +8,6 @@ using Bentley.CifNET.GeometryModel.SDK;
 using Zenmenex.Kernel;
 using ZenmenexData;
 using Bentley.MstnPlatformNET;
-using Elements_SubSystem = Bentley.DgnPlatformNET;
 
 namespace general
 {
@@ -84,7 +83,7 @@ namespace general
             if (interactiveForm == null)
             {
                 interactiveForm = new Zenmenex.Kernel.InteractiveDrawingFrom();
-                interactiveForm.doNotDisplayOffse = false;
+                interactiveForm.doNotDisplayOffset = false;
                 interactiveForm.Show();
             }
 
@@ -248,11 +247,11 @@ namespace general
         {
             // Dynamics draw with temporary elements only; nothing here is written to the model.
             if (!DynamicsStarted) { return; }
-            Elements_SubSystem.RedrawElems redraw = new Elements_SubSystem.RedrawElems();
+            RedrawElems redraw = new RedrawElems();
             redraw.DrawMode = DgnDrawMode.TempDraw;
-            redraw.DrawPurpose = Elements_SubSystem.DrawPurpose.Dynamics;
+            redraw.DrawPurpose = DrawPurpose.Dynamics;
             redraw.SetDynamicsViewsFromActiveViewSet(Bentley.MstnPlatformNET.Session.GetActiveViewport());
-            Elements_SubSystem.ElementPropertiesSetter setter = new Elements_SubSystem.ElementPropertiesSetter();
+            ElementPropertiesSetter setter = new ElementPropertiesSetter();
 
             switch (mCurrentCommandState)
             {
@@ -433,7 +432,7 @@ namespace general
                         LineStringElement lineString3 = new LineStringElement(GeometryHelper.DgnModel3d, null, newPoints.ToArray());
 
                         redraw.DrawMode = DgnDrawMode.TempDraw;
-                        redraw.DrawPurpose = Elements_SubSystem.DrawPurpose.Dynamics;
+                        redraw.DrawPurpose = DrawPurpose.Dynamics;
                         redraw.SetDynamicsViewsFromActiveViewSet(ev.Viewport);
 
                         setter.Apply(lineString3);

@@ -223,7 +223,7 @@ namespace general
             if (!Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().Is3d)
             {
                 Bentley.MstnPlatformNET.Session.Instance.Keyin("VIEW ON " + 2);
-                SetAvtiveViewPortTool.SetViewport(2);
+                SetActiveViewPortTool.SetViewport(2);
             }
             #endregion
             CreateTree();
@@ -528,7 +528,7 @@ namespace general
             if (!Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().Is3d)
             {
                 Bentley.MstnPlatformNET.Session.Instance.Keyin("VIEW ON " + 2);
-                SetAvtiveViewPortTool.SetViewport(2);
+                SetActiveViewPortTool.SetViewport(2);
             }
             #endregion
             Bentley.MstnPlatformNET.Session.Instance.Keyin("update view extended");
@@ -728,7 +728,7 @@ namespace general
             if (!Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().Is3d)
             {
                 Bentley.MstnPlatformNET.Session.Instance.Keyin("VIEW ON " + 2);
-                SetAvtiveViewPortTool.SetViewport(2);
+                SetActiveViewPortTool.SetViewport(2);
             }
             #endregion
                 Bentley.Interop.MicroStationDGN.Level level = node.Tag as Bentley.Interop.MicroStationDGN.Level;
@@ -1142,7 +1142,7 @@ namespace general
         /// <summary>
         /// Get the alignment from tree view.
         /// </summary>
-        public List<Alignment> GetAlignmenttFromNote()
+        public List<Alignment> GetAlignmentFromNode()
         {
             // Fewer than two cached nodes is treated as "tree not built yet". A tree made of only
             // a root node also triggers a rebuild on every call.
@@ -1170,7 +1170,7 @@ namespace general
         /// Get the elements from tree view with inputting the node name.
         /// </summary>
         /// <returns></returns>
-        public List<Bentley.DgnPlatformNET.Elements.Element> GetElementFromNote(string nodeName)
+        public List<Bentley.DgnPlatformNET.Elements.Element> GetElementFromNode(string nodeName)
         {
             if (allNodes.Count < 2)
             {

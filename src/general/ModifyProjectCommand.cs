@@ -5,7 +5,6 @@ using Zenmenex.Kernel;
 using ZenmenexData;
 using System;
 using System.Collections.Generic;
-using Elements_SubSystem = Bentley.DgnPlatformNET;
 
 namespace general
 {
@@ -70,14 +69,14 @@ namespace general
                     if (!Enum.TryParse(cellHeader.CellName, out subgradeName))
                     { return; }
 
-                    var setter = new Elements_SubSystem.ElementPropertiesSetter();
+                    var setter = new ElementPropertiesSetter();
                     setter.SetColor(2);
                     setter.SetWeight(10);
                     setter.Apply(ele);
 
-                    var redraw = new Elements_SubSystem.RedrawElems();
+                    var redraw = new RedrawElems();
                     redraw.DrawMode = DgnDrawMode.TempDraw;
-                    redraw.DrawPurpose = Elements_SubSystem.DrawPurpose.Dynamics;
+                    redraw.DrawPurpose = DrawPurpose.Dynamics;
                     redraw.SetDynamicsViewsFromActiveViewSet(Bentley.MstnPlatformNET.Session.GetActiveViewport());
                     redraw.DoRedraw(ele);
 
@@ -204,7 +203,7 @@ namespace general
                 if (!Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().Is3d)
                 {
                     Bentley.MstnPlatformNET.Session.Instance.Keyin("VIEW ON " + 2);
-                    SetAvtiveViewPortTool.SetViewport(2);
+                    SetActiveViewPortTool.SetViewport(2);
                 }
             }
             return true;

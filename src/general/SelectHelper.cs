@@ -29,7 +29,7 @@ namespace general
 
             if (ModelExplorer.Instance != null)
             {
-                allElementss = ModelExplorer.Instance.GetElementFromNote(levelName);
+                allElementss = ModelExplorer.Instance.GetElementFromNode(levelName);
             }
 
             // A null entry in the cached list marks it as stale, so the tree is refreshed and the
@@ -41,7 +41,7 @@ namespace general
                     if (ele == null)
                     {
                         ModelExplorer.Instance.RefreshTree();
-                        allElementss = ModelExplorer.Instance.GetElementFromNote(levelName);
+                        allElementss = ModelExplorer.Instance.GetElementFromNode(levelName);
                         break;
                     }
                 }
@@ -59,7 +59,7 @@ namespace general
 
             if (ModelExplorer.Instance != null)
             {
-                lstAlignments = ModelExplorer.Instance.GetAlignmenttFromNote();
+                lstAlignments = ModelExplorer.Instance.GetAlignmentFromNode();
             }
             return lstAlignments;
         }
@@ -77,7 +77,7 @@ namespace general
                 changeAble = true;
                 Session.Instance.Keyin("vba run TwoView3D");
                 Session.Instance.Keyin("VIEW ON " + 2.ToString());
-                SetAvtiveViewPortTool.SetViewport(2);
+                SetActiveViewPortTool.SetViewport(2);
             }
 
             var eles = BELLEROUtil.GetAllElementsFromLayer(projectName, levelName);
@@ -98,7 +98,7 @@ namespace general
 
             if (changeAble)
             {
-                SetAvtiveViewPortTool.SetViewport(1);
+                SetActiveViewPortTool.SetViewport(1);
             }
 
             return mEles;
@@ -204,7 +204,7 @@ namespace general
             {
                 Session.Instance.Keyin("vba run TwoView3D");
                 Session.Instance.Keyin("VIEW ON " + 2.ToString());
-                SetAvtiveViewPortTool.SetViewport(2);
+                SetActiveViewPortTool.SetViewport(2);
             }
             List<DTM> resultLst = new List<DTM>();
             Bentley.Interop.MicroStationDGN.ElementScanCriteria scanCri = new Bentley.Interop.MicroStationDGN.ElementScanCriteria();

@@ -274,7 +274,7 @@ namespace Zenmenex.Tests
             Assert.Equal(new[] { 100.0, 300 }, param.Stations);
 
             var built = new SubgradeBaseEntity();
-            U.GetPailWayParam(built, new List<DPoint3d> { new DPoint3d(0, 0, 0), new DPoint3d(10, 0, 0) }, 0, c1);
+            U.GetRailWayParam(built, new List<DPoint3d> { new DPoint3d(0, 0, 0), new DPoint3d(10, 0, 0) }, 0, c1);
             Assert.Equal(new[] { 0.0, 10 }, built.Stations);
             Near(0, 1, 0, built.Normalvec[1]);
         }
@@ -362,11 +362,11 @@ namespace Zenmenex.Tests
             Assert.NotNull(U.GetDTMFromDgn());
 
             var dtm = ground.GetDTM();
-            Assert.True(U.DtmIntersetOnLine(out var hit, Uor(100, -50, 110), Uor(300, 50, 90), dtm));
+            Assert.True(U.DtmIntersectOnLine(out var hit, Uor(100, -50, 110), Uor(300, 50, 90), dtm));
             Near(226.666667, 13.333333, 97.333333, U.GetMeterPoint(hit));
             // The surface lies below this segment: the hit off the segment does not count.
-            Assert.False(U.DtmIntersetOnLine(out hit, Uor(200, 0, 110), Uor(200, 0, 105), dtm));
-            Assert.False(U.DtmIntersetOnLine(out hit, above, above, null));
+            Assert.False(U.DtmIntersectOnLine(out hit, Uor(200, 0, 110), Uor(200, 0, 105), dtm));
+            Assert.False(U.DtmIntersectOnLine(out hit, above, above, null));
 
             // Joint line -> mesh slope -> its terrain.
             Assert.NotNull(U.GetDtmFromLine(ECClassHandler.GetMainInfoObject<JointLineParam>(E(10))));

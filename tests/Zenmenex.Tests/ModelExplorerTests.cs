@@ -291,7 +291,7 @@ namespace Zenmenex.Tests
                 "cell id=21 level=slope name=Foo : 0,0,0\nec 21 SecSectionParam Station=d:55\n");
             Assert.Equal("起点桩号 = 20;终点桩号 = 30;", Node("铁路工程", "边坡防护", "边坡排水沟").ToolTipText);
             Assert.Equal("桩号 = 55;", Node("铁路工程", "边坡防护", "Foo").ToolTipText);
-            Assert.Equal(new long[] { 7, 20, 21 }, explorer.GetElementFromNote("slope").Select(e => (long)e.ElementId));
+            Assert.Equal(new long[] { 7, 20, 21 }, explorer.GetElementFromNode("slope").Select(e => (long)e.ElementId));
         }
 
         [Fact]

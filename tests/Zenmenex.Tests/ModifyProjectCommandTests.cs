@@ -183,7 +183,7 @@ namespace Zenmenex.Tests
             Assert.Contains("view 2 on active", host.SaveText());
 
             host.RunLine("VIEW OFF 2");
-            SetAvtiveViewPortTool.SetViewport(1);
+            SetActiveViewPortTool.SetViewport(1);
             Assert.Equal("True LongSandColumnParameter", new PartTool(false).Prepare(Get(host, 80)));
             Assert.Contains("view 2 on active", TestHost.Reopen(host).SaveText());
         }

@@ -33,11 +33,11 @@ namespace Zenmenex.Tests
         {
             var host = TestHost.Start();
 
-            SetAvtiveViewPortTool.SetViewport(3);
+            SetActiveViewPortTool.SetViewport(3);
             Assert.Equal(3, host.File.ActiveView.ViewNumber);
             Assert.Null(host.ActiveTool);
 
-            SetAvtiveViewPortTool.SetViewport(1);
+            SetActiveViewPortTool.SetViewport(1);
             Assert.Equal(1, host.File.ActiveView.ViewNumber);
         }
 

@@ -7,7 +7,7 @@ namespace general
     /// <summary>
     /// 特殊图形标注的时候设置视图用的
     /// </summary>
-    public class SetAvtiveViewPortTool : DgnElementSetTool
+    public class SetActiveViewPortTool : DgnElementSetTool
     {
         /// <summary>
         /// Static, so the last number given to SetViewport also serves later restarts.
@@ -37,7 +37,7 @@ namespace general
         public static void SetViewport(int mViewNum = 2)
         {
             ViewNum = mViewNum;
-            new SetAvtiveViewPortTool().InstallTool();
+            new SetActiveViewPortTool().InstallTool();
         }
     }
 }
