@@ -56,7 +56,7 @@ namespace general
          /// Static so the form outlives a single tool instance; ExitTool and Preparation close it
          /// and set it to null.
          /// </summary>
-         private static InteractiveDrawingFrom interactiveForm = null;
+         private static InteractiveDrawingForm interactiveForm = null;
 
         public CreateProjectCommand()
         {
@@ -99,7 +99,7 @@ namespace general
             // checked.
             if (interactiveForm == null)//一打开工具就一直显示界面
             {
-                interactiveForm = new InteractiveDrawingFrom();
+                interactiveForm = new InteractiveDrawingForm();
                 interactiveForm.mLengthLocked.Checked = true;
                 interactiveForm.Show();
             }
@@ -586,7 +586,7 @@ namespace general
             // be read and written.
             if (interactiveForm == null)
             {
-                interactiveForm = new InteractiveDrawingFrom();
+                interactiveForm = new InteractiveDrawingForm();
             }
             if (!interactiveForm.mStationLocked.Checked)
             {

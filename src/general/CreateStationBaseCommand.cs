@@ -30,7 +30,7 @@ namespace general
         /// Static, so one form is shared by every instance of this tool and its derived tools. It
         /// is shown on install and closed and cleared on exit or once both stations are picked.
         /// </summary>
-        protected static InteractiveDrawingFrom interactiveForm = null;
+        protected static InteractiveDrawingForm interactiveForm = null;
         /// <summary>
         /// Static and read on each station pick. The three RIVERSIDE values make the tool finish
         /// after a single station.
@@ -102,7 +102,7 @@ namespace general
 
             if (interactiveForm == null)
             {
-                interactiveForm = new InteractiveDrawingFrom();
+                interactiveForm = new InteractiveDrawingForm();
                 interactiveForm.Show();
             }
             mCurrentCommandState = CommandState.SelectAlignment;

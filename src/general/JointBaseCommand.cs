@@ -25,7 +25,7 @@ namespace general
         /// Static so that only one helper form exists across tool instances; it is created on
         /// install only when null, and closed and cleared on exit.
         /// </summary>
-        private static Zenmenex.Kernel.InteractiveDrawingFrom interactiveForm;
+        private static Zenmenex.Kernel.InteractiveDrawingForm interactiveForm;
 
         /// <summary>
         /// 统一绘图环境
@@ -82,7 +82,7 @@ namespace general
         {
             if (interactiveForm == null)
             {
-                interactiveForm = new Zenmenex.Kernel.InteractiveDrawingFrom();
+                interactiveForm = new Zenmenex.Kernel.InteractiveDrawingForm();
                 interactiveForm.doNotDisplayOffset = false;
                 interactiveForm.Show();
             }

@@ -16,7 +16,7 @@ using Zenmenex.Kernel;
 
 namespace Zenmenex.Tests
 {
-    /// <summary>Issue 8: curve, grade and break-chain tables of alignments, alignments built from them, station annotation.</summary>
+    /// <summary>Curve, grade and break-chain tables of alignments, alignments built from them, station annotation.</summary>
     public class AlignmentTableTests
     {
         // The civil file's layout: the alignments in the 2D model "Default", which attaches the 3D model "Default-3D".

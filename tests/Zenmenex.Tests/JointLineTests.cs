@@ -40,7 +40,7 @@ namespace Zenmenex.Tests
             return tool;
         }
 
-        private static InteractiveDrawingFrom Form => Application.OpenForms.OfType<InteractiveDrawingFrom>().Single();
+        private static InteractiveDrawingForm Form => Application.OpenForms.OfType<InteractiveDrawingForm>().Single();
 
         private static int Prompts(string prompt) => HostLog.Lines.Count(l => l == "prompt: " + prompt);
 
@@ -58,7 +58,7 @@ namespace Zenmenex.Tests
 
             Assert.Equal(1, tool.Persisted);
             Assert.Null(host.ActiveTool);
-            Assert.Empty(Application.OpenForms.OfType<InteractiveDrawingFrom>());
+            Assert.Empty(Application.OpenForms.OfType<InteractiveDrawingForm>());
             string saved = TestHost.Reopen(host).SaveText();
             Assert.Contains("level=\"Joint Line\" color=5 : 100,5,101 200,5,102 300,5.5,103\n", saved);
             Assert.Contains("JointLineParam AlignmentID=\"i:5\" lr=\"i:0\" startStaton=\"d:100\" endStaton=\"d:300\"", saved);

@@ -23,7 +23,7 @@ namespace Zenmenex.Tests
     {
         private const double U = 1000;
         private const string Header = "h1\nh2\nh3\nh4\n";
-        private const string SecJ17 = "0 1100 DK 1 <1>\n1 0 0.0 0 3 -10 -0.5 0.0 0.0 10 0.3\n1 0 0.0 0 2 -10 -2 10 -2\n2 -5 0.2 0 0 0 0 0 粉土\n"
+        private const string OneSection = "0 1100 DK 1 <1>\n1 0 0.0 0 3 -10 -0.5 0.0 0.0 10 0.3\n1 0 0.0 0 2 -10 -2 10 -2\n2 -5 0.2 0 0 0 0 0 粉土\n"
             + "3 anything\n5 4 -1 0 0 0 0 0 Q4\n10 426.16 0.0 0 0 0 0 0\n-1 1 1 0 0\n";
 
         private static readonly string Dir = Path.Combine(Path.GetTempPath(), "zenmenex-sections");
@@ -57,14 +57,14 @@ namespace Zenmenex.Tests
 
         private static void Near(DPoint3d expected, DPoint3d actual) => Assert.True(expected.Distance(actual) < 1e-6, "expected " + expected + ", got " + actual);
 
-        // ---- job 1: section files ----
+        // ---- section files ----
 
         [Fact]
         public void SecFileBecomesSectionsOnTheAlignment()
         {
             var al = Start();
             var secs = new List<SGSection>();
-            Assert.True(BentleysecFactory.ReadFromFile(WriteFile("a.sec", Header + SecJ17), al, ref secs));
+            Assert.True(BentleysecFactory.ReadFromFile(WriteFile("a.sec", Header + OneSection), al, ref secs));
 
             var dz = secs.Single().SectionDZ;
             Assert.Equal(100, secs[0].Station); // DK1+100 on an alignment starting at 1000
@@ -121,12 +121,12 @@ namespace Zenmenex.Tests
         {
             var al = Start();
             var secs = new List<SGSection>();
-            string beyond = SecJ17.Replace("0 1100 DK", "0 2100 DK");
+            string beyond = OneSection.Replace("0 1100 DK", "0 2100 DK");
             Assert.Empty(TestHost.Modal(() => Assert.False(BentleysecFactory.ReadFromFile(WriteFile("bad.sec", Header + beyond), al, ref secs))));
             Assert.Empty(secs);
 
             // Once more than one section is read, a bad one stops the reading but keeps what was read.
-            string twoThenBad = Header + SecJ17 + SecJ17.Replace("0 1100", "0 1120") + beyond + SecJ17;
+            string twoThenBad = Header + OneSection + OneSection.Replace("0 1100", "0 1120") + beyond + OneSection;
             var msgs = TestHost.Modal(() => Assert.True(BentleysecFactory.ReadFromFile(WriteFile("part.sec", twoThenBad), al, ref secs)));
             Assert.Equal(new[] { 100, 120.0 }, secs.Select(s => s.Station));
             Assert.Equal("K 1+120.000后面地址数据存在错误,没有全部读完地质线!", msgs.Single());
@@ -138,7 +138,7 @@ namespace Zenmenex.Tests
             Assert.Equal("未选择文件或者文件不存在！", TestHost.Modal(() => Assert.False(F.ReadSecFile(ref secs, al))).Last());
         }
 
-        // ---- job 2: terrain from sections ----
+        // ---- terrain from sections ----
 
         [Fact]
         public void CreateSecDTMBuildsOneTerrainPerGroupOfNearSections()
@@ -171,14 +171,14 @@ namespace Zenmenex.Tests
             Assert.Equal(0, dtm.GetDTM().DrapePoint(P(150, 5, 0)).Coordinates.Z);
         }
 
-        // ---- job 3: section records ----
+        // ---- section records ----
 
         [Fact]
         public void SaveSecParamTurnsSectionsIntoRecords()
         {
             var al = Start();
             var secs = new List<SGSection>();
-            BentleysecFactory.ReadFromFile(WriteFile("b.sec", Header + SecJ17), al, ref secs);
+            BentleysecFactory.ReadFromFile(WriteFile("b.sec", Header + OneSection), al, ref secs);
             secs.Add(Sec(-1000, 1, 0, 0, 1, 1)); // not on the alignment: dropped
 
             var p = F.SaveSecParam(secs, al).Single();
@@ -249,7 +249,7 @@ namespace Zenmenex.Tests
             Assert.Empty(p.FillMidRoadPts);
         }
 
-        // ---- job 4: sections from terrain ----
+        // ---- sections from terrain ----
 
         /// <summary>A terrain record: the plane z = 100 + 0.1 y over x -10..50 and 90..210 (no triangles between).</summary>
         private static readonly string Ground = "\nterrain id=7 model=Default name=Ground maxside=15 : " + string.Join(" ",
@@ -329,7 +329,7 @@ namespace Zenmenex.Tests
             Assert.Equal(new[] { "0 0 K  1 <1>", "0 20 K  1 <1>", "0 40 K  1 <1>" }, lines.Where(l => l.StartsWith("0 ")));
         }
 
-        // ---- job 5: section drawing and areas ----
+        // ---- section drawing and areas ----
 
         [Fact]
         public void FillAndCutAreasBetweenDesignAndGroundLines()

@@ -11,7 +11,7 @@ using ZenmenexData;
 
 namespace Zenmenex.Tests
 {
-    /// <summary>Issue 10: solid booleans, volume take-off, road-bed parameters, selections.</summary>
+    /// <summary>Solid booleans, volume take-off, road-bed parameters, selections.</summary>
     public class SolidsAndSelectionsTests
     {
         // Two 1 m cubes overlapping by half, and a line (nothing to facet).

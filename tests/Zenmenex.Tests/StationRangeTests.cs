@@ -55,7 +55,7 @@ namespace Zenmenex.Tests
             }
         }
 
-        private static InteractiveDrawingFrom Form => Application.OpenForms.OfType<InteractiveDrawingFrom>().SingleOrDefault();
+        private static InteractiveDrawingForm Form => Application.OpenForms.OfType<InteractiveDrawingForm>().SingleOrDefault();
 
         private static void Lock(string station)
         {

@@ -69,8 +69,7 @@ namespace Bentley.DgnPlatformNET
         internal override DgnModel Target => Model;
         public DgnModel GetDgnModel() => Model;
 
-        // Not called by the add-in's first-commit files: the way its SoftwareUtil turns the
-        // display of an attachment off.
+        // SoftwareUtil turns the display of an attachment off through it.
         public bool IsDisplayed { get; set; } = true;
     }
 

@@ -186,7 +186,7 @@ namespace Bentley.DgnPlatformNET.DgnEC
         {
             var items = new List<IDgnECInstance>();
             var stored = element.DgnModel != null && element.DgnModel.Ec.TryGetValue((long)element.ElementId, out var list) ? list : new List<ECInstanceData>();
-            items.AddRange(stored.Select(d => (IDgnECInstance)new DgnECInstance(element, d)));
+            items.AddRange(stored.Select(d => new DgnECInstance(element, d)));
             var measured = StandIn.Measure.Properties(element);
             if (measured != null) { items.Add(new DgnECInstance(element, measured)); }
             return new DgnECInstanceCollection(items);

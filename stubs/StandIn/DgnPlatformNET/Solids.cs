@@ -19,7 +19,7 @@ namespace Bentley.DgnPlatformNET
             bool closed = curve.Boundary == CurveVector.BoundaryType.Outer;
             var pts = (closed ? curve.LoopPoints() : curve.StrokedPoints()).ToArray();
             if (pts.Length < (closed ? 3 : 2)) { return null; }
-            return closed ? new ShapeElement(model, template, pts) : (Element)new LineStringElement(model, template, pts);
+            return closed ? new ShapeElement(model, template, pts) : new LineStringElement(model, template, pts);
         }
 
         /// <summary>A body made from a solid element gives a copy of that solid (symbology from the template, else from the solid).</summary>

@@ -62,7 +62,7 @@ namespace Bentley.GeometryNET
         }
 
         // The vertex list of a line string (the primitive's own list); for an arc, dense strokes.
-        internal IList<DPoint3d> Points => type == CurvePrimitiveType.LineString ? (IList<DPoint3d>)points : ArcPoints(FacetOptions.Fine);
+        internal IList<DPoint3d> Points => type == CurvePrimitiveType.LineString ? points : ArcPoints(FacetOptions.Fine);
 
         internal DPoint3d StartPoint => type == CurvePrimitiveType.Arc ? ArcPoint(startRadians) : points.Count > 0 ? points[0] : DPoint3d.Zero;
         internal DPoint3d EndPoint => type == CurvePrimitiveType.Arc ? ArcPoint(startRadians + sweepRadians) : points.Count > 0 ? points[points.Count - 1] : DPoint3d.Zero;

@@ -217,7 +217,7 @@ namespace Bentley.GeometryNET
             }
         }
 
-        private static readonly double[] Gauss2 = { 0.5 - 0.5 / Math.Sqrt(3), 0.5 + 0.5 / Math.Sqrt(3) };
+        private static readonly double[] Gauss2Points = { 0.5 - 0.5 / Math.Sqrt(3), 0.5 + 0.5 / Math.Sqrt(3) };
         private static readonly double[] Gauss4Points = { 0.0694318442029737, 0.330009478207572, 0.669990521792428, 0.930568155797026 };
         private static readonly double[] Gauss4Weights = { 0.173927422568727, 0.326072577431273, 0.326072577431273, 0.173927422568727 };
 
@@ -235,9 +235,9 @@ namespace Bentley.GeometryNET
         private static double PatchFlux(DPoint3d[] q)
         {
             double sum = 0;
-            foreach (double u in Gauss2)
+            foreach (double u in Gauss2Points)
             {
-                foreach (double v in Gauss2)
+                foreach (double v in Gauss2Points)
                 {
                     Bilinear(q, u, v, out var p, out var pu, out var pv);
                     sum += 0.25 * new DVector3d(p.X, p.Y, p.Z).DotProduct(pu.CrossProduct(pv));

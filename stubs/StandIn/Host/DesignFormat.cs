@@ -189,7 +189,7 @@ namespace StandIn
                         var target = file.StoredById(long.Parse(r.Words[0])) ?? throw new FormatException("ec: no element " + r.Words[0]);
                         var data = new ECInstanceData { ClassName = r.Words[1] };
                         foreach (var v in r.Values) { data.Properties.Add(new KeyValuePair<string, object>(v.Key, DecodeValue(v.Value))); }
-                        DgnECManagerStore(target).Add(data);
+                        StoredInstances(target).Add(data);
                         break;
                     default:
                         if (!Kinds.TryGetValue(r.Kind, out var type)) { throw new FormatException("unknown record: " + r.Kind); }
@@ -226,7 +226,7 @@ namespace StandIn
             return file;
         }
 
-        private static List<ECInstanceData> DgnECManagerStore(Element element)
+        private static List<ECInstanceData> StoredInstances(Element element)
         {
             if (!element.Model.Ec.TryGetValue(element.Id, out var list)) { element.Model.Ec[element.Id] = list = new List<ECInstanceData>(); }
             return list;

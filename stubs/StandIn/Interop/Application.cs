@@ -22,8 +22,7 @@ namespace Bentley.Interop.MicroStationDGN
     {
         ModelReferences Models { get; }
         Views Views { get; }
-        // Not called by the add-in's first-commit files: the way its LevelUtil finds and creates
-        // levels as COM levels.
+        // LevelUtil finds and creates COM levels through these.
         Levels Levels { get; }
         Level AddNewLevel(string name);
     }

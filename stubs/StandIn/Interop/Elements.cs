@@ -106,7 +106,7 @@ namespace Bentley.Interop.MicroStationDGN
         internal static MsdElementType TypeOf(DgnElement element) =>
             ExtendedKinds.Contains(element.Kind) || element.Type == MSElementType.Extended
                 ? MsdElementType.msdElementTypeExtended
-                : (MsdElementType)(int)element.Type;
+                : (MsdElementType)element.Type;
 
         public long ID { get; }
         public MsdElementType Type { get; }

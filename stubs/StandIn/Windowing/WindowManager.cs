@@ -10,10 +10,10 @@ namespace Bentley.Windowing
 
     public class WindowManager
     {
-        private static readonly WindowManager Host = new WindowManager();
+        private static readonly WindowManager Instance = new WindowManager();
         private readonly Dictionary<string, WindowContent> panels = new Dictionary<string, WindowContent>();
 
-        public static WindowManager GetForMicroStation() => Host;
+        public static WindowManager GetForMicroStation() => Instance;
 
         /// <summary>Shows the control filling a top-level window titled <paramref name="title"/>, kept under its name.</summary>
         public WindowContent DockPanel(Control control, string name, string title, DockLocation location)

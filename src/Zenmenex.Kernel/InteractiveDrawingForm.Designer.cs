@@ -1,6 +1,6 @@
 namespace Zenmenex.Kernel
 {
-    partial class InteractiveDrawingFrom
+    partial class InteractiveDrawingForm
     {
         /// <summary>
         /// Required designer variable.
@@ -68,7 +68,7 @@ namespace Zenmenex.Kernel
             this.mLengthLocked.Text = "锁定长度";
             this.mLengthLocked.UseVisualStyleBackColor = true;
             // 
-            // InteractiveDrawingFrom
+            // InteractiveDrawingForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -80,11 +80,11 @@ namespace Zenmenex.Kernel
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "InteractiveDrawingFrom";
+            this.Name = "InteractiveDrawingForm";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "交互绘制";
-            this.Load += new System.EventHandler(this.InteractiveDrawingFrom_Load);
+            this.Load += new System.EventHandler(this.InteractiveDrawingForm_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

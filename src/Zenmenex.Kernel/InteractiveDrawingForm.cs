@@ -10,9 +10,9 @@ namespace Zenmenex.Kernel
     /// 交互绘制窗口: shown next to the cursor while a tool runs; the tool writes the cursor's
     /// station and length into it, or reads them back when the user has locked them.
     /// </summary>
-    public partial class InteractiveDrawingFrom : Adapter
+    public partial class InteractiveDrawingForm : Adapter
     {
-        public InteractiveDrawingFrom()
+        public InteractiveDrawingForm()
         {
             InitializeComponent();
             AttachAsTopLevelForm(SSSystem.sAddin, true);
@@ -32,7 +32,7 @@ namespace Zenmenex.Kernel
             }
         }
 
-        private void InteractiveDrawingFrom_Load(object sender, EventArgs e)
+        private void InteractiveDrawingForm_Load(object sender, EventArgs e)
         {
             LocationCursor();
         }
