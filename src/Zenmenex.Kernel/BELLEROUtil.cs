@@ -126,8 +126,7 @@ namespace Zenmenex.Kernel
             // their own entry point resets them.
             eles = new List<Element>();
             ScanDTM(model);
-            DgnModelRef doc = model;
-            var dgnAttachments = doc.GetDgnAttachments();
+            var dgnAttachments = model.GetDgnAttachments();
             foreach (var attachment in dgnAttachments)
             {
                 ScanDTM(attachment);
@@ -145,8 +144,7 @@ namespace Zenmenex.Kernel
             // model followed by those from each attachment in attachment order.
             terrainDTMs = new List<DTM>();
             ScanDTM(model);
-            DgnModelRef doc = model;
-            var dgnAttachments = doc.GetDgnAttachments();
+            var dgnAttachments = model.GetDgnAttachments();
             foreach (var attachment in dgnAttachments)
             {
                 ScanDTM(attachment);
@@ -166,8 +164,7 @@ namespace Zenmenex.Kernel
             // replaced on the next call, so callers holding it see no later changes.
             dtmElements = new List<DTMElement>();
             ScanDTM(model);
-            DgnModelRef doc = model;
-            var dgnAttachments = doc.GetDgnAttachments();
+            var dgnAttachments = model.GetDgnAttachments();
             foreach (var attachment in dgnAttachments)
             {
                 ScanDTM(attachment);
@@ -204,8 +201,8 @@ namespace Zenmenex.Kernel
                 return;
             }
 
-            DgnModelRef v8Pro = Session.Instance.GetActiveDgnModel();
-            DgnModelInfo modinfo = v8Pro.GetModelInfo();
+            DgnModelRef activeModel = Session.Instance.GetActiveDgnModel();
+            DgnModelInfo modinfo = activeModel.GetModelInfo();
 
             // UorPerMeter converts metres to working units; scaling by it turns a metre-based
             // solid into master units, e.g. a 1 m edge becomes 10000 units when UorPerMeter is
@@ -226,8 +223,8 @@ namespace Zenmenex.Kernel
                 return;
             }
 
-            DgnModelRef v8Pro = Session.Instance.GetActiveDgnModel();
-            DgnModelInfo modinfo = v8Pro.GetModelInfo();
+            DgnModelRef activeModel = Session.Instance.GetActiveDgnModel();
+            DgnModelInfo modinfo = activeModel.GetModelInfo();
 
             var scaleFactor1 = modinfo.UorPerMeter;
             // Inverse of TransformMeterToMaster; both use the active model's units, so a round
@@ -280,9 +277,9 @@ namespace Zenmenex.Kernel
             var wayPts = new List<DPoint3d>();
             foreach (CurvePrimitive curve in curveVec)
             {
-                List<DPoint3d> vectexes = new List<DPoint3d>();
-                curve.TryGetLineString(vectexes);
-                foreach (var v in vectexes)
+                List<DPoint3d> vertices = new List<DPoint3d>();
+                curve.TryGetLineString(vertices);
+                foreach (var v in vertices)
                 {
                     wayPts.Add(GetMeterPoint(v));
                 }
@@ -341,7 +338,7 @@ namespace Zenmenex.Kernel
             }
 
             var singlePts = new List<DPoint3d>();
-            int colunarIndex = 0;
+            int groupIndex = 0;
             for (int i = 0; i < secDCXpts.Count; i++)
             {
                 // Points are grouped in order by the counts in dcxEachNums; with counts 3 and 2
@@ -351,9 +348,9 @@ namespace Zenmenex.Kernel
                 // Once every count is used the remaining points never form a group; a count of
                 // zero never matches since each group starts with one point, so later groups are
                 // not filled.
-                if (colunarIndex < dcxEachNums.Count && singlePts.Count == dcxEachNums[colunarIndex])
+                if (groupIndex < dcxEachNums.Count && singlePts.Count == dcxEachNums[groupIndex])
                 {
-                    colunarIndex++;
+                    groupIndex++;
                     innerList.Add(singlePts);
                     singlePts = new List<DPoint3d>();
                 }
@@ -516,17 +513,17 @@ namespace Zenmenex.Kernel
             options.ChordTolerance = 100;
             foreach (CurvePrimitive curve in curveVec.Stroke(options))
             {
-                List<DPoint3d> vectexes = new List<DPoint3d>();
-                curve.TryGetLineString(vectexes);
-                wayPts.AddRange(vectexes);
+                List<DPoint3d> vertices = new List<DPoint3d>();
+                curve.TryGetLineString(vertices);
+                wayPts.AddRange(vertices);
             }
 
             LineString3d line = new LineString3d(wayPts.ToArray());
-            double dd = UorPerMeter();
+            double uorPerMeter = UorPerMeter();
 
             // The line is in working units, so the metre station is scaled up by UorPerMeter
             // before lookup and the result is scaled back to metres.
-            return GetMeterPoint(line.GetPointAtDistanceOffset(startstation * dd, offset).Coordinates);
+            return GetMeterPoint(line.GetPointAtDistanceOffset(startstation * uorPerMeter, offset).Coordinates);
         }
 
         /// <summary>
@@ -664,9 +661,9 @@ namespace Zenmenex.Kernel
             options.ChordTolerance = 100;
             foreach (CurvePrimitive curve in curveVec.Stroke(options))
             {
-                List<DPoint3d> ptvexes = new List<DPoint3d>();
-                curve.TryGetLineString(ptvexes);
-                wayPts.AddRange(ptvexes);
+                List<DPoint3d> vertices = new List<DPoint3d>();
+                curve.TryGetLineString(vertices);
+                wayPts.AddRange(vertices);
             }
 
             // Stroked points are in working units and are converted to metres here.
@@ -709,9 +706,9 @@ namespace Zenmenex.Kernel
             // silently.
             foreach (CurvePrimitive curve in curveVec)
             {
-                List<DPoint3d> vectexes = new List<DPoint3d>();
-                curve.TryGetLineString(vectexes);
-                foreach (var v in vectexes)
+                List<DPoint3d> vertices = new List<DPoint3d>();
+                curve.TryGetLineString(vertices);
+                foreach (var v in vertices)
                 {
                     wayPts.Add(GetMeterPoint(v));
                 }
@@ -1132,7 +1129,7 @@ namespace Zenmenex.Kernel
         {
             offsets = new List<double>();
             pts = new List<DPoint3d>();
-            List<Alignment> lr = new List<Alignment>();
+            List<Alignment> keptAlignments = new List<Alignment>();
             foreach (var al in als)
             {
                 LinearPoint mainLinerPt = al.LinearGeometry.ProjectPointOnPerpendicular(cenPt);
@@ -1152,11 +1149,11 @@ namespace Zenmenex.Kernel
                     // Offsets are relative to each alignment itself, rounded to two places, not to
                     // a common centreline.
                     offsets.Add(Math.Round(mainLinerPt.Offset, 2));
-                    lr.Add(al);
+                    keptAlignments.Add(al);
                 }
             }
 
-            return lr;
+            return keptAlignments;
         }
 
         /// <summary>
@@ -1180,15 +1177,15 @@ namespace Zenmenex.Kernel
             BeforePt.Z = z0;
             offsets = new List<double>();
             pts = new List<DPoint3d>();
-            List<Alignment> lr = new List<Alignment>();
+            List<Alignment> keptAlignments = new List<Alignment>();
             foreach (var al in als)
             {
                 if (al.ActiveProfile != null)
                 {
                     // Every alignment with a profile is kept; when the section line misses it, the
                     // foot of the perpendicular from cenPt is used instead, so pts and offsets
-                    // stay aligned with lr.
-                    lr.Add(al);
+                    // stay aligned with keptAlignments.
+                    keptAlignments.Add(al);
 
                     DPoint3d jxpoint0;
                     LinearPoint Ay;
@@ -1211,7 +1208,7 @@ namespace Zenmenex.Kernel
                 }
             }
 
-            return lr;
+            return keptAlignments;
         }
 
         /// <summary>
@@ -1298,10 +1295,10 @@ namespace Zenmenex.Kernel
                 var dgnAttachments = dgnModelRef.GetDgnAttachments();
                 foreach (var attachment in dgnAttachments)
                 {
-                    var settingMode = attachment.GetDgnModel();
-                    if (settingMode != null)
+                    var attachedModel = attachment.GetDgnModel();
+                    if (attachedModel != null)
                     {
-                        al = GetAlignmentFromModel(settingMode, AlignmentID);
+                        al = GetAlignmentFromModel(attachedModel, AlignmentID);
                         if (al != null)
                         {
                             return al;
@@ -1339,10 +1336,10 @@ namespace Zenmenex.Kernel
                 var dgnAttachments = dgnModelRef.GetDgnAttachments();
                 foreach (var attachment in dgnAttachments)
                 {
-                    var settingMode = attachment.GetDgnModel();
-                    if (settingMode != null)
+                    var attachedModel = attachment.GetDgnModel();
+                    if (attachedModel != null)
                     {
-                        horiAlignment = settingMode.FindElementById(elementId);
+                        horiAlignment = attachedModel.FindElementById(elementId);
                         if (horiAlignment != null)
                         {
                             break;
@@ -1409,10 +1406,10 @@ namespace Zenmenex.Kernel
             }
 
             // 从参照文件中找
-            var allModel = GeometryHelper.DgnModel2d;
+            var model2d = GeometryHelper.DgnModel2d;
             // This fallback walks attachments of the 2D model, while the first pass uses the
             // active model ref.
-            var dgnAttachments = allModel.GetDgnAttachments();
+            var dgnAttachments = model2d.GetDgnAttachments();
             foreach (var attachment in dgnAttachments)
             {
                 cs = new ConsensusConnection(attachment);
@@ -1463,16 +1460,15 @@ namespace Zenmenex.Kernel
         /// <returns>返回是否存在交点.</returns>
         public static bool DtmIntersectOnLine(out DPoint3d resultPt, DPoint3d pt, DPoint3d pt1, DTM dtm, double tolerance = 1.0)
         {
-            DTM DocDTM = dtm;
             resultPt = new DPoint3d();
-            if (DocDTM == null)
+            if (dtm == null)
             {
                 return false;
             }
 
             // Hits are tested against the pt to pt1 segment with a tolerance of tolerance metres on
             // the length sum.
-            if (DocDTM.IntersectVector(ref resultPt, pt, pt1))
+            if (dtm.IntersectVector(ref resultPt, pt, pt1))
             {
                 double dis = pt.Distance(pt1);
                 double dis1 = pt.Distance(resultPt);
@@ -1573,10 +1569,10 @@ namespace Zenmenex.Kernel
                 var dgnAttachments = dgnModelRef.GetDgnAttachments();
                 foreach (var attachment in dgnAttachments)
                 {
-                    var settingMode = attachment.GetDgnModel() as DgnModel;
-                    if (settingMode != null)
+                    var attachedModel = attachment.GetDgnModel();
+                    if (attachedModel != null)
                     {
-                        ele = settingMode.FindElementById(elementId);
+                        ele = attachedModel.FindElementById(elementId);
                         if (ele != null)
                         {
                             break;
@@ -1707,7 +1703,7 @@ namespace Zenmenex.Kernel
         {
             // Cells are kept whole when any direct child is on the level; other elements are
             // matched by their own level.
-            ModelElementsEnumerator enume = (ModelElementsEnumerator)model.GetElements().GetEnumerator();
+            ModelElementsEnumerator enume = model.GetElements().GetEnumerator();
             Element el = null;
             List<Element> elesAll = new List<Element>();
             // GetOrCreateLevel adds the level to the file when it does not exist yet.
@@ -1762,9 +1758,9 @@ namespace Zenmenex.Kernel
             {
                 ModelReference modelRef = item as ModelReference;
                 var elementInModel = modelRef.Scan(scanCriteria).BuildArrayFromContents();
-                foreach (Bentley.Interop.MicroStationDGN.Element item1 in elementInModel)
+                foreach (Bentley.Interop.MicroStationDGN.Element comElement in elementInModel)
                 {
-                    Element element = getElementFromID((int)item1.ID);
+                    Element element = getElementFromID((int)comElement.ID);
                     if (element != null)
                     {
                         allEles.Add(element);
@@ -1796,11 +1792,11 @@ namespace Zenmenex.Kernel
             {
                 ModelReference modelRef = item as ModelReference;
                 var elementInModel = modelRef.Scan(scanCriteria).BuildArrayFromContents();
-                foreach (Bentley.Interop.MicroStationDGN.Element item1 in elementInModel)
+                foreach (Bentley.Interop.MicroStationDGN.Element comElement in elementInModel)
                 {
                     // Ids are resolved in the given model; hits from other scanned models drop out
                     // unless an element with the same id exists there.
-                    Element element = getElementFromID((int)item1.ID, model);
+                    Element element = getElementFromID((int)comElement.ID, model);
                     if (element != null)
                     {
                         allEles.Add(element);
@@ -1819,7 +1815,7 @@ namespace Zenmenex.Kernel
         /// <returns>元素集合.</returns>
         public static List<Element> GetAllElementsFromLayer(RoadSubgradName projectName, string levelName = "subgrade")
         {
-            List<Element> al = new List<Element>();
+            List<Element> elements = new List<Element>();
             foreach (var element in GetAllElementsFromLayerName(levelName))
             {
                 string typeName;
@@ -1829,11 +1825,11 @@ namespace Zenmenex.Kernel
                 bool bo = BELLEROUtil.GetEnum(element, out pName, out typeName);
                 if (bo && pName == projectName)
                 {
-                    al.Add(element);
+                    elements.Add(element);
                 }
             }
 
-            return al;
+            return elements;
         }
 
         /// <summary>
@@ -1845,7 +1841,7 @@ namespace Zenmenex.Kernel
         /// <returns>元素集合.</returns>
         public static List<Element> GetAllElementsBetweenStations(RoadSubgradName projectName, List<double> stations, string levelName = "subgrade")
         {
-            List<Element> al = new List<Element>();
+            List<Element> elements = new List<Element>();
             foreach (var element in GetAllElementsFromLayer(projectName, levelName))
             {
                 // An element whose parameters cannot be read is skipped.
@@ -1859,11 +1855,11 @@ namespace Zenmenex.Kernel
                 // of stations, which assumes stations is sorted.
                 if (stations.First() <= railP.Stations.First() && stations.Last() >= railP.Stations.Last())
                 {
-                    al.Add(element);
+                    elements.Add(element);
                 }
             }
 
-            return al;
+            return elements;
         }
 
         /// <summary>
@@ -2102,13 +2098,13 @@ namespace Zenmenex.Kernel
                             // Section stations come from the SubGradeSec stored on the alignment
                             // element; a missing alignment has none.
                             var sec = ECClassHandler.GetMainInfoObject<SubGradeSec>(GetAlignmentFromID(jointLineParam.AlignmentID)?.Element);
-                            List<double> al = new List<double>();
+                            List<double> sectionStations = new List<double>();
                             if (sec != null)
                             {
-                                al = GetSelectRoadStations(stations, sec.Stations);
+                                sectionStations = GetSelectRoadStations(stations, sec.Stations);
                             }
 
-                            newTempStations = GetSelectRoadStations(stations, al);
+                            newTempStations = GetSelectRoadStations(stations, sectionStations);
                         }
                     }
                     else
@@ -2181,14 +2177,14 @@ namespace Zenmenex.Kernel
         /// </summary>
         /// <param name="param">SubgradeBaseEntity.</param>
         /// <param name="m_aligment">道路中心线.</param>
-        /// <param name="lingStrA">坡脚线.</param>
+        /// <param name="lineStr">坡脚线.</param>
         /// <returns>返回线路点.</returns>
-        public static bool GetJxpsVec(SubgradeBaseEntity param, Alignment m_aligment, LineStringElement lingStrA)
+        public static bool GetJxpsVec(SubgradeBaseEntity param, Alignment m_aligment, LineStringElement lineStr)
         {
             List<DPoint3d> pts = new List<DPoint3d>();
             foreach (double dis in param.Stations)
             { // 路基边坡点二维集合
-                DPoint3d pt = GetLine3dPt(m_aligment, lingStrA, dis);
+                DPoint3d pt = GetLine3dPt(m_aligment, lineStr, dis);
                 pts.Add(pt);
             }
 
@@ -2217,7 +2213,7 @@ namespace Zenmenex.Kernel
                 if (m_aligment == null)
                 {
                     // ASphalt和筑路材料的情况
-                    var dfPoint = LinearElement.CreateFromCurveVector(CurvePathQuery.ElementToCurveVector(lingStrA), true).ProjectPointOnPerpendicular(GetUORPoint(pt));
+                    var dfPoint = LinearElement.CreateFromCurveVector(CurvePathQuery.ElementToCurveVector(lineStr), true).ProjectPointOnPerpendicular(GetUORPoint(pt));
 
                     param.Normalvec.Add((DPoint3d)dfPoint.NormalVector);
                     param.Tangentvec.Add((DPoint3d)dfPoint.TangentVector);
@@ -2269,15 +2265,15 @@ namespace Zenmenex.Kernel
         /// <param name="al">Alignment.</param>
         public static void GetJxpsVec2(SubgradeBaseEntity param, Alignment m_aligment, Alignment al)
         {
-            CurveVector cuverVector = al.ActiveLinearEntity3d.Geometry;
+            CurveVector curveVector = al.ActiveLinearEntity3d.Geometry;
             List<DPoint3d> pts = new List<DPoint3d>();
-            foreach (var curvePra in cuverVector)
+            foreach (var curvePrimitive in curveVector)
             {
-                if (curvePra.GetCurvePrimitiveType() == CurvePrimitive.CurvePrimitiveType.LineString)
+                if (curvePrimitive.GetCurvePrimitiveType() == CurvePrimitive.CurvePrimitiveType.LineString)
                 {
                     // Points from every line-string primitive are appended in order; other
                     // primitive types are skipped.
-                    curvePra.TryGetLineString(pts);
+                    curvePrimitive.TryGetLineString(pts);
                 }
             }
 
@@ -2403,11 +2399,11 @@ namespace Zenmenex.Kernel
         {
             jx_pt = new DPoint3d();
             List<DPoint3d> jx_pt_ = new List<DPoint3d>();
-            DPoint3d[] Arcs = new DPoint3d[2];
-            Arcs[0] = pt;
-            Arcs[1] = pt2;
+            DPoint3d[] segmentPts = new DPoint3d[2];
+            segmentPts[0] = pt;
+            segmentPts[1] = pt2;
             // A temporary two-point line is built in the 2D model and intersected with lineB.
-            LinearIntersectionCollection intersections = LinearElement.CreateFromCurveVector(CurvePathQuery.ElementToCurveVector(new LineStringElement(GeometryHelper.DgnModel2d, null, Arcs)), true).Intersect(lineB);
+            LinearIntersectionCollection intersections = LinearElement.CreateFromCurveVector(CurvePathQuery.ElementToCurveVector(new LineStringElement(GeometryHelper.DgnModel2d, null, segmentPts)), true).Intersect(lineB);
             // Only exactly one crossing counts; none or several give false with jx_pt at zero.
             if (intersections.Count == 1)
             {
@@ -2426,7 +2422,7 @@ namespace Zenmenex.Kernel
         /// <param name="pt">点.</param>
         /// <param name="pt2">点.</param>
         /// <returns>返回布尔值.</returns>
-        private static bool EdgeIntersection(DPoint3d pointA, DPoint3d pt, DPoint3d pt2)
+        private static bool IsPointOnSegmentXY(DPoint3d pointA, DPoint3d pt, DPoint3d pt2)
         {
             double dis1 = pointA.DistanceXY(pt);
             double dis2 = pointA.DistanceXY(pt2);
@@ -2486,8 +2482,8 @@ namespace Zenmenex.Kernel
                 Element MeshEle = getElementFromID(MeshId);
                 if (MeshEle != null)
                 {
-                    var m_GrodParamNow2 = ECClassHandler.GetMainInfoObject<GroundCutAndFillParamter>(MeshEle);
-                    if (m_GrodParamNow2.ifFill == true)
+                    var groundParam = ECClassHandler.GetMainInfoObject<GroundCutAndFillParamter>(MeshEle);
+                    if (groundParam.ifFill == true)
                     {
                         return true;
                     }
@@ -2545,13 +2541,13 @@ namespace Zenmenex.Kernel
         /// <returns>返回获取的DTM.</returns>
         public static DTM GetDtmFromLine(JointLineParam jointLineParam)
         {
-            int dtmID = jointLineParam.MeshSlopeID;
-            if (dtmID == 0)
+            int meshSlopeId = jointLineParam.MeshSlopeID;
+            if (meshSlopeId == 0)
             {
                 return null;
             }
 
-            Element ele = getElementFromID(dtmID);
+            Element ele = getElementFromID(meshSlopeId);
             if (ele == null)
             {
                 return null;
@@ -2564,19 +2560,19 @@ namespace Zenmenex.Kernel
 
             // The mesh element's parameters hold the terrain id; each missing link along the chain
             // gives null.
-            var grod = ECClassHandler.GetMainInfoObject<GroundCutAndFillParamter>(ele);
-            if (grod == null)
+            var groundParam = ECClassHandler.GetMainInfoObject<GroundCutAndFillParamter>(ele);
+            if (groundParam == null)
             {
                 return null;
             }
 
-            var grodEle = GetDTMFromID(grod.DTMID);
-            if (grodEle == null)
+            var dtmElement = GetDTMFromID(groundParam.DTMID);
+            if (dtmElement == null)
             {
                 return null;
             }
 
-            return grodEle.GetDTM();
+            return dtmElement.GetDTM();
         }
 
         /// <summary>
@@ -2585,10 +2581,9 @@ namespace Zenmenex.Kernel
         /// <returns>返回.</returns>
         public static double UorPerMeter()
         {
-            DgnModelRef v8Pro = Session.Instance.GetActiveDgnModel();
-            DgnModelInfo modinfo = v8Pro.GetModelInfo();
-            double uorToMeter = modinfo.UorPerMeter;
-            return uorToMeter;
+            DgnModelRef activeModel = Session.Instance.GetActiveDgnModel();
+            DgnModelInfo modinfo = activeModel.GetModelInfo();
+            return modinfo.UorPerMeter;
         }
 
         /// <summary>
@@ -2598,10 +2593,10 @@ namespace Zenmenex.Kernel
         /// <returns>返回新坐标.</returns>
         public static DPoint3d GetMeterPoint(DPoint3d uorpoint)
         {
-            double dd = UorPerMeter();
+            double uorPerMeter = UorPerMeter();
             // Divides each coordinate by UorPerMeter; with 10000, a point at 25000,0,0 becomes
             // 2.5,0,0.
-            return DPoint3d.FromXYZ(uorpoint.X / dd, uorpoint.Y / dd, uorpoint.Z / dd);
+            return DPoint3d.FromXYZ(uorpoint.X / uorPerMeter, uorpoint.Y / uorPerMeter, uorpoint.Z / uorPerMeter);
         }
 
         /// <summary>
@@ -2633,11 +2628,11 @@ namespace Zenmenex.Kernel
             Element ele = null;
             if (model.GetDgnAttachments().Count() != 0)
             {
-                foreach (var dgnModel in model.GetDgnAttachments())
+                foreach (var attachment in model.GetDgnAttachments())
                 {
                     // With attachments the loaded attachments are searched first, then the model
                     // itself.
-                    ele = dgnModel.GetDgnModel()?.FindElementById((ElementId)(long)intId);
+                    ele = attachment.GetDgnModel()?.FindElementById((ElementId)(long)intId);
                     if (ele != null)
                     {
                         return ele;
@@ -2659,9 +2654,9 @@ namespace Zenmenex.Kernel
         /// <returns>返回坐标系.</returns>
         public static DPoint3d GetUORPoint(DPoint3d meterpoint)
         {
-            double dd = UorPerMeter();
+            double uorPerMeter = UorPerMeter();
             // Inverse of GetMeterPoint; both read the active model's units.
-            return DPoint3d.FromXYZ(meterpoint.X * dd, meterpoint.Y * dd, meterpoint.Z * dd);
+            return DPoint3d.FromXYZ(meterpoint.X * uorPerMeter, meterpoint.Y * uorPerMeter, meterpoint.Z * uorPerMeter);
         }
 
         /// <summary>
@@ -2813,10 +2808,10 @@ namespace Zenmenex.Kernel
             List<string> levels = new List<string>();
             foreach (var child in childrenColn1)
             {
-                var propertyEquip = new ElementPropertiesGetter(child);
+                var propertiesGetter = new ElementPropertiesGetter(child);
 
                 // Children whose level cannot be found are skipped.
-                Level oldLevel = LevelUtil.GetLevelByLevelID((int)propertyEquip.Level);
+                Level oldLevel = LevelUtil.GetLevelByLevelID((int)propertiesGetter.Level);
                 if (oldLevel == null)
                 {
                     continue;
@@ -2843,7 +2838,7 @@ namespace Zenmenex.Kernel
             // Get the attributes for the property
             AttributeCollection attrs = TypeDescriptor.GetProperties(obj)[propertyName].Attributes;
 
-            // Set the DisplayName to another string
+            // Set the Browsable flag to visible
             visibleAttrType.GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(attrs[visibleAttrType], visible);
         }
 
@@ -2956,17 +2951,17 @@ namespace Zenmenex.Kernel
             }
 
             CurveVector curve = CurvePathQuery.ElementToCurveVector(element);
-            List<DPoint3d> vexes = new List<DPoint3d>();
+            List<DPoint3d> vertices = new List<DPoint3d>();
             FacetOptions options = new FacetOptions();
             options.ChordTolerance = 100;
             foreach (CurvePrimitive curv in curve.Stroke(options))
             {
-                List<DPoint3d> vectexes = new List<DPoint3d>();
-                curv.TryGetLineString(vectexes);
-                vexes.AddRange(vectexes);
+                List<DPoint3d> vertexList = new List<DPoint3d>();
+                curv.TryGetLineString(vertexList);
+                vertices.AddRange(vertexList);
             }
 
-            foreach (var item in vexes)
+            foreach (var item in vertices)
             {
                 // The first stroked vertex that is not the origin is taken as the moved point; a
                 // point at the origin returns false.
@@ -3463,10 +3458,10 @@ namespace Zenmenex.Kernel
         private static void ZoomViewInActiveModel(DPoint3d delta, DPoint3d rangeElemLow)
         {
             int viewNo = Session.GetActiveViewport().ViewNumber;
-            DgnModel v8Pro = Session.Instance.GetActiveDgnModel();
+            DgnModel activeModel = Session.Instance.GetActiveDgnModel();
             ViewGroup viewGrp = Session.Instance.GetActiveDgnFile().GetViewGroups().GetActive();
             ViewInformation viewInfo = viewGrp.GetViewInformation(viewNo);
-            viewInfo.SetRootModel(v8Pro);
+            viewInfo.SetRootModel(activeModel);
             var matrix3 = viewInfo.Rotation;
             // Sets the view origin and size from the range with the current rotation, then saves
             // and redraws.
@@ -3493,9 +3488,9 @@ namespace Zenmenex.Kernel
             options.ChordTolerance = 100;
             foreach (CurvePrimitive curve in curveVec.Stroke(options))
             {
-                List<DPoint3d> vectexes = new List<DPoint3d>();
-                curve.TryGetLineString(vectexes);
-                wayPts.AddRange(vectexes);
+                List<DPoint3d> vertices = new List<DPoint3d>();
+                curve.TryGetLineString(vertices);
+                wayPts.AddRange(vertices);
             }
 
             return wayPts;
