@@ -114,7 +114,7 @@ namespace Zenmenex.Kernel
 
             int i = 0;
             string sVolume = "";
-            double area = 0;
+            double volume = 0;
 
             foreach (IDgnECInstance primaryInstance in mgr.GetElementProperties(myElem, ECQueryProcessFlags.IncludeInherited | ECQueryProcessFlags.IncludeInheritedDerived))
             {
@@ -159,11 +159,11 @@ namespace Zenmenex.Kernel
                 }
             }
 
-            if(i > 0 && double.TryParse(sVolume,out area))
+            if(i > 0 && double.TryParse(sVolume,out volume))
             {
                 // Volume is in cubic UORs, so it is divided by UORs per meter cubed. Example: 3e9
                 // with 1000 UORs per meter gives 3 cubic meters.
-                return area / (uor_per_meter * uor_per_meter* uor_per_meter);
+                return volume / (uor_per_meter * uor_per_meter* uor_per_meter);
             }
             return 0;
         }
@@ -175,15 +175,15 @@ namespace Zenmenex.Kernel
             vec.TryNormalize(out vec);
             double uorPerMeter = dgnModel.GetModelInfo().UorPerMaster;
 
-            TextBlock t1 = new TextBlock(textStyle, dgnModel);
-            t1.SetUserOrigin(startPoint);
+            TextBlock textBlock = new TextBlock(textStyle, dgnModel);
+            textBlock.SetUserOrigin(startPoint);
             DMatrix3d rotMat = DMatrix3d.Rotation(DVector3d.UnitX, Angle.FromDegrees(90));
-            t1.SetOrientation(rotMat);
-            t1.AppendText(noteStr);
+            textBlock.SetOrientation(rotMat);
+            textBlock.AppendText(noteStr);
 
-            TextHandlerBase t2 = TextHandlerBase.CreateElement(elementTemplate, t1);
+            TextHandlerBase textElem = TextHandlerBase.CreateElement(elementTemplate, textBlock);
             DRange3d range;
-            t2.CalcElementRange(out range);
+            textElem.CalcElementRange(out range);
 
             startPoint = DPoint3d.Add(startPoint, vec, range.XSize - dis / 2, DVector3d.UnitZ, 0.5 *uorPerMeter);
 
@@ -194,17 +194,17 @@ namespace Zenmenex.Kernel
 
             rotMat = DMatrix3d.Rotation(vecPedal, angleX);
             TransformInfo ti1 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti1);
+            textElem.ApplyTransform(ti1);
 
             Angle angleZ = vec.AngleTo(vecXY);
             vecPedal = vecXY.CrossProduct(vec);  
             vecPedal.TryNormalize(out vecPedal);
             rotMat = DMatrix3d.Rotation(vecPedal, angleZ);
                  TransformInfo ti2 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti2);
+            textElem.ApplyTransform(ti2);
 
 
-            return t2;
+            return textElem;
         }
 
         private Element DrawLineAnnotation(DgnModel dgnModel, DPoint3d startPoint, DPoint3d endPoint, Element elementTemplate)
@@ -256,8 +256,8 @@ namespace Zenmenex.Kernel
                 dmx.Add(new DPoint3d(v.X, v.Y));
             }
 
-            LineStringElement shape1 = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, sjx.ToArray());
-            LineStringElement shape2 = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, dmx.ToArray());
+            LineStringElement designLine = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, sjx.ToArray());
+            LineStringElement groundLine = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, dmx.ToArray());
 
             fill = 0;
             cut = 0;
@@ -274,37 +274,37 @@ namespace Zenmenex.Kernel
             DRange3d drange;
             shape.CalcElementRange(out drange);
 
-            double timesPerMeter = BELLEROUtil.UorPerMeter();
+            double uorPerMeter = BELLEROUtil.UorPerMeter();
             int n = 0;
             // Samples the combined range in vertical strips one UOR-per-meter apart; each strip
             // adds the vertical gap between ground and design at that X, so the sum divided by the
             // step approximates an area. Example: step 1000, gaps of 2000 and 3000 give
             // (2000+3000)/1000 = 5 before rounding.
-            for (double i = drange.Low.X; i < drange.High.X; i += timesPerMeter)
+            for (double i = drange.Low.X; i < drange.High.X; i += uorPerMeter)
             {
-                List<DPoint3d> LingP0P1 = new List<DPoint3d>();
+                List<DPoint3d> LineP0P1 = new List<DPoint3d>();
                 DPoint3d p0 = new DPoint3d(i, drange.High.Y);//点0
                 DPoint3d p1 = new DPoint3d(i, drange.Low.Y);//点1
-                LingP0P1.Add(p0);
-                LingP0P1.Add(p1);
-                LineStringElement LingStr = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, LingP0P1.ToArray());
+                LineP0P1.Add(p0);
+                LineP0P1.Add(p1);
+                LineStringElement LineStr = new LineStringElement(Session.Instance.GetActiveDgnModel(), null, LineP0P1.ToArray());
 
                 // Only the first intersection of each vertical line is used, so a line that
                 // crosses the ground or design more than once contributes just one gap per strip.
-                List<DPoint3d> pts1 = CrossLineString3(LingStr, shape2);   //计算直线法与实际地面的焦点
-                List<DPoint3d> pts2 = CrossLineString3(LingStr, shape1);   //计算直线法与设计线的焦点
+                List<DPoint3d> groundHits = CrossLineString3(LineStr, groundLine);   //计算直线法与实际地面的焦点
+                List<DPoint3d> designHits = CrossLineString3(LineStr, designLine);   //计算直线法与设计线的焦点
 
-                if (pts1.Count > 0 && pts2.Count > 0)
+                if (groundHits.Count > 0 && designHits.Count > 0)
                 {
                     // Ground above design at a strip counts as cut; otherwise the difference
                     // counts as fill, so a strip where both are equal adds zero to fill.
-                    if (pts1[0].Y > pts2[0].Y)
+                    if (groundHits[0].Y > designHits[0].Y)
                     {
-                        cut += pts1[0].Y - pts2[0].Y;
+                        cut += groundHits[0].Y - designHits[0].Y;
                     }
                     else
                     {
-                        fill += pts2[0].Y - pts1[0].Y;
+                        fill += designHits[0].Y - groundHits[0].Y;
                     }
                 }
                 n++;
@@ -315,8 +315,8 @@ namespace Zenmenex.Kernel
                     break;
                 }
             }
-            fill = fill / timesPerMeter;
-            cut = cut / timesPerMeter;
+            fill = fill / uorPerMeter;
+            cut = cut / uorPerMeter;
             fill = Math.Round(fill, 0);
             cut = Math.Round(cut, 0);
             return true;
@@ -416,10 +416,10 @@ namespace Zenmenex.Kernel
             DSegment3d segment2 = new DSegment3d(pointC, pointD);
             double parm1, parm2;
             DPoint3d point1, point2;
-            bool type1 = DSegment3d.IntersectXY(segment1, segment2, out parm1, out point1, out parm2, out point2);
+            bool intersects = DSegment3d.IntersectXY(segment1, segment2, out parm1, out point1, out parm2, out point2);
             // A result is accepted only when the two segment points are within 10000 UORs of each
             // other; this compares the positions on each segment, so a Z gap is allowed.
-            if (type1 && Math.Abs(point1.Distance(point2)) < 10000)
+            if (intersects && Math.Abs(point1.Distance(point2)) < 10000)
             {
                 return point1;
             }
@@ -483,11 +483,11 @@ namespace Zenmenex.Kernel
                 double b = pointB.Distance(v4);
                 double ab = pointA.Distance(pointB);
 
-                var tolerance = a + b - ab;
+                var excess = a + b - ab;
                 // The point counts as on a segment when the sum of its distances to the ends
                 // exceeds the length by less than 0.1 UOR; a point exactly at an endpoint is
                 // rejected because a or b is zero.
-                if (Math.Abs(tolerance) < 0.1 && a != 0 && b != 0)
+                if (Math.Abs(excess) < 0.1 && a != 0 && b != 0)
                 {
                     if (isInLineCD)
                     {
@@ -495,8 +495,8 @@ namespace Zenmenex.Kernel
                         b = pointD.Distance(v4);
                         ab = pointC.Distance(pointD);
 
-                        tolerance = a + b - ab;
-                        if (Math.Abs(tolerance) < 0.1 && a != 0 && b != 0)
+                        excess = a + b - ab;
+                        if (Math.Abs(excess) < 0.1 && a != 0 && b != 0)
                         {
                             return v4;
                         }
@@ -529,11 +529,11 @@ namespace Zenmenex.Kernel
             return v1;
         }
 
-        public List<DPoint3d> CrossLineString(LineStringElement lingStrA, LineStringElement lingStrB)
+        public List<DPoint3d> CrossLineString(LineStringElement lineStrA, LineStringElement lineStrB)
         {
             List<DPoint3d> ps = new List<DPoint3d>();
-            CurveVector curveVectorA = lingStrA.GetCurveVector();
-            CurveVector curveVectorB = lingStrB.GetCurveVector();
+            CurveVector curveVectorA = lineStrA.GetCurveVector();
+            CurveVector curveVectorB = lineStrB.GetCurveVector();
 
             CurveVector curveVectorC = CurveVector.Create(CurveVector.BoundaryType.Open);
             CurveVector curveVectorD = CurveVector.Create(CurveVector.BoundaryType.Open);
@@ -558,11 +558,11 @@ namespace Zenmenex.Kernel
             return ps;
         }
 
-        public List<DPoint3d> CrossLineString2(LineStringElement lingStrA, LineStringElement lingStrB)
+        public List<DPoint3d> CrossLineString2(LineStringElement lineStrA, LineStringElement lineStrB)
         {
             List<DPoint3d> ps = new List<DPoint3d>();
-            CurveVector curveVectorA = CurvePathQuery.ElementToCurveVector(lingStrA);
-            CurveVector curveVectorB = CurvePathQuery.ElementToCurveVector(lingStrB);
+            CurveVector curveVectorA = CurvePathQuery.ElementToCurveVector(lineStrA);
+            CurveVector curveVectorB = CurvePathQuery.ElementToCurveVector(lineStrB);
 
             CurveVector curveVectorC = CurveVector.Create(CurveVector.BoundaryType.Open);
             CurveVector curveVectorD = CurveVector.Create(CurveVector.BoundaryType.Open);
@@ -585,24 +585,24 @@ namespace Zenmenex.Kernel
             return ps;
         }
 
-        public List<DPoint3d> CrossLineString3(LineStringElement lingStrA, LineStringElement lingStrB)
+        public List<DPoint3d> CrossLineString3(LineStringElement lineStrA, LineStringElement lineStrB)
         {
-            List<DPoint3d> pds6 = new List<DPoint3d>();
-            CurveVector cv1 = CurvePathQuery.ElementToCurveVector(lingStrA);
-            CurveVector cv2 = CurvePathQuery.ElementToCurveVector(lingStrB);
+            List<DPoint3d> crossings = new List<DPoint3d>();
+            CurveVector cv1 = CurvePathQuery.ElementToCurveVector(lineStrA);
+            CurveVector cv2 = CurvePathQuery.ElementToCurveVector(lineStrB);
             // The CifNET linear elements do the intersection; duplicate vertices are removed so a
             // crossing shared by two adjacent segments is counted once.
             var line1 = LinearElement.CreateFromCurveVector(cv1, true);
             var line2 = LinearElement.CreateFromCurveVector(cv2, true);
 
-            var line3 = line1.Intersect(line2);
-            if (line3.Count > 0)
+            var intersection = line1.Intersect(line2);
+            if (intersection.Count > 0)
             {
-                pds6 = line3.GetVertices().ToList();
-                pds6 = pds6.Distinct().ToList();
+                crossings = intersection.GetVertices().ToList();
+                crossings = crossings.Distinct().ToList();
             }
 
-            return pds6;
+            return crossings;
         }
 
         /// <summary>
@@ -686,17 +686,17 @@ namespace Zenmenex.Kernel
                 {
                     if (Is3D == false) //如果要求二维
                     {
-                        DVector3d vtest1 = new DVector3d(p0, v);
-                        double d_test = p0.Distance(v);
+                        DVector3d offset = new DVector3d(p0, v);
+                        double offsetLength = p0.Distance(v);
 
                         // The 2D coordinates are the distance from p0 times the cosine of the
                         // angle to each axis, i.e. the components along vx and vz.
-                        Angle a01 = vtest1.AngleTo(vx);
-                        Angle a02 = vtest1.AngleTo(vz);
+                        Angle a01 = offset.AngleTo(vx);
+                        Angle a02 = offset.AngleTo(vz);
                         // V1 is a single struct reused for every point; since DPoint3d is a value
                         // type, each Add stores a copy.
-                        V1.X = d_test * a01.Cos;
-                        V1.Z = d_test * a02.Cos;
+                        V1.X = offsetLength * a01.Cos;
+                        V1.Z = offsetLength * a02.Cos;
                     }
                     else
                     {
@@ -712,13 +712,13 @@ namespace Zenmenex.Kernel
         #region 采集属性表名称
         public List<string> GetPropertiesFromElement(Element element)
         {
-            List<string> out1 = new List<string>();
+            List<string> classNames = new List<string>();
 
             foreach (var v in DgnECManager.Manager.GetElementProperties(element, ECQueryProcessFlags.IncludeInherited | ECQueryProcessFlags.IncludeInheritedDerived))
             {
-                out1.Add(v.ClassDefinition.Name);
+                classNames.Add(v.ClassDefinition.Name);
             }
-            return out1;
+            return classNames;
         }
         #endregion
 
@@ -814,16 +814,16 @@ namespace Zenmenex.Kernel
         /// <param name="elementTemplate">绘制文字模板</param>
         public Element DrawTextAnnotation2(DgnModel dgnModel, DPoint3d startPoint, string noteStr, DgnTextStyle textStyle, DVector3d vec, Element elementTemplate)
         {
-            TextBlock t1 = new TextBlock(textStyle, dgnModel);
-            t1.SetUserOrigin(startPoint);
+            TextBlock textBlock = new TextBlock(textStyle, dgnModel);
+            textBlock.SetUserOrigin(startPoint);
             // Text starts upright in the XZ plane; the first rotation turns it about the normal of
             // X and the XY direction of vec, the second tilts it between the Z axis and that
             // direction.
             DMatrix3d rotMat = DMatrix3d.Rotation(DVector3d.UnitX, Angle.FromDegrees(90));
-            t1.SetOrientation(rotMat);
-            t1.AppendText(noteStr);
+            textBlock.SetOrientation(rotMat);
+            textBlock.AppendText(noteStr);
 
-            TextHandlerBase t2 = TextHandlerBase.CreateElement(elementTemplate, t1);
+            TextHandlerBase textElem = TextHandlerBase.CreateElement(elementTemplate, textBlock);
 
             DVector3d vecXY = new DVector3d(vec.X, vec.Y);
             Angle angleX = vecXY.AngleTo(DVector3d.UnitX);
@@ -832,7 +832,7 @@ namespace Zenmenex.Kernel
 
             rotMat = DMatrix3d.Rotation(vecPedal, angleX);
             TransformInfo ti1 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti1);
+            textElem.ApplyTransform(ti1);
 
             // Here the tilt is taken from Z to the XY direction of vec, unlike DrawTextAnnotation,
             // which tilts to vec itself.
@@ -841,10 +841,10 @@ namespace Zenmenex.Kernel
             vecPedal.TryNormalize(out vecPedal);
             rotMat = DMatrix3d.Rotation(vecPedal, angleZ);
             TransformInfo ti2 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti2);
+            textElem.ApplyTransform(ti2);
 
 
-            return t2;
+            return textElem;
         }
 
         public List<Element> CreateDimension(DPoint3d pt1, DPoint3d pt2, DVector3d vec)
@@ -869,7 +869,7 @@ namespace Zenmenex.Kernel
             var p2 = DPoint3d.Add(pt2, vec, 0.2 * uorPerMeter);
 
             var startPoint = DPoint3d.Add(p2, vec, 0.1 * uorPerMeter);
-            var elementsTemp = DrawTextAnnotation2(GeometryHelper.DgnModel3d, startPoint, disStr, dirTextStyle, -vec, null);
+            var labelText = DrawTextAnnotation2(GeometryHelper.DgnModel3d, startPoint, disStr, dirTextStyle, -vec, null);
             var line1 = DrawLineAnnotation(GeometryHelper.DgnModel3d, pt1, p1, null);
             var line2 = DrawLineAnnotation(GeometryHelper.DgnModel3d, pt2, p2, null);
 
@@ -889,7 +889,7 @@ namespace Zenmenex.Kernel
             var line5 = DrawLineAnnotation(GeometryHelper.DgnModel3d, p11, p12, null);
             var line6 = DrawLineAnnotation(GeometryHelper.DgnModel3d, p13, p14, null);
 
-            return new List<Element>() { elementsTemp, line1, line2, line4, line5, line6 };
+            return new List<Element>() { labelText, line1, line2, line4, line5, line6 };
         }
 
         public List<Element> CreateDimension(DPoint3d pt1, DPoint3d pt2)
@@ -920,7 +920,7 @@ namespace Zenmenex.Kernel
             // The text sits 0.1 meters above the dimension line and a quarter of the distance from
             // the second point, towards the first.
             var startPoint = DPoint3d.Add(p2, DVector3d.UnitZ, 0.1 * uorPerMeter, vec, dis / 4);
-            var elementsTemp = DrawTextAnnotation(GeometryHelper.DgnModel3d, startPoint, disStr, dirTextStyle, vec, null);
+            var labelText = DrawTextAnnotation(GeometryHelper.DgnModel3d, startPoint, disStr, dirTextStyle, vec, null);
             var line1 = DrawLineAnnotation(GeometryHelper.DgnModel3d, pt1, p1, null);
             var line2 = DrawLineAnnotation(GeometryHelper.DgnModel3d, pt2, p2, null);
 
@@ -936,7 +936,7 @@ namespace Zenmenex.Kernel
             var line4 = DrawLineAnnotation(GeometryHelper.DgnModel3d, p11, p12, null);
             var line5 = DrawLineAnnotation(GeometryHelper.DgnModel3d, p13, p14, null);
 
-            return new List<Element>() { elementsTemp, line1, line2, line3, line4, line5 };
+            return new List<Element>() { labelText, line1, line2, line3, line4, line5 };
         }
 
         public List<Element> DrawDesignElevation(DPoint3d pt1, DPoint3d pt2, ZenmenexData.SecSectionParam secParam, bool isRight = true, bool isDitch = false, double offset = 1.5)
@@ -982,7 +982,7 @@ namespace Zenmenex.Kernel
                 sign = -1;
             }
 
-            var elementsTemp = DrawTextAnnotation(GeometryHelper.DgnModel3d, p1, hei.ToString("f3"), dirTextStyle, sign * vec, null);
+            var labelText = DrawTextAnnotation(GeometryHelper.DgnModel3d, p1, hei.ToString("f3"), dirTextStyle, sign * vec, null);
 
             DPoint3d[] pts = new DPoint3d[4];
             // Going back 4.2 and forward 5.2 meters puts the triangle tip one meter past the start
@@ -997,7 +997,7 @@ namespace Zenmenex.Kernel
             LineStringElement line2 = new LineStringElement(GeometryHelper.DgnModel3d, null, pts);
 
             output.Add(line3);
-            output.Add(elementsTemp);
+            output.Add(labelText);
             output.Add(line2);
 
             return output;
@@ -1010,8 +1010,7 @@ namespace Zenmenex.Kernel
             textBlock.AppendText(displayText);
             TextHandlerBase textElem = TextHandlerBase.CreateElement(null, textBlock);
             Angle angle;
-            var v = DVector3d.UnitX;
-            angle = v.AngleTo(normalVec);
+            angle = DVector3d.UnitX.AngleTo(normalVec);
 
             int sign = 1;
             if (normalVec.Y < 0)
@@ -1053,7 +1052,7 @@ namespace Zenmenex.Kernel
             return textElem;
         }
 
-        public List<Element> DrawDistanceToCenter(DPoint3d markPt, DPoint3d ptCentre, DVector3d normalVec, string markName = "", bool makrElevation = true)
+        public List<Element> DrawDistanceToCenter(DPoint3d markPt, DPoint3d ptCentre, DVector3d normalVec, string markName = "", bool markElevation = true)
         {
             double uor = BELLEROUtil.UorPerMeter();
             DgnTextStyle dirTextStyle = GetTextStyle(GeometryHelper.DgnModel3d);
@@ -1093,7 +1092,7 @@ namespace Zenmenex.Kernel
                 var t = WriteTextString(markName, p4, GeometryHelper.DgnModel3d, dirTextStyle, normalVec);
                 output.Add(t);
             }
-            if (makrElevation)
+            if (markElevation)
             {
                 var p5 = DPoint3d.Add(p2, -normalVec, 0.4 * uor);
                 var expStr = "Hsg" + (markPt.Z / uor).ToString("f3");
@@ -1101,8 +1100,7 @@ namespace Zenmenex.Kernel
 
                 // The elevation text gets a further 90 degree turn about the horizontal direction
                 // at right angles to the normal, making it run vertically.
-                var vec3 = DVector3d.UnitZ;
-                TransformInfo transInfo2 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(DMatrix3d.Rotation(-vec3.CrossProduct(normalVec), Angle.FromDegrees(90)), p5));
+                TransformInfo transInfo2 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(DMatrix3d.Rotation(-DVector3d.UnitZ.CrossProduct(normalVec), Angle.FromDegrees(90)), p5));
                 t2.ApplyTransform(transInfo2);
                 output.Add(t2);
 
@@ -1113,26 +1111,26 @@ namespace Zenmenex.Kernel
             // The horizontal distance to the centre line is rounded to three places, then to one
             // place when the elevation is shown and two otherwise, but it is always printed with
             // three decimals.
-            var tempHei = Math.Round(ptCentre.DistanceXY(p2) / uor, 3);
-            if (makrElevation)
+            var distanceToCentre = Math.Round(ptCentre.DistanceXY(p2) / uor, 3);
+            if (markElevation)
             {
-                tempHei = Math.Round(tempHei, 1);
+                distanceToCentre = Math.Round(distanceToCentre, 1);
             }
             else
             {
-                tempHei = Math.Round(tempHei, 2);
+                distanceToCentre = Math.Round(distanceToCentre, 2);
             }
 
-            var test = tempHei.ToString("f3");
+            var distanceStr = distanceToCentre.ToString("f3");
 
             if (AntiNormal)
             {
-                var t3 = WriteTextString(test, p4, GeometryHelper.DgnModel3d, dirTextStyle, normalVec);
+                var t3 = WriteTextString(distanceStr, p4, GeometryHelper.DgnModel3d, dirTextStyle, normalVec);
                 output.Add(t3);
             }
             else
             {
-                var t4 = WriteTextString(test, p3, GeometryHelper.DgnModel3d, dirTextStyle, normalVec);
+                var t4 = WriteTextString(distanceStr, p3, GeometryHelper.DgnModel3d, dirTextStyle, normalVec);
                 output.Add(t4);
             }
             p4 = DPoint3d.Add(p4, -DVector3d.UnitZ, 0.4 * uor);
@@ -1166,15 +1164,15 @@ namespace Zenmenex.Kernel
             if (distance == 0 || height == 0) return output;
 
             // The ratio is run over rise. Example: 6 meters run over 4 meters rise gives 1:1.5.
-            double per = Math.Round(distance / height, 2);
-            double timesPerMeter = GeometryHelper.DgnModel3d.GetModelInfo().UorPerMaster;
-            string percent;
-            percent = "1:" + per.ToString();
+            double ratio = Math.Round(distance / height, 2);
+            double uorPerMeter = GeometryHelper.DgnModel3d.GetModelInfo().UorPerMaster;
+            string slopeLabel;
+            slopeLabel = "1:" + ratio.ToString();
             // When the ratio exceeds 10 the label changes to a whole-number percentage of rise
             // over run. Example: 40 over 2 gives 5%.
-            if (per > 10)
+            if (ratio > 10)
             {
-                percent = (height / distance).ToString("P0");
+                slopeLabel = (height / distance).ToString("P0");
             }
 
             DgnTextStyle dirTextStyle = GetTextStyle(GeometryHelper.DgnModel3d, "secDimension");
@@ -1186,21 +1184,21 @@ namespace Zenmenex.Kernel
             textBlock.SetUserOrigin(DPoint3d.Zero);
             DMatrix3d rotMat = DMatrix3d.Rotation(DVector3d.UnitX, Angle.FromDegrees(90));
             textBlock.SetOrientation(rotMat);
-            textBlock.AppendText(percent);
+            textBlock.AppendText(slopeLabel);
             TextHandlerBase textElem = TextHandlerBase.CreateElement(null, textBlock);
             DRange3d range1;
             textElem.CalcElementRange(out range1);
             // The text is centred on the slope midpoint by measuring a throw-away text element at
             // the origin and backing off half its width, and is raised 0.3 meters.
-            var startPoint = DPoint3d.Add(pt1, -vec, dis / 2 + range1.XSize / 2, DVector3d.UnitZ, 0.3 * timesPerMeter);
-            if (markArrow) startPoint.Z += 0.1 * timesPerMeter;
-            var elementsTemp = DrawTextAnnotation(GeometryHelper.DgnModel3d, startPoint, percent, dirTextStyle, vec, null);
-            output.Add(elementsTemp);
+            var startPoint = DPoint3d.Add(pt1, -vec, dis / 2 + range1.XSize / 2, DVector3d.UnitZ, 0.3 * uorPerMeter);
+            if (markArrow) startPoint.Z += 0.1 * uorPerMeter;
+            var labelText = DrawTextAnnotation(GeometryHelper.DgnModel3d, startPoint, slopeLabel, dirTextStyle, vec, null);
+            output.Add(labelText);
 
             if (markArrow)
             {
-                var pt = DPoint3d.Add(startPoint, -DVector3d.UnitZ, 0.2 * timesPerMeter, -vec, 0.2 * timesPerMeter);
-                var pt3 = DPoint3d.Add(pt, vec, 0.8 * timesPerMeter);
+                var pt = DPoint3d.Add(startPoint, -DVector3d.UnitZ, 0.2 * uorPerMeter, -vec, 0.2 * uorPerMeter);
+                var pt3 = DPoint3d.Add(pt, vec, 0.8 * uorPerMeter);
                 var line1 = BELLEROUtil.CreateLine(pt, pt3, GeometryHelper.DgnModel3d);
                 output.Add(line1);
 
@@ -1208,13 +1206,13 @@ namespace Zenmenex.Kernel
                 // otherwise; each head is 0.4 meters long and dropped 0.05 meters.
                 if (pt1.Z < pt2.Z)
                 {
-                    pt = DPoint3d.Add(pt3, -vec, 0.4 * timesPerMeter, -DVector3d.UnitZ, 0.05 * timesPerMeter);
+                    pt = DPoint3d.Add(pt3, -vec, 0.4 * uorPerMeter, -DVector3d.UnitZ, 0.05 * uorPerMeter);
                     line1 = BELLEROUtil.CreateLine(pt, pt3, GeometryHelper.DgnModel3d);
                     output.Add(line1);
                 }
                 else
                 {
-                    pt3 = DPoint3d.Add(pt, vec, 0.4 * timesPerMeter, -DVector3d.UnitZ, 0.05 * timesPerMeter);
+                    pt3 = DPoint3d.Add(pt, vec, 0.4 * uorPerMeter, -DVector3d.UnitZ, 0.05 * uorPerMeter);
                     line1 = BELLEROUtil.CreateLine(pt, pt3, GeometryHelper.DgnModel3d);
                     output.Add(line1);
                 }
@@ -1226,13 +1224,13 @@ namespace Zenmenex.Kernel
 
         public Element DrawTextAnnotation(DgnModel dgnModel, DPoint3d startPoint, string noteStr, DgnTextStyle textStyle, DVector3d vec, Element elementTemplate)
         {
-            TextBlock t1 = new TextBlock(textStyle, dgnModel);
-            t1.SetUserOrigin(startPoint);
+            TextBlock textBlock = new TextBlock(textStyle, dgnModel);
+            textBlock.SetUserOrigin(startPoint);
             DMatrix3d rotMat = DMatrix3d.Rotation(DVector3d.UnitX, Angle.FromDegrees(90));
-            t1.SetOrientation(rotMat);
-            t1.AppendText(noteStr);
+            textBlock.SetOrientation(rotMat);
+            textBlock.AppendText(noteStr);
 
-            TextHandlerBase t2 = TextHandlerBase.CreateElement(elementTemplate, t1);
+            TextHandlerBase textElem = TextHandlerBase.CreateElement(elementTemplate, textBlock);
 
             DVector3d vecXY = new DVector3d(vec.X, vec.Y);
             Angle angleX = vecXY.AngleTo(DVector3d.UnitX);
@@ -1241,7 +1239,7 @@ namespace Zenmenex.Kernel
 
             rotMat = DMatrix3d.Rotation(vecPedal, angleX);
             TransformInfo ti1 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti1);
+            textElem.ApplyTransform(ti1);
 
             // Tilts the text from its XY direction up to vec itself, so the baseline follows the
             // slope of vec.
@@ -1250,10 +1248,10 @@ namespace Zenmenex.Kernel
             vecPedal.TryNormalize(out vecPedal);
             rotMat = DMatrix3d.Rotation(vecPedal, angleZ);
             TransformInfo ti2 = new TransformInfo(DTransform3d.FromMatrixAndFixedPoint(rotMat, startPoint));
-            t2.ApplyTransform(ti2);
+            textElem.ApplyTransform(ti2);
 
 
-            return t2;
+            return textElem;
         }
 
         private bool GetFillAndCutArea(ZenmenexData.SecSectionParam secParam, List<DPoint3d> insertPs, out double fillArea, out double cutArea)
@@ -1280,16 +1278,16 @@ namespace Zenmenex.Kernel
                 ps.Add(BELLEROUtil.GetUORPoint(v));
             }
 
-            List<DPoint3d> temppt1 = new List<DPoint3d>();
+            List<DPoint3d> leftPoints = new List<DPoint3d>();
             foreach (var v in secParam.LeftSlopeAreaPts)
             {
-                temppt1.Add(v);
+                leftPoints.Add(v);
             }
-            if (temppt1.Count == 0)
+            if (leftPoints.Count == 0)
             {
                 return false;
             }
-            ps.AddRange(temppt1);
+            ps.AddRange(leftPoints);
 
             var dmx = secParam.DMXpts;
 
@@ -1319,11 +1317,11 @@ namespace Zenmenex.Kernel
             {
                 return false;
             }
-            LineStringElement shape1 = new LineStringElement(GeometryHelper.DgnModel3d, null, points.ToArray());
-            LineStringElement shape2 = new LineStringElement(GeometryHelper.DgnModel3d, null, dmx.ToArray());
-            List<DPoint3d> pts1 = CrossLineString3(shape1, shape2);
+            LineStringElement designLine = new LineStringElement(GeometryHelper.DgnModel3d, null, points.ToArray());
+            LineStringElement groundLine = new LineStringElement(GeometryHelper.DgnModel3d, null, dmx.ToArray());
+            List<DPoint3d> pts1 = CrossLineString3(designLine, groundLine);
 
-            List<DPoint3d> temppt2 = new List<DPoint3d>();
+            List<DPoint3d> crossPoints = new List<DPoint3d>();
             for (int i = 0; i < points.Count - 1; i++)
             {
                 double dis1 = points[i].Distance(points[i + 1]);
@@ -1335,26 +1333,26 @@ namespace Zenmenex.Kernel
                     // the list is made unique right after.
                     if (Math.Abs(dis2 + dis3 - dis1) < 10000)
                     {
-                        temppt2.Add(v);
+                        crossPoints.Add(v);
                     }
                 }
             }
-            temppt2 = temppt2.Distinct().ToList();
+            crossPoints = crossPoints.Distinct().ToList();
 
             // With two or fewer crossings the design ends themselves stand in for the ground
             // crossings.
-            if (temppt2.Count <= 2)
+            if (crossPoints.Count <= 2)
             {
-                temppt2.Clear();
-                temppt2.Insert(0, ps[0]);
-                temppt2.Add(ps[ps.Count - 1]);
+                crossPoints.Clear();
+                crossPoints.Insert(0, ps[0]);
+                crossPoints.Add(ps[ps.Count - 1]);
             }
 
-            List<int> temppt6 = new List<int>();
+            List<int> segmentIndexes = new List<int>();
             for (int i = 0; i < dmx.Count - 1; i++)
             {
                 double dis1 = dmx[i].Distance(dmx[i + 1]);
-                foreach (var v in temppt2)
+                foreach (var v in crossPoints)
                 {
                     double dis2 = dmx[i].Distance(v);
                     double dis3 = dmx[i + 1].Distance(v);
@@ -1363,37 +1361,37 @@ namespace Zenmenex.Kernel
                     // the crossings in reverse order.
                     if (Math.Abs(dis2 + dis3 - dis1) < 10000 && dis2 * dis3 != 0)
                     {
-                        temppt6.Add(i);
+                        segmentIndexes.Add(i);
                     }
                 }
             }
 
-            temppt6 = temppt6.Distinct().ToList();
+            segmentIndexes = segmentIndexes.Distinct().ToList();
 
-            temppt6.Sort();
+            segmentIndexes.Sort();
 
-            if (temppt6.Count >= 2)
+            if (segmentIndexes.Count >= 2)
             {
-                List<DPoint3d> temppt7 = new List<DPoint3d>();
-                temppt7.Add(temppt2[temppt2.Count - 1]);
-                for (int i = temppt6[0] + 1; i <= temppt6[temppt6.Count - 1]; i++)
+                List<DPoint3d> groundPoints = new List<DPoint3d>();
+                groundPoints.Add(crossPoints[crossPoints.Count - 1]);
+                for (int i = segmentIndexes[0] + 1; i <= segmentIndexes[segmentIndexes.Count - 1]; i++)
                 {
                     if (i < 0 || i >= dmx.Count)
                     {
                         continue;
                     }
-                    temppt7.Add(dmx[i]);
+                    groundPoints.Add(dmx[i]);
                 }
-                temppt7.Add(temppt2[0]);
-                if (temppt7.Count > 1)
+                groundPoints.Add(crossPoints[0]);
+                if (groundPoints.Count > 1)
                 {
-                    dmx = temppt7;       //dmx is Ground Point      sjx is Design Line
+                    dmx = groundPoints;       //dmx is Ground Point      sjx is Design Line
                 }
             }
             // The design ends are moved onto the crossings, so both lines share their end points
             // before being laid flat for the area count.
-            ps[0] = temppt2[0];
-            ps[ps.Count - 1] = temppt2[temppt2.Count - 1];
+            ps[0] = crossPoints[0];
+            ps[ps.Count - 1] = crossPoints[crossPoints.Count - 1];
 
             List<DPoint3d> sjx3D = TransFormCustom(ps, secParam.NormalVec);
             List<DPoint3d> dmx3D = TransFormCustom(dmx, secParam.NormalVec);
@@ -1439,15 +1437,15 @@ namespace Zenmenex.Kernel
                 DmxArea = DmxArea + (dmx[i].Z + dmx[i + 1].Z) * dis / 2;
             }
 
-            double a = Math.Abs(SjxArea - DmxArea);
-            a = Math.Round(a, 2);
+            double areaDifference = Math.Abs(SjxArea - DmxArea);
+            areaDifference = Math.Round(areaDifference, 2);
             if (SjxArea > DmxArea)
             {
-                fill = a;
+                fill = areaDifference;
             }
             else
             {
-                cut = a;
+                cut = areaDifference;
             }
 
 
@@ -1614,9 +1612,9 @@ namespace Zenmenex.Kernel
                 points.Add(pt6);
             }
 
-            LineStringElement shape1 = new LineStringElement(GeometryHelper.DgnModel3d, null, points.ToArray());
-            LineStringElement shape2 = new LineStringElement(GeometryHelper.DgnModel3d, null, dmx.ToArray());
-            List<DPoint3d> pts1 = CrossLineString3(shape1, shape2);
+            LineStringElement designLine = new LineStringElement(GeometryHelper.DgnModel3d, null, points.ToArray());
+            LineStringElement groundLine = new LineStringElement(GeometryHelper.DgnModel3d, null, dmx.ToArray());
+            List<DPoint3d> pts1 = CrossLineString3(designLine, groundLine);
 
             List<DPoint3d> crossPoints = new List<DPoint3d>();
             for (int i = 0; i < points.Count - 1; i++)

@@ -69,7 +69,6 @@ namespace Zenmenex.Kernel
         public System.Collections.Generic.List<string> GenerateSecT(Alignment al, DTM dtm, double secSpace, double leftWidth, double rightWidth, System.Collections.Generic.List<double> stations)
         {
             DgnModel model = GeometryHelper.DgnModel3d;
-            Alignment centerLine = al;
             double uorPerMeter = SelectUtil.UorPerMeter();
             DPoint3d[] points = new DPoint3d[2];
             List<DPoint3d> allpts = new List<DPoint3d>();
@@ -81,28 +80,28 @@ namespace Zenmenex.Kernel
             strtotal.Add("12.000 8.000 2.000 0.080 21.000 12.000 2.000 0.080 40.000 20.000");
             strtotal.Add("1.000");
             DPoint3d startPoint = DPoint3d.Zero;
-            double thestation = 0;
+            double distanceAlong = 0;
             double countMile = stations[0];
-            for (thestation = stations[0]; thestation <= stations[1]; thestation = thestation + secSpace)
+            for (distanceAlong = stations[0]; distanceAlong <= stations[1]; distanceAlong = distanceAlong + secSpace)
             {
                 // The first and last chainages are kept as given. Interior ones snap down to a
                 // multiple of secSpace in station terms. With secSpace 20, station 12345.6 becomes
                 // 12340, mapped back to distance along. A snapped station that is not on the
                 // alignment (in the gap of a station equation) leaves the chainage as it is.
-                if (thestation != stations[0] && thestation != stations[1])
+                if (distanceAlong != stations[0] && distanceAlong != stations[1])
                 {
                     string stationID;
                     double station;
-                    SplitStationStr(GeometryHelper.GetStationFromDistanceAlong(centerLine, thestation), out stationID, out station);
+                    SplitStationStr(GeometryHelper.GetStationFromDistanceAlong(al, distanceAlong), out stationID, out station);
                     if (station % secSpace != 0)
                     {
                         station = station - station % secSpace;
-                        double snapped = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationID, station);
-                        thestation = snapped < 0 ? thestation : snapped;
+                        double snapped = GeometryHelper.GetDistanceAlongFromStation(al, stationID, station);
+                        distanceAlong = snapped < 0 ? distanceAlong : snapped;
                     }
                 }
 
-                LinearPoint linePoint = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, 0);
+                LinearPoint linePoint = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, 0);
                 // Alignment coordinates are in metres, and the terrain works in UORs, so X and Y
                 // are scaled. Z starts at 0 and is taken from the drape.
                 DPoint3d linePnt = new DPoint3d(linePoint.Coordinates.X * uorPerMeter, linePoint.Coordinates.Y * uorPerMeter, 0);
@@ -113,9 +112,9 @@ namespace Zenmenex.Kernel
                 {
                     continue;
                 }
-                LinearPoint linePointL = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, -leftWidth);
+                LinearPoint linePointL = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, -leftWidth);
                 DPoint3d linePntL = new DPoint3d(linePointL.Coordinates.X * uorPerMeter, linePointL.Coordinates.Y * uorPerMeter, 0);
-                LinearPoint linePointR = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, rightWidth);
+                LinearPoint linePointR = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, rightWidth);
                 DPoint3d linePntR = new DPoint3d(linePointR.Coordinates.X * uorPerMeter, linePointR.Coordinates.Y * uorPerMeter, 0);
                 points[0] = linePntL;
 
@@ -123,12 +122,12 @@ namespace Zenmenex.Kernel
 
                 // The left half is draped from the left offset toward the centre, so its points
                 // run outward-in.
-                DTMDrapedLinearElement linePointL2 = dtm.DrapeLinearPoints(points);
+                DTMDrapedLinearElement drapedLeft = dtm.DrapeLinearPoints(points);
                 allpts.Clear();
-                string stringL = "";
-                int drapedCountL = 0;
+                string leftText = "";
+                int pairCount = 0;
                 double stringStationL = 1;
-                foreach (DTMDrapedLinearElementPoint item in linePointL2)
+                foreach (DTMDrapedLinearElementPoint item in drapedLeft)
                 {
                     DPoint3d point = item.Coordinates;
                     allpts.Add(point);
@@ -141,8 +140,8 @@ namespace Zenmenex.Kernel
                     if (distance > stringStationL)
                     {
                         // Left offsets are written with a leading '-' to mark the left side.
-                        stringL = string.Format(stringL + " -{0:0.###} {1:0.###}", distance, deltaZ);
-                        drapedCountL += 1;
+                        leftText = string.Format(leftText + " -{0:0.###} {1:0.###}", distance, deltaZ);
+                        pairCount += 1;
                         stringStationL += 1;
                     }
                 }
@@ -151,11 +150,11 @@ namespace Zenmenex.Kernel
 
                 points[1] = linePntR;
 
-                DTMDrapedLinearElement linePointL1 = dtm.DrapeLinearPoints(points);
-                string string1L = "";
+                DTMDrapedLinearElement drapedRight = dtm.DrapeLinearPoints(points);
+                string rightText = "";
 
                 double stringStationR = 1;
-                foreach (DTMDrapedLinearElementPoint item in linePointL1)
+                foreach (DTMDrapedLinearElementPoint item in drapedRight)
                 {
                     DPoint3d point = item.Coordinates;
                     allpts.Add(point);
@@ -163,53 +162,53 @@ namespace Zenmenex.Kernel
                     double deltaZ = (point.Z - startPoint.Z) / uorPerMeter;
                     if (distance > stringStationR)
                     {
-                        string1L = string.Format(string1L + " {0:0.###} {1:0.###}", distance, deltaZ);
-                        drapedCountL += 1;
+                        rightText = string.Format(rightText + " {0:0.###} {1:0.###}", distance, deltaZ);
+                        pairCount += 1;
                         stringStationR += 1;
                     }
                 }
 
                 // Adds one to the count for the centre point "0.0 0.0" inserted between the left
                 // and right lists.
-                drapedCountL += 1;
+                pairCount += 1;
 
 
                 LineStringElement element = new LineStringElement(model, null, allpts.ToArray());
                 // The profile elevation is sampled at the current chainage.
-                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(thestation) * 1000 + 0.5) / 1000;
+                double profileElevation = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(distanceAlong) * 1000 + 0.5) / 1000;
                 startPoint.Z = startPoint.Z / uorPerMeter;
                 //精度控制，大于1mm就要切断,10m内不能存在 m级精度，mm级直接丢掉即可。
                 startPoint.Z = Math.Floor(startPoint.Z * 1000 + 0.5) / 1000;
-                string stationCount = "";
+                string groundRecord = "";
                 // 1 0 0.0 0 4  168.2 1.32 10.7 3.13  0.0 0.0  -9.537 -0.448  8.121 -0.377  0.0 0.0
 
-                stationCount = "1 0 0.0 0 " + drapedCountL.ToString() + stringL + " 0.0 0.0" + string1L;
+                groundRecord = "1 0 0.0 0 " + pairCount.ToString() + leftText + " 0.0 0.0" + rightText;
 
-                string firstTwoStr = "";
+                string elevationRecord = "";
                 //10 426.16 0.0 31.040 0.000 0.000 0.000 0.000
 
-                firstTwoStr = "10 " + startPoint.Z.ToString() + " 0.0 " + curKmLen.ToString() + " 0.000 0.000 0.000 0.000";
+                elevationRecord = "10 " + startPoint.Z.ToString() + " 0.0 " + profileElevation.ToString() + " 0.000 0.000 0.000 0.000";
 
-                string lastStr = "-1 1 1 0.000 0.000";
+                string endRecord = "-1 1 1 0.000 0.000";
 
                 string countStationID;
                 double countStation;
-                SplitStationStr(GeometryHelper.GetStationFromDistanceAlong(centerLine, thestation), out countStationID, out countStation);
-                string countMileStr = "0 " + countStation.ToString() + " " + countStationID + "  1 <1>";
+                SplitStationStr(GeometryHelper.GetStationFromDistanceAlong(al, distanceAlong), out countStationID, out countStation);
+                string stationRecord = "0 " + countStation.ToString() + " " + countStationID + "  1 <1>";
 
 
-                strtotal.Add(countMileStr);
-                strtotal.Add(stationCount);
-                strtotal.Add(firstTwoStr);
-                strtotal.Add(lastStr);
+                strtotal.Add(stationRecord);
+                strtotal.Add(groundRecord);
+                strtotal.Add(elevationRecord);
+                strtotal.Add(endRecord);
 
 
                 countMile += secSpace;
                 // This forces the final step onto stations[1] exactly. Stepping back by secSpace
                 // means the next += lands on the end station, so the last section is not skipped.
-                if (stations[1] - thestation < secSpace && thestation != stations[1])
+                if (stations[1] - distanceAlong < secSpace && distanceAlong != stations[1])
                 {
-                    thestation = stations[1] - secSpace;
+                    distanceAlong = stations[1] - secSpace;
                 }
             }
 
@@ -222,7 +221,7 @@ namespace Zenmenex.Kernel
         /// field selects the record type. Types 1, 2, 5 and 10 need a type 0 line before them in
         /// the same block, and a -1 line closes a section and adds it to secs.
         /// </summary>
-        public bool GetSecParam(Alignment centerLine, List<string> ifn, ref List<SGSection> secs)
+        public bool GetSecParam(Alignment centerLine, List<string> lines, ref List<SGSection> secs)
         {
             string[] arr_attr;
             char[] attr_split = new char[] { ' ' };
@@ -232,11 +231,11 @@ namespace Zenmenex.Kernel
             SGSection sec_sg = null;
             DCX ele_dcx;
             ZCInfo ele_zcinfo;
-            int line_count = ifn.Count;
+            int line_count = lines.Count;
             int index = 4;
             while (index < line_count)
             {
-                string str_line = ifn[index];
+                string str_line = lines[index];
                 str_line.Trim();
                 arr_attr = str_line.Split(attr_split, StringSplitOptions.RemoveEmptyEntries);
                 if (arr_attr.Length != 0)
@@ -259,10 +258,10 @@ namespace Zenmenex.Kernel
                                 }
                                 return false;
                             }
-                            double f;
-                            if (double.TryParse(arr_attr[3], out f))
+                            double elevation;
+                            if (double.TryParse(arr_attr[3], out elevation))
                             {
-                                sec_dz.ZZGC = f;
+                                sec_dz.ZZGC = elevation;
                             }
 
                             break;
@@ -348,15 +347,14 @@ namespace Zenmenex.Kernel
         /// method returns early, without writing sections, when the requested range is longer than
         /// the alignment.
         /// </summary>
-        public void GenerateSecT(Alignment al, DTM dtm, string strPath, string strMileGrown, double disSecs, double startMile, double endMile, DgnModel model3d)
+        public void GenerateSecT(Alignment al, DTM dtm, string strPath, string stationPrefix, double disSecs, double startMile, double endMile, DgnModel model3d)
         {
-            Alignment centerLine = al;
             if (startMile < 0)
             {
                 return;
             }
             double width = 200;
-            double startMileGrown = GetAnnotionELementStartMile();
+            double startMileGrown = GetAnnotationElementStartMile();
             // Converts the absolute mileage range into a distance relative to the annotated start.
             // For example, startMile 5200 with an annotated start of 5000 gives 200.
             double relateStartMileGrown = startMile - startMileGrown;
@@ -373,10 +371,10 @@ namespace Zenmenex.Kernel
             ProgressUtil progressBar = ProgressUtil.Instance;
             progressBar.StartProgressBar("正在生成横断面...", 0, 100);
             DPoint3d startPoint = DPoint3d.Zero;
-            double thestation = 0;
+            double distanceAlong = 0;
 
             double countMile = 0;
-            double totalLength = centerLine.LinearGeometry.GetLength(0.01);
+            double totalLength = al.LinearGeometry.GetLength(0.01);
             if (relateEndMileGrown - relateStartMileGrown > totalLength)
             {
                 progressBar.EndProgressBar();
@@ -385,32 +383,32 @@ namespace Zenmenex.Kernel
             }
             // Converts to kilometres to build a station string of the form "prefix km 000.000".
             double curMileGrown = relateStartMileGrown / 1000;
-            string startMileStr = strMileGrown + " " + curMileGrown.ToString() + " 000.000";
-            double relStartMileGrown = GeometryHelper.GetDistanceAlongFromStation(centerLine, startMileStr);//从某桩号处开始设置断面
+            string startMileStr = stationPrefix + " " + curMileGrown.ToString() + " 000.000";
+            double relStartMileGrown = GeometryHelper.GetDistanceAlongFromStation(al, startMileStr);//从某桩号处开始设置断面
             countMile = relateStartMileGrown;
-            for (thestation = relateStartMileGrown; thestation <= relateEndMileGrown; thestation = thestation + disSecs)
+            for (distanceAlong = relateStartMileGrown; distanceAlong <= relateEndMileGrown; distanceAlong = distanceAlong + disSecs)
             {
-                progressBar.UpdateProcessBar(100 * (int)thestation / (int)centerLine.LinearGeometry.Length);
-                LinearPoint linePoint = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, 0);
+                progressBar.UpdateProcessBar(100 * (int)distanceAlong / (int)al.LinearGeometry.Length);
+                LinearPoint linePoint = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, 0);
                 DPoint3d linePnt = new DPoint3d(linePoint.Coordinates.X * uorPerMeter, linePoint.Coordinates.Y * uorPerMeter, 0);
                 startPoint = dtm.DrapePoint(linePnt).Coordinates;
                 if (startPoint.Z < 1)
                 {
                     continue;
                 }
-                LinearPoint linePointL = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, -width);
+                LinearPoint linePointL = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, -width);
                 DPoint3d linePntL = new DPoint3d(linePointL.Coordinates.X * uorPerMeter, linePointL.Coordinates.Y * uorPerMeter, 0);
-                LinearPoint linePointR = centerLine.LinearGeometry.GetPointAtDistanceOffset(thestation, width);
+                LinearPoint linePointR = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, width);
                 DPoint3d linePntR = new DPoint3d(linePointR.Coordinates.X * uorPerMeter, linePointR.Coordinates.Y * uorPerMeter, 0);
                 points[0] = linePntL;
                 points[1] = startPoint;
 
-                DTMDrapedLinearElement linePointL2 = dtm.DrapeLinearPoints(points);
+                DTMDrapedLinearElement drapedLeft = dtm.DrapeLinearPoints(points);
                 allpts.Clear();
-                string stringL = "";
-                int drapedCountL = 0;
+                string leftText = "";
+                int pairCount = 0;
                 double stringStationL = 1;
-                foreach (DTMDrapedLinearElementPoint item in linePointL2)
+                foreach (DTMDrapedLinearElementPoint item in drapedLeft)
                 {
                     DPoint3d point = item.Coordinates;
                     allpts.Add(point);
@@ -418,8 +416,8 @@ namespace Zenmenex.Kernel
                     double deltaZ = (point.Z - startPoint.Z) / uorPerMeter;
                     if (distance > stringStationL)
                     {
-                        stringL = string.Format(stringL + " -{0:0.###} {1:0.###}", distance, deltaZ);
-                        drapedCountL += 1;
+                        leftText = string.Format(leftText + " -{0:0.###} {1:0.###}", distance, deltaZ);
+                        pairCount += 1;
                         stringStationL += 1;
                     }
                 }
@@ -428,11 +426,11 @@ namespace Zenmenex.Kernel
 
                 points[1] = linePntR;
 
-                DTMDrapedLinearElement linePointL1 = dtm.DrapeLinearPoints(points);
-                string string1L = "";
+                DTMDrapedLinearElement drapedRight = dtm.DrapeLinearPoints(points);
+                string rightText = "";
 
                 double stringStationR = 1;
-                foreach (DTMDrapedLinearElementPoint item in linePointL1)
+                foreach (DTMDrapedLinearElementPoint item in drapedRight)
                 {
                     DPoint3d point = item.Coordinates;
                     allpts.Add(point);
@@ -440,27 +438,27 @@ namespace Zenmenex.Kernel
                     double deltaZ = (point.Z - startPoint.Z) / uorPerMeter;
                     if (distance > stringStationR)
                     {
-                        string1L = string.Format(string1L + " {0:0.###} {1:0.###}", distance, deltaZ);
-                        drapedCountL += 1;
+                        rightText = string.Format(rightText + " {0:0.###} {1:0.###}", distance, deltaZ);
+                        pairCount += 1;
                         stringStationR += 1;
                     }
                 }
 
-                drapedCountL += 1;
+                pairCount += 1;
 
                 LineStringElement element = new LineStringElement(model3d, null, allpts.ToArray());
-                double curKmLen = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(thestation) * 1000 + 0.5) / 1000;
-                countMile = thestation;
+                double profileElevation = Math.Floor(al.ActiveProfile.ProfileGeometry.GetYAtX(distanceAlong) * 1000 + 0.5) / 1000;
+                countMile = distanceAlong;
                 string stationID = ("CK");
                 if (al.Stationing != null)
                 {
-                    LinearPoint lp = al.LinearGeometry.GetPointAtDistanceOffset(thestation, 0);
+                    LinearPoint lp = al.LinearGeometry.GetPointAtDistanceOffset(distanceAlong, 0);
                     StationRegion sr = al.Stationing.GetStationRegionFromDistanceAlong(lp.DistanceAlong);
                     double mileStr = al.Stationing.DistanceAlong;
                     // countMile comes from the station region, so sections written on chained
                     // (segmented) stationing show the station and not the raw distance.
                     countMile = sr.Station;//考虑分段桩号修改
-                    string strStationSave = GeometryHelper.GetStationFromDistanceAlong(al, thestation);
+                    string strStationSave = GeometryHelper.GetStationFromDistanceAlong(al, distanceAlong);
                     int indexK = strStationSave.IndexOf("K");
                     // stationID is everything up to and including the first 'K'. A station string
                     // without 'K' gives an empty ID.
@@ -471,16 +469,16 @@ namespace Zenmenex.Kernel
                 startPoint.Z = startPoint.Z / uorPerMeter;
                 //精度控制，大于1mm就要切断,10m内不能存在 m级精度，mm级直接丢掉即可。
                 startPoint.Z = Math.Floor(startPoint.Z * 1000 + 0.5) / 1000;
-                string stationCount = "";
-                stationCount = "1 0 0.0 0 " + drapedCountL.ToString() + stringL + " 0.0 0.0" + string1L;
-                string firstTwoStr = "";
-                firstTwoStr = "10 " + startPoint.Z.ToString() + " 0.0 " + curKmLen.ToString() + " 0.000 0.000 0.000 0.000";
-                string lastStr = "-1 1 1 0.000 0.000";
-                string countMileStr = "0 " + countMile.ToString() + " " + stationID + "  1 <1>";
-                sw.WriteLine(countMileStr);
-                sw.WriteLine(stationCount);
-                sw.WriteLine(firstTwoStr);
-                sw.WriteLine(lastStr);
+                string groundRecord = "";
+                groundRecord = "1 0 0.0 0 " + pairCount.ToString() + leftText + " 0.0 0.0" + rightText;
+                string elevationRecord = "";
+                elevationRecord = "10 " + startPoint.Z.ToString() + " 0.0 " + profileElevation.ToString() + " 0.000 0.000 0.000 0.000";
+                string endRecord = "-1 1 1 0.000 0.000";
+                string stationRecord = "0 " + countMile.ToString() + " " + stationID + "  1 <1>";
+                sw.WriteLine(stationRecord);
+                sw.WriteLine(groundRecord);
+                sw.WriteLine(elevationRecord);
+                sw.WriteLine(endRecord);
                 sw.Flush();
 
                 relStartMileGrown += disSecs;
@@ -498,7 +496,7 @@ namespace Zenmenex.Kernel
         /// Scans every cell in the active model and keeps the smallest mileage found in any of
         /// them; 0 when no cell holds one.
         /// </summary>
-        private double GetAnnotionELementStartMile()
+        private double GetAnnotationElementStartMile()
         {
             double startMileGrown = double.MaxValue;
             Bentley.CifNET.GeometryModel.SDK.GeometricModel model = new Bentley.CifNET.SDK.ConsensusConnection(Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel()).GetActiveGeometricModel();
@@ -506,8 +504,8 @@ namespace Zenmenex.Kernel
             {
                 if (item.ElementType.ToString() == "CellHeader")
                 {
-                    var cellEle = (CellHeaderElement)model.DgnModel.FindElementById(item.ElementId) as CellHeaderElement;
-                    startMileGrown = Math.Min(startMileGrown, queryCellChildrenRorMinMileGrown(cellEle));
+                    var cellEle = (CellHeaderElement)model.DgnModel.FindElementById(item.ElementId);
+                    startMileGrown = Math.Min(startMileGrown, queryCellChildrenForMinMileGrown(cellEle));
                 }
             }
             return startMileGrown == double.MaxValue ? 0 : startMileGrown;
@@ -517,7 +515,7 @@ namespace Zenmenex.Kernel
         /// </summary>
         /// <param name="cellEle"></param>
         /// <returns></returns>
-        private double queryCellChildrenRorMinMileGrown(CellHeaderElement cellEle)
+        private double queryCellChildrenForMinMileGrown(CellHeaderElement cellEle)
         {
             double beginMile = 0;
             Dictionary<string, double> dicMileKeyAndKiloLab = new Dictionary<string, double>();////<K242+339,242>

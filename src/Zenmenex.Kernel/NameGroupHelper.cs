@@ -26,7 +26,7 @@ namespace Zenmenex.Kernel
             NamedGroupMemberFlags newNamedGroupMemFlags = new NamedGroupMemberFlags();
             // The name is made unique from groupName within the model, so the group may not carry
             // exactly the requested name.
-            NamedGroup mNamedGroup = new NamedGroup(new NamedGroupCollection(model).GetUniqueNameFromBase(groupName), cDescription, flags, model);
+            NamedGroup namedGroup = new NamedGroup(new NamedGroupCollection(model).GetUniqueNameFromBase(groupName), cDescription, flags, model);
             foreach (Element ele in eles)
             {
                 // Null entries are skipped, so the group can end up with fewer members than eles,
@@ -39,30 +39,30 @@ namespace Zenmenex.Kernel
                     {
                         GeometryHelper.AddtoLevel(ele, levelName, 9u);
                     }
-                    mNamedGroup.AddMember(ele.ElementId, model, newNamedGroupMemFlags);
+                    namedGroup.AddMember(ele.ElementId, model, newNamedGroupMemFlags);
                 }
             }
             // Members are only stored once the group is written, so the returned element is read
             // back after the write.
-            mNamedGroup.WriteToFile(true);
-            return mNamedGroup.GetElement();
+            namedGroup.WriteToFile(true);
+            return namedGroup.GetElement();
         }
 
 
 
         /// <summary>
-        /// 获取元素的组名
+        /// 获取元素所在的组
         /// </summary>
         public static Element GetNameGroupElement(DgnModel model, Element ele)
         {
             NamedGroupCollection namedGroupCollection = new NamedGroupCollection(model);
-            Element[] arrayName = NamedGroup.GetGroupsContaining(ele);
-            if (arrayName.Length == 0)
+            Element[] groups = NamedGroup.GetGroupsContaining(ele);
+            if (groups.Length == 0)
             {
                 return null;
             }
             // An element may belong to several groups; only the first group returned is used.
-            return arrayName[0];
+            return groups[0];
         }
 
 

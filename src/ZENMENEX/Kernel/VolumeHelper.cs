@@ -11,7 +11,7 @@ namespace ZENMENEX.Kernel
     /// </summary>
     /// <remarks>
     /// -关键字 ： 工程量提取，工程量，元素提取，体积提取，体积，查找混凝土
-    /// -关键函数：AnnotationHelper GetVolume
+    /// -关键函数：VolumeHelper GetVolume
     /// -引用文件： ZENMENEX.Kernel ，AnnotationHelper.cs
     /// </remarks>
     public class VolumeHelper
@@ -69,14 +69,13 @@ namespace ZENMENEX.Kernel
             // volume of 0.
             var fi = children.ElementAt(0);
 
-            var fi_cout = children.Count();
             double volume = 0;
             foreach (var item in children)
             {
                 try
                 {
-                    var df = AnnotationHelper.Instance.GetVolumeProperties(item);
-                    volume += df;
+                    var childVolume = AnnotationHelper.Instance.GetVolumeProperties(item);
+                    volume += childVolume;
                     // A child measured directly skips the body conversion below, so it is never
                     // counted twice.
                     continue;
@@ -87,20 +86,20 @@ namespace ZENMENEX.Kernel
                  
                 }
 
-                SolidKernelEntity se = null;
+                SolidKernelEntity body = null;
                 // Fallback route: builds a solid from the child and turns it into a temporary
                 // element in the 3D model just to query its volume.
-                if (Convert1.ElementToBody(out se, item, true, true, true) != BentleyStatus.Success)
+                if (Convert1.ElementToBody(out body, item, true, true, true) != BentleyStatus.Success)
                 {
                     continue;
                 }
-                var do_e = DraftingElementSchema.ToElement(GeometryHelper.DgnModel3d, se, null);
-                if (do_e != null)
+                var bodyElement = DraftingElementSchema.ToElement(GeometryHelper.DgnModel3d, body, null);
+                if (bodyElement != null)
                 {
                     try
                     {
-                        var df = AnnotationHelper.Instance.GetVolumeProperties(do_e);
-                        volume += df;
+                        var childVolume = AnnotationHelper.Instance.GetVolumeProperties(bodyElement);
+                        volume += childVolume;
 
                     }
                     catch (Exception)
