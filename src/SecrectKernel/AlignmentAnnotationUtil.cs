@@ -34,78 +34,77 @@ namespace SecrectKernel
 
             // BreakChains is taken in list order. Each entry covers geometry from its Dhylc
             // station up to NextDldZlc.
-            int nCount = BreakChains.Count;
-            string connection="";
+            string stationPrefix="";
             double annotationStart = 0;
-            double endann = 0;
-            for(int i=0; i < nCount; i++)
+            double chainStartStation = 0;
+            for(int i=0; i < BreakChains.Count; i++)
             {
-                endann = BreakChains[i].Dhylc;
+                chainStartStation = BreakChains[i].Dhylc;
                 double stationval = BreakChains[i].Dhzlc;
-                connection = BreakChains[i].Ylcgh;
+                stationPrefix = BreakChains[i].Ylcgh;
                 if (i == 0)//连接点
                 {
-                    LinearPoint connection0 = alignmentElem.GetPointAtDistanceOffset(annotationStart, 0.0);
-                    Element element = DrawLineAnnotation(dgnModel, connection0, flagLineLength, elementTemplate);
+                    LinearPoint chainStartPt = alignmentElem.GetPointAtDistanceOffset(annotationStart, 0.0);
+                    Element element = DrawLineAnnotation(dgnModel, chainStartPt, flagLineLength, elementTemplate);
                     cellContents.Add(element);
                     // The first entry has no break, so only a kilometre label is drawn at the
                     // start of the line.
-                    string stationStr = string.Format(connection + "{0}", (int)((endann + 0.01) / 1000));
-                    element = DrawTextAnnotation(dgnModel, connection0, stationStr, textStyle, flagLineLength, elementTemplate);
+                    string stationStr = string.Format(stationPrefix + "{0}", (int)((chainStartStation + 0.01) / 1000));
+                    element = DrawTextAnnotation(dgnModel, chainStartPt, stationStr, textStyle, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
                 }
                 else
                 {
-                    LinearPoint connection0 = alignmentElem.GetPointAtDistanceOffset(annotationStart, 0.0);
-                    Element element = DrawLine1Annotation(dgnModel, connection0, flagLineLength, elementTemplate);
+                    LinearPoint chainStartPt = alignmentElem.GetPointAtDistanceOffset(annotationStart, 0.0);
+                    Element element = DrawBreakLeader(dgnModel, chainStartPt, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
-                    element = DrawLineAnnotation(dgnModel, connection0, flagLineLength, elementTemplate);
+                    element = DrawLineAnnotation(dgnModel, chainStartPt, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
                     // The label shows the new station, split into kilometres and metres. For
                     // example, 12345.6 is formatted as 12+345.600.
                     string stationStr = string.Format(BreakChains[i].Zlcgh + "{0}+{1:000.000}", (int)(stationval / 1000), stationval % 1000);
-                    element = DrawText2Annotation(dgnModel, connection0, stationStr, textStyle, flagLineLength, elementTemplate);
+                    element = DrawNewStationText(dgnModel, chainStartPt, stationStr, textStyle, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
                     // At a break, this second label gives the old station with an "=" prefix. It
                     // sits on the opposite side along the tangent from the new-station label.
-                    stationStr = string.Format("="+BreakChains[i].Ylcgh + "{0}+{1:000.000}", (int)(endann / 1000), endann % 1000);
-                    element = DrawText1Annotation(dgnModel, connection0, stationStr, textStyle, flagLineLength, elementTemplate);
+                    stationStr = string.Format("="+BreakChains[i].Ylcgh + "{0}+{1:000.000}", (int)(chainStartStation / 1000), chainStartStation % 1000);
+                    element = DrawOldStationText(dgnModel, chainStartPt, stationStr, textStyle, flagLineLength, elementTemplate);
                     cellContents.Add(element);
 
                 }
                 double stationend = BreakChains[i].NextDldZlc;
-                double station = endann + interval;//桩号cal
+                double station = chainStartStation + interval;//桩号cal
                 // Rounds the first tick down to a whole multiple of interval, so ticks fall on
-                // round stations. For example, endann 1234 with interval 20 gives 1254, which
+                // round stations. For example, chainStartStation 1234 with interval 20 gives 1254, which
                 // rounds down to 1240.
                 station = ((int)(station / interval)) * interval;
                 for (; station < stationend; station += interval)
                 {
                     // This maps a station in the current chain to a distance along the geometry.
-                    // annotationStart is where this chain begins along the line, and endann is the
+                    // annotationStart is where this chain begins along the line, and chainStartStation is the
                     // station of that same point.
-                    double offset = annotationStart + (station - endann);//偏移距离=起始桩号+每次step量
+                    double offset = annotationStart + (station - chainStartStation);//偏移距离=起始桩号+每次step量
                     LinearPoint offsetPt = alignmentElem.GetPointAtDistanceOffset(offset, 0.0);
                     Element element = DrawLineAnnotation(dgnModel, offsetPt, flagLineLength, elementTemplate);
                     cellContents.Add(element);
                     // The 0.01 m absorbs floating error just below a whole kilometre, so 1999.999
                     // counts as kilometre 2 while a tick at 1995 stays in kilometre 1.
-                    int station1 = (int)((station + 0.01) / 1000);
+                    int km = (int)((station + 0.01) / 1000);
                     string stationStr = "";
                     // Exact kilometre marks get the prefixed kilometre number. Other ticks get
                     // only the index of the interval inside the kilometre, e.g. 1240 at interval
                     // 20 gives 12.
-                    if (0 == (station - station1 * 1000))
+                    if (0 == (station - km * 1000))
                     {
-                        stationStr = string.Format(connection + "{0}", station1);
+                        stationStr = string.Format(stationPrefix + "{0}", km);
                     }
                     else
                     {
-                        stationStr = string.Format("{0}", (int)((station - station1 * 1000)/interval + 0.01));
+                        stationStr = string.Format("{0}", (int)((station - km * 1000)/interval + 0.01));
                     }
                     element = DrawTextAnnotation(dgnModel, offsetPt, stationStr, textStyle, flagLineLength, elementTemplate);
                     cellContents.Add(element);
@@ -113,15 +112,15 @@ namespace SecrectKernel
                 // Moves the geometric start to the next break by the length of this chain, which
                 // is its end station minus its start station. Later chains depend on this running
                 // sum.
-                annotationStart += stationend - endann;
+                annotationStart += stationend - chainStartStation;
 
             }            
 
             // Element coordinates are in master units and are scaled to UORs here. The cell origin
             // is the alignment start point.
             double master_Unit = dgnModel.GetModelInfo().UorPerMaster;
-            DPoint3d endPoint = alignment.LinearGeometry.StartPoint.Coordinates;
-            DPoint3d cellOrigin = new DPoint3d(endPoint.X * master_Unit, endPoint.Y * master_Unit, endPoint.Z * master_Unit);
+            DPoint3d startPoint = alignment.LinearGeometry.StartPoint.Coordinates;
+            DPoint3d cellOrigin = new DPoint3d(startPoint.X * master_Unit, startPoint.Y * master_Unit, startPoint.Z * master_Unit);
             new CellHeaderElement(dgnModel, alignment.Name + "AlignmentAnnotation", cellOrigin, DMatrix3d.Identity, cellContents).AddToModel();
         }
 
@@ -217,8 +216,8 @@ namespace SecrectKernel
             }
 
             double master_Unit = dgnModel.GetModelInfo().UorPerMaster;
-            DPoint3d endPoint = alignment.LinearGeometry.StartPoint.Coordinates;
-            DPoint3d cellOrigin = new DPoint3d(endPoint.X * master_Unit, endPoint.Y * master_Unit, endPoint.Z * master_Unit);
+            DPoint3d startPoint = alignment.LinearGeometry.StartPoint.Coordinates;
+            DPoint3d cellOrigin = new DPoint3d(startPoint.X * master_Unit, startPoint.Y * master_Unit, startPoint.Z * master_Unit);
             new CellHeaderElement(dgnModel, alignment.Name + " Annotation", cellOrigin, DMatrix3d.Identity, cellContents).AddToModel();
         }
 
@@ -270,8 +269,8 @@ namespace SecrectKernel
             // The text origin is pushed one flag length off the alignment, on the
             // clockwise-perpendicular side.
             DPoint3d centerPnt = offsetPt.Coordinates + offsetVec * length / offsetVec.Magnitude;
-            DPoint3d master_cener = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
-            textBlock.SetUserOrigin(master_cener);
+            DPoint3d master_center = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
+            textBlock.SetUserOrigin(master_center);
 
             DMatrix3d localRotMat;
             Angle localRotAngle = offsetVec.AngleXY;
@@ -287,7 +286,7 @@ namespace SecrectKernel
 
             return TextHandlerBase.CreateElement(elementTemplate, textBlock);
         }
-        private static Element DrawText1Annotation(DgnModel dgnModel, LinearPoint offsetPt, string stationStr,
+        private static Element DrawOldStationText(DgnModel dgnModel, LinearPoint offsetPt, string stationStr,
             DgnTextStyle textStyle, double length, Element elementTemplate)
         {
             DVector3d tanVec = offsetPt.TangentVector;
@@ -300,11 +299,11 @@ namespace SecrectKernel
 
             TextBlock textBlock = new TextBlock(textStyle, dgnModel);
             // The text is placed 2.5 flag lengths out and nudged forward along the tangent by 5%
-            // of the text height. DrawText2Annotation nudges it backward instead, so the two break
+            // of the text height. DrawNewStationText nudges it backward instead, so the two break
             // labels do not overlap.
             DPoint3d centerPnt = offsetPt.Coordinates + offsetVec * length * 2.5 / offsetVec.Magnitude + tanVec * textHeight * 0.05 / tanVec.Magnitude;
-            DPoint3d master_cener = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
-            textBlock.SetUserOrigin(master_cener);
+            DPoint3d master_center = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
+            textBlock.SetUserOrigin(master_center);
 
             DMatrix3d localRotMat;
             Angle localRotAngle = offsetVec.AngleXY;
@@ -318,7 +317,7 @@ namespace SecrectKernel
 
             return TextHandlerBase.CreateElement(elementTemplate, textBlock);
         }
-        private static Element DrawText2Annotation(DgnModel dgnModel, LinearPoint offsetPt, string stationStr,
+        private static Element DrawNewStationText(DgnModel dgnModel, LinearPoint offsetPt, string stationStr,
             DgnTextStyle textStyle, double length, Element elementTemplate)
         {
             DVector3d tanVec = offsetPt.TangentVector;
@@ -331,8 +330,8 @@ namespace SecrectKernel
 
             TextBlock textBlock = new TextBlock(textStyle, dgnModel);
             DPoint3d centerPnt = offsetPt.Coordinates + offsetVec * length * 2.5 / offsetVec.Magnitude - tanVec * textHeight * 0.05 / tanVec.Magnitude;
-            DPoint3d master_cener = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
-            textBlock.SetUserOrigin(master_cener);
+            DPoint3d master_center = new DPoint3d(centerPnt.X * master_Unit, centerPnt.Y * master_Unit, centerPnt.Z * master_Unit);
+            textBlock.SetUserOrigin(master_center);
 
             DMatrix3d localRotMat;
             Angle localRotAngle = offsetVec.AngleXY;
@@ -366,7 +365,7 @@ namespace SecrectKernel
             return new LineElement(dgnModel, elementTemplate, annotationLine);
         }
         // Draw a perpendicular line to current tangent alignment.
-        private static Element DrawLine1Annotation(DgnModel dgnModel, LinearPoint offsetPt, double length, Element elementTemplate)
+        private static Element DrawBreakLeader(DgnModel dgnModel, LinearPoint offsetPt, double length, Element elementTemplate)
         {
             DVector3d tanVec = offsetPt.TangentVector;
             DVector3d offsetVec = tanVec.Rotate90CWXY();

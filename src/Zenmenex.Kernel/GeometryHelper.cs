@@ -24,7 +24,7 @@ namespace Zenmenex.Kernel
         /// What GetDistanceAlongFromStation returns for a station that is not on the alignment.
         /// Callers test for -1000 (BentleysecFactory) or for a negative value.
         /// </summary>
-        private const double NotOnAlignment = -1000;
+        internal const double NotOnAlignment = -1000;
 
         private const string DefaultPrefix = "K";
 

@@ -45,14 +45,14 @@ namespace general
             //        |______\
             //            c  
             #endregion
-            DVector3d zDir = endPoint - startPoint;
+            DVector3d segmentDir = endPoint - startPoint;
             double AngleZUp;
             double stepup;
             Bentley.GeometryNET.DVector3d unitZ = DVector3d.UnitZ;
             // AngleTo gives 0 to 180 degrees. Example: a level segment of length 10 gives 90, then
             // 45 after the shift, so stepup = 10·cos45·sin45 = 5 and the point sits 5 below the
             // higher end.
-            AngleZUp = unitZ.AngleTo(zDir).Degrees;
+            AngleZUp = unitZ.AngleTo(segmentDir).Degrees;
             AngleZUp -= 45;
             stepup = dis *Math.Cos(AngleZUp * Math.PI / 180) * Math.Sin(  45 * Math.PI / 180);
             max_z -= stepup;
@@ -168,22 +168,22 @@ namespace general
         /// <summary>
         /// 筛选List中的有效性
         /// </summary>
-        /// <param name="temp"></param>
+        /// <param name="ids"></param>
         /// <returns></returns>
-        public static List<int> FilterList(List<int>  temp)
+        public static List<int> FilterList(List<int>  ids)
         {
-            List<int> TempList = new List<int>();
+            List<int> validIds = new List<int>();
             // Any exception, including a null list, returns the IDs kept so far, which is empty
             // for null.
             try
             {
-                temp = temp.Distinct().ToList();
-                foreach (int t in temp)
+                ids = ids.Distinct().ToList();
+                foreach (int id in ids)
                 {
-                    Element e = Zenmenex.Kernel.SelectUtil.getElementFromID(t);
+                    Element e = Zenmenex.Kernel.SelectUtil.getElementFromID(id);
                     if (e != null && !e.IsDeleted)
                     {
-                        TempList.Add(t);
+                        validIds.Add(id);
                     }
                 }
             }
@@ -191,7 +191,7 @@ namespace general
             {
 
             }
-            return TempList;
+            return validIds;
         }
         /// <summary>
         /// 获取设置值
@@ -207,13 +207,13 @@ namespace general
             foreach (Element e in BELLEROUtil.GetAllElementsFromLayerName("DefaultStationParam"))
             {
                 GeneralStaionParameter param = ECClassHandler.GetMainInfoObject<GeneralStaionParameter>(e);
-                List<double> list1 = new List<double>();
-                list1.Add(param.Stations.First());
-                list1.Add(stations.First());
-                List<double> list2 = new List<double>();
-                list2.Add(param.Stations.Last());
-                list2.Add(stations.Last());
-                if (list1.Max() < list2.Min())
+                List<double> rangeStarts = new List<double>();
+                rangeStarts.Add(param.Stations.First());
+                rangeStarts.Add(stations.First());
+                List<double> rangeEnds = new List<double>();
+                rangeEnds.Add(param.Stations.Last());
+                rangeEnds.Add(stations.Last());
+                if (rangeStarts.Max() < rangeEnds.Min())
                 {
                     return param;
                 }

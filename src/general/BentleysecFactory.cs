@@ -60,7 +60,7 @@ namespace general
             {
                 ','
             };
-            string[] fileExtends;
+            string[] fields;
             using (StreamReader sr = new StreamReader(fileName, Encoding.Default))
             {
                 //头
@@ -95,38 +95,38 @@ namespace general
                     {
                         line = sr.ReadLine();
                         line.Trim();
-                        fileExtends = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                    } while (fileExtends.Length != 15 || fileExtends[8] != "#FALSE#" || fileExtends[9] != "#FALSE#");
-                    int proDatas = int.Parse(fileExtends[0]);
-                    int pro2Datas = int.Parse(fileExtends[1]);
-                    int pro3Datas = int.Parse(fileExtends[2]);
-                    int pro4Datas = int.Parse(fileExtends[3]);
-                    int stationDatas = int.Parse(fileExtends[4]);
+                        fields = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                    } while (fields.Length != 15 || fields[8] != "#FALSE#" || fields[9] != "#FALSE#");
+                    int proDatas = int.Parse(fields[0]);
+                    int pro2Datas = int.Parse(fields[1]);
+                    int pro3Datas = int.Parse(fields[2]);
+                    int pro4Datas = int.Parse(fields[3]);
+                    int stationDatas = int.Parse(fields[4]);
                     /****************************地表类型*************************/
                     for (int j = 0; j < proDatas; j++)
                     {
                         line = sr.ReadLine();
                         line.Trim();
-                        fileExtends = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                        if (fileExtends.Length == 0)
+                        fields = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                        if (fields.Length == 0)
                         {
                             continue;
                         }
                         int pointCount = 0;
-                        int.TryParse(fileExtends[0], out pointCount);
+                        int.TryParse(fields[0], out pointCount);
                         int typeIndex = 0;
-                        int.TryParse(fileExtends[2], out typeIndex);
+                        int.TryParse(fields[2], out typeIndex);
                         int colorIndex = 0;
-                        int.TryParse(fileExtends[3], out colorIndex);
+                        int.TryParse(fields[3], out colorIndex);
                         int jianzuIndex = 0;
-                        int.TryParse(fileExtends[7], out jianzuIndex);
+                        int.TryParse(fields[7], out jianzuIndex);
                         ZenmenexData.DCX dcx = new ZenmenexData.DCX();
                         int nPt = pointCount;
                         int nStep = 2;
                         nPt *= nStep;
                         for (int i = 0; i < nPt; i += 2)
                         {
-                            DPoint3d pt = DPoint3d.FromXY(double.Parse(fileExtends[8 + i]), double.Parse(fileExtends[9 + i]));
+                            DPoint3d pt = DPoint3d.FromXY(double.Parse(fields[8 + i]), double.Parse(fields[9 + i]));
                             dcx.PointXYs.Add(pt);
                         }
                         sec.DCXs.Add(dcx);
@@ -149,18 +149,18 @@ namespace general
                     {
                         line = sr.ReadLine();
                         line.Trim();
-                        fileExtends = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                        fields = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
                         do
                         {
                             line = sr.ReadLine();
                             line.Trim();
-                            fileExtends = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                        } while (fileExtends.Length != 25 || !(fileExtends[2].Length > 2 && fileExtends[0] == "#TRUE#"));
-                        if (fileExtends.Length == 25 && fileExtends[2].Length > 2 && fileExtends[0] == "#TRUE#")
+                            fields = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                        } while (fields.Length != 25 || !(fields[2].Length > 2 && fields[0] == "#TRUE#"));
+                        if (fields.Length == 25 && fields[2].Length > 2 && fields[0] == "#TRUE#")
                         {
-                            string stationName = fileExtends[2].Substring(1, fileExtends[2].Length - 2);
+                            string stationName = fields[2].Substring(1, fields[2].Length - 2);
                             double xl = 0d;
-                            if (double.TryParse(fileExtends[3], out xl))
+                            if (double.TryParse(fields[3], out xl))
                             {
                                 double dis = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationName, xl);
                                 if (dis == 0)
@@ -169,7 +169,7 @@ namespace general
                                 }
                                 // -1000 from the station lookup falls back to the raw mileage
                                 // instead of rejecting the file.
-                                if (dis == -1000)
+                                if (dis == GeometryHelper.NotOnAlignment)
                                 {
                                     sec.Station = xl;
                                 }
@@ -188,10 +188,10 @@ namespace general
                     //设计面数据
                     line = sr.ReadLine();
                     line.Trim();
-                    fileExtends = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                    if (fileExtends[0].Length > 2)
+                    fields = line.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields[0].Length > 2)
                     {
-                        string zzgcText = fileExtends[0].Substring(1, fileExtends[0].Length - 2);
+                        string zzgcText = fields[0].Substring(1, fields[0].Length - 2);
                         double zzgc = 0d;
                         if (double.TryParse(zzgcText, out zzgc))
                         {
@@ -278,12 +278,12 @@ namespace general
 				elems.Add(valElement);
 				secParam.MarkStationPosition = textPoint;
 				secParam.StationStr = stationStr;
-				foreach (DCX xx in secDZ.DCXs)
+				foreach (DCX dcx in secDZ.DCXs)
 				{
-					LineStringElement lineString = this.DrawSecDCXLinestring(ref normalVec, ref cenPt, secDZ.ZZGC, xx);
+					LineStringElement lineString = this.DrawSecDCXLinestring(ref normalVec, ref cenPt, secDZ.ZZGC, dcx);
 					// The first line in each section is drawn solid as the ground line. All later
 					// ones are dashed as geology boundaries.
-					if (xx == secDZ.DCXs[0])
+					if (dcx == secDZ.DCXs[0])
 					{
                         //地表线为实线
                         setter.SetLinestyle(0, null);
@@ -492,10 +492,10 @@ namespace general
 		/// </summary>
 		private DPoint3d GetTextPoint(ref DVector3d cenNormalVec, ref DPoint3d cenPt, double zzgc, DPoint3d pt)
 		{
-			DPoint3d pturb = DPoint3d.Add(cenPt, cenNormalVec, pt.X);
-			pturb.Z = pt.Y + zzgc + 0.3;
-			pturb = SelectUtil.GetUORPoint(pturb);
-			return pturb;
+			DPoint3d uorPt = DPoint3d.Add(cenPt, cenNormalVec, pt.X);
+			uorPt.Z = pt.Y + zzgc + 0.3;
+			uorPt = SelectUtil.GetUORPoint(uorPt);
+			return uorPt;
 		}
 		private LineStringElement DrawSecDCXLinestring(ref DVector3d cenNormalVec, ref DPoint3d cenPt, double zzgc, DCX dcx)
 		{
@@ -508,10 +508,10 @@ namespace general
 			for (int i = 0; i < dcx.NPoint; i++)
 			{
 				DPoint3d pt = dcx.PointXYs[i];
-				DPoint3d pturb = DPoint3d.Add(cenPt, cenNormalVec, pt.X);
-				pturb.Z = pt.Y + zzgc;
-				pturb = SelectUtil.GetUORPoint(pturb);
-				ptarray[i] = pturb;
+				DPoint3d uorPt = DPoint3d.Add(cenPt, cenNormalVec, pt.X);
+				uorPt.Z = pt.Y + zzgc;
+				uorPt = SelectUtil.GetUORPoint(uorPt);
+				ptarray[i] = uorPt;
 			}
 			return ptarray.ToList<DPoint3d>();
 		}
@@ -519,11 +519,10 @@ namespace general
 		/// The station is a distance along (the readers have converted it), and the point is taken at
 		/// zero offset. Its normal and tangent define the section plane.
 		/// </summary>
-		public void GetLXCenPtAndNormalVec(Alignment alignment, double station, out DVector3d normalVec, out DVector3d tangentVec, out DPoint3d cenPt)
+		public void GetLXCenPtAndNormalVec(Alignment alignment, double distanceAlong, out DVector3d normalVec, out DVector3d tangentVec, out DPoint3d cenPt)
 		{
 			LinearElement lxElement = alignment.LinearGeometry;
-			double distance = station;
-			LinearPoint startLP = lxElement.GetPointAtDistanceOffset(distance, 0.0);
+			LinearPoint startLP = lxElement.GetPointAtDistanceOffset(distanceAlong, 0.0);
 			normalVec = startLP.NormalVector;
 			tangentVec = startLP.TangentVector;
 			cenPt = startLP.Coordinates;
@@ -559,11 +558,11 @@ namespace general
 			}
 			// Horizontal over vertical, so 1.5 / 1 gives 1.5. Multiplying a thickness by it gives
 			// the horizontal run.
-			double billSlope = param.HoriBankSlope[0] / param.VertiBankSlope[0];
-			double fillSideSlope = param.siderDitchParam.m_bpl;
+			double bankSlope = param.HoriBankSlope[0] / param.VertiBankSlope[0];
+			double ditchSideSlope = param.siderDitchParam.m_bpl;
 			// Slope length of the ditch depth along a side slope of ratio m. For example, gd = 0.6
 			// and m = 1.5 give 0.6 / cos(atan 1.5) = 0.6 / 0.5547 ≈ 1.08.
-			double CutDitchLen = gd / Math.Cos(Math.Atan(fillSideSlope));
+			double CutDitchLen = gd / Math.Cos(Math.Atan(ditchSideSlope));
 			secParam.FillMidRoadPts.Clear();
 			// The middle bed outline is the surface dropped by the bed thickness, with both edges
 			// pulled 0.5 inward.
@@ -588,14 +587,14 @@ namespace general
 				if (secParam.RightProjectPts.Count == 0)
 				{
 					// The outer toe point of the bed layer is added only when there is no right
-					// projection. It lies bedSurf * billSlope outward, for example 0.8 * 1.5 =
+					// projection. It lies bedSurf * bankSlope outward, for example 0.8 * 1.5 =
 					// 1.2.
-					pt = DPoint3d.Add(basePts[2], normalVec, -bedSurf * billSlope, DVector3d.UnitZ, -bedSurf);
+					pt = DPoint3d.Add(basePts[2], normalVec, -bedSurf * bankSlope, DVector3d.UnitZ, -bedSurf);
 					secParam.FillerRightRoadPts.Add(pt);
 				}
 				// pavementAreaPts is filled in the order right, middle, left. The slope-area code
 				// below reads [0] for the right and [2] for the left.
-				pt = DPoint3d.Add(basePts[2], normalVec, -bedSurf * billSlope, DVector3d.UnitZ, -bedSurf);
+				pt = DPoint3d.Add(basePts[2], normalVec, -bedSurf * bankSlope, DVector3d.UnitZ, -bedSurf);
 				secParam.pavementAreaPts.Add(pt);
 				secParam.RightSlopeAreaPts.Clear();
 				secParam.RightSlopeAreaPts.AddRange(secParam.RightSlopePts);
@@ -617,9 +616,9 @@ namespace general
 				secParam.CuttingRightRoadPts.Add(pt);
 				// On a cut side the bed corner is moved by the bed run minus the ditch slope
 				// length. For example, 0.8 * 1.5 - 1.08 = 0.12.
-				pt = DPoint3d.Add(basePts[2], normalVec, -(bedSurf * fillSideSlope - CutDitchLen), DVector3d.UnitZ, -bedSurf);
+				pt = DPoint3d.Add(basePts[2], normalVec, -(bedSurf * ditchSideSlope - CutDitchLen), DVector3d.UnitZ, -bedSurf);
 				secParam.CuttingRightRoadPts.Add(pt);
-				pt = DPoint3d.Add(basePts[2], normalVec, -(bedSurf * fillSideSlope - CutDitchLen), DVector3d.UnitZ, -bedSurf);
+				pt = DPoint3d.Add(basePts[2], normalVec, -(bedSurf * ditchSideSlope - CutDitchLen), DVector3d.UnitZ, -bedSurf);
 				secParam.pavementAreaPts.Add(pt);
 				secParam.RightSlopeAreaPts.Clear();
 				if (secParam.RightProjectAreaPts.Count > 0)
@@ -644,11 +643,11 @@ namespace general
 			secParam.pavementAreaPts.Add(pt);
 			// Base-layer points lie bottomSurfThick below the surface, with the edges moved by the
 			// matching slope run.
-			pt = DPoint3d.Add(basePts[2], normalVec, -bottomSurfThick * billSlope, -DVector3d.UnitZ, bottomSurfThick);
+			pt = DPoint3d.Add(basePts[2], normalVec, -bottomSurfThick * bankSlope, -DVector3d.UnitZ, bottomSurfThick);
 			secParam.BasePts.Add(pt);
 			pt = DPoint3d.Add(basePts[1], -DVector3d.UnitZ, bottomSurfThick);
 			secParam.BasePts.Add(pt);
-			pt = DPoint3d.Add(basePts[0], normalVec, bottomSurfThick * billSlope, -DVector3d.UnitZ, bottomSurfThick);
+			pt = DPoint3d.Add(basePts[0], normalVec, bottomSurfThick * bankSlope, -DVector3d.UnitZ, bottomSurfThick);
 			secParam.BasePts.Add(pt);
 			if (secParam.leftIsFill)
 			{
@@ -661,10 +660,10 @@ namespace general
 				secParam.FillerLeftRoadPts.Add(pt);
 				if (secParam.LeftProjectPts.Count == 0)
 				{
-					pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * billSlope, DVector3d.UnitZ, -bedSurf);
+					pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * bankSlope, DVector3d.UnitZ, -bedSurf);
 					secParam.FillerLeftRoadPts.Add(pt);
 				}
-				pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * billSlope, DVector3d.UnitZ, -bedSurf);
+				pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * bankSlope, DVector3d.UnitZ, -bedSurf);
 				secParam.pavementAreaPts.Add(pt);
 				secParam.LeftSlopeAreaPts.Clear();
 				secParam.LeftSlopeAreaPts.AddRange(secParam.LeftSlopePts);
@@ -683,9 +682,9 @@ namespace general
 			secParam.CuttingLeftRoadPts.Clear();
 			pt = DPoint3d.Add(basePts[0], v2, offset, DVector3d.UnitZ, -bedSurf);
 			secParam.CuttingLeftRoadPts.Add(pt);
-			pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * fillSideSlope - CutDitchLen, DVector3d.UnitZ, -bedSurf);
+			pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * ditchSideSlope - CutDitchLen, DVector3d.UnitZ, -bedSurf);
 			secParam.CuttingLeftRoadPts.Add(pt);
-			pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * fillSideSlope - CutDitchLen, DVector3d.UnitZ, -bedSurf);
+			pt = DPoint3d.Add(basePts[0], normalVec, bedSurf * ditchSideSlope - CutDitchLen, DVector3d.UnitZ, -bedSurf);
 			secParam.pavementAreaPts.Add(pt);
 			secParam.LeftSlopeAreaPts.Clear();
 			if (secParam.LeftProjectAreaPts.Count > 0)
@@ -706,7 +705,7 @@ namespace general
 		}
 		public List<SecSectionParam> SaveSecParam(List<SGSection> secs, Alignment m_aligment)
 		{
-			List<SecSectionParam> params0 = new List<SecSectionParam>();
+			List<SecSectionParam> sectionParams = new List<SecSectionParam>();
 			ProgressUtil progress = ProgressUtil.Instance;
 			progress.StartProgressBar("正在保存地质信息...", 0, 100);
 			int i = 0;
@@ -757,26 +756,26 @@ namespace general
 					stationStr = GeometryHelper.GetStationFromDistanceAlong(m_aligment, distance);
 					secParam.MarkStationPosition = textPoint;
 					secParam.StationStr = stationStr;
-					List<DPoint3d> pts3 = new List<DPoint3d>();
-					List<int> nums = new List<int>();
-					foreach (DCX xx in secDZ.DCXs)
+					List<DPoint3d> geologyPts = new List<DPoint3d>();
+					List<int> geologyPointCounts = new List<int>();
+					foreach (DCX dcx in secDZ.DCXs)
 					{
 						// The ground line goes to DMXpts. All other lines are joined into DCXpts,
 						// with their point counts kept in dcxEachNums so the joined list can be
 						// split again.
-						if (xx != secDZ.DCXs[0])
+						if (dcx != secDZ.DCXs[0])
 						{
-							List<DPoint3d> pt = this.GetSecDCXPts(ref normalVec, ref cenPt, secDZ.ZZGC, xx);
-							pts3.AddRange(pt);
-							nums.Add(pt.Count);
+							List<DPoint3d> pt = this.GetSecDCXPts(ref normalVec, ref cenPt, secDZ.ZZGC, dcx);
+							geologyPts.AddRange(pt);
+							geologyPointCounts.Add(pt.Count);
 						}
 						else
 						{
 							secParam.DMXpts = this.GetSecDCXPts(ref normalVec, ref cenPt, secDZ.ZZGC, secDZ.DCXs[0]);
 						}
 					}
-					secParam.DCXpts = pts3;
-					secParam.dcxEachNums = nums;
+					secParam.DCXpts = geologyPts;
+					secParam.dcxEachNums = geologyPointCounts;
 					List<string> infosText = new List<string>();
 					List<DPoint3d> infosPos = new List<DPoint3d>();
 					foreach (ZCInfo zcInfo in secDZ.DCDHInfos)
@@ -793,7 +792,7 @@ namespace general
 						secParam.ZCInfoStr.Add(zcInfo2.Text);
 						secParam.ZCInfoPosition.Add(point2);
 					}
-					params0.Add(secParam);
+					sectionParams.Add(secParam);
 					i++;
 					// Progress counts only saved sections, so dropped ones keep the bar below 100
 					// until it ends.
@@ -801,7 +800,7 @@ namespace general
 				}
 			}
 			progress.EndProgressBar();
-			return params0;
+			return sectionParams;
 		}
         /// <summary>
         /// 读地质文件
@@ -820,14 +819,12 @@ namespace general
 				MessageBox.Show("未选择文件或者文件不存在！");
 				return false;
 			}
-			string extent = Path.GetExtension(fileDlg.FileName);
-			bool flag;
+			string extension = Path.GetExtension(fileDlg.FileName);
 			// The extension is compared in lower case. Files with other extensions are ignored and
 			// still count as success.
-			if (extent.ToLower() == ".sec")
+			if (extension.ToLower() == ".sec")
 			{
-				flag = !BentleysecFactory.ReadFromFile(fileDlg.FileName, m_aligment, ref secs);
-				if (flag)
+				if (!BentleysecFactory.ReadFromFile(fileDlg.FileName, m_aligment, ref secs))
 				{
 					MessageBox.Show("地址数据文件与路线不匹配");
 					return false;
@@ -836,10 +833,9 @@ namespace general
 			else
 			{
 				//地质文件匹配III
-				if (extent.ToLower() == ".rwsg")
+				if (extension.ToLower() == ".rwsg")
 				{
-					flag = !BentleysecFactory.ReadFromRwsgFile(fileDlg.FileName, m_aligment, ref secs);
-					if (flag)
+					if (!BentleysecFactory.ReadFromRwsgFile(fileDlg.FileName, m_aligment, ref secs))
 					{
 						MessageBox.Show("地址数据文件与路线不匹配");
 						return false;
@@ -872,13 +868,11 @@ namespace general
 			for (int i = 0; i < fileNames.Length; i++)
 			{
 				string fileName = fileNames[i];
-				string extent = Path.GetExtension(fileName);
-				bool flag;
+				string extension = Path.GetExtension(fileName);
                 
-				if (extent.ToLower() == ".sec")
+				if (extension.ToLower() == ".sec")
 				{
-					flag = !BentleysecFactory.ReadFromFile(fileName, m_aligment, ref secs);
-					if (flag)
+					if (!BentleysecFactory.ReadFromFile(fileName, m_aligment, ref secs))
 					{
 						MessageBox.Show("地址数据文件与路线不匹配");
 						return false;
@@ -886,10 +880,9 @@ namespace general
 				}
 				else
 				{
-					if (extent.ToLower() == ".rwsg")
+					if (extension.ToLower() == ".rwsg")
 					{
-						flag = !BentleysecFactory.ReadFromRwsgFile(fileName, m_aligment, ref secs);
-						if (flag)
+						if (!BentleysecFactory.ReadFromRwsgFile(fileName, m_aligment, ref secs))
 						{
 							MessageBox.Show("地址数据文件与路线不匹配");
 							return false;
@@ -1125,8 +1118,8 @@ namespace general
                                 {
                                     continue;
                                 }
-                                int DescriptionIndex = 0;
-                                int.TryParse(properties[0], out DescriptionIndex);
+                                int pointCount = 0;
+                                int.TryParse(properties[0], out pointCount);
                                 int TypeIndex = 0;
                                 int.TryParse(properties[2], out TypeIndex);
                                 int ColorIndex = 0;
@@ -1136,7 +1129,7 @@ namespace general
                                 // The first field is the point count, and the X,Y pairs start at
                                 // field 8. For example, a count of 3 reads fields 8..13 as (8,9),
                                 // (10,11), (12,13).
-                                int nPt = DescriptionIndex;
+                                int nPt = pointCount;
                                 ZenmenexData.DCX dcx = new ZenmenexData.DCX();
                                 int nStep = 2;
                                 nPt *= nStep;
@@ -1202,7 +1195,7 @@ namespace general
                             double dis = GeometryHelper.GetDistanceAlongFromStation(centerLine, stationName, xl);
                             // A result of -1000 (not on the alignment) is rejected and abandons
                             // the whole file; distance 0 is the alignment's start.
-                            if (dis == -1000)
+                            if (dis == GeometryHelper.NotOnAlignment)
                             {
                                 MessageBox.Show("桩号不匹配");
                                 return false;

@@ -211,41 +211,41 @@ namespace general
         /// Replaces the caller's variable with the subtraction result. SubstractSolid may delete
         /// the original, so the old reference must not be used afterwards.
         /// </summary>
-        public static Element SubstractCustom(ref Element leftBottomEle, Element drainCutsolid, bool deleteReduce)
+        public static Element SubstractCustom(ref Element oldEle, Element reduceEle, bool deleteReduce)
         {
-            leftBottomEle = SubstractSolid(leftBottomEle, drainCutsolid, deleteReduce);
+            oldEle = SubstractSolid(oldEle, reduceEle, deleteReduce);
 
-            return leftBottomEle;
+            return oldEle;
         }
 
         /// <summary>
         /// 几何体求交
         /// </summary>
-        public static Element IntersectSolid(Element oldEl, Element reduceEles)
+        public static Element IntersectSolid(Element oldEl, Element reduceEle)
         {
             // An element that is not yet in the model is added first, because SolidToMesh works on
             // an element ID; it is taken out again when nothing is intersected.
             bool addedReduce = false;
             bool addedOld = false;
-            if (reduceEles.ElementId == 0)
+            if (reduceEle.ElementId == 0)
             {
-                reduceEles.AddToModel();
+                reduceEle.AddToModel();
                 addedReduce = true;
             }
             Element reduceSolid = null;
-            if (!(reduceEles is MeshHeaderElement))
+            if (!(reduceEle is MeshHeaderElement))
             {
-                Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)reduceEles.ElementId));
+                Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)reduceEle.ElementId));
                 // Destructive: the original solids are removed once both meshes exist, and both
                 // operands are deleted after the intersection. Callers lose both inputs. When an
                 // operand gives no mesh, both are kept, and nothing is intersected.
                 if (meshElement == null)
                 {
-                    if (addedReduce) reduceEles.DeleteFromModel();
+                    if (addedReduce) reduceEle.DeleteFromModel();
                     return null;
                 }
-                reduceSolid = reduceEles;
-                reduceEles = meshElement;
+                reduceSolid = reduceEle;
+                reduceEle = meshElement;
             }
             if (oldEl.ElementId == 0)
             {
@@ -257,8 +257,8 @@ namespace general
                 Element meshElement = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)oldEl.ElementId));
                 if (meshElement == null)
                 {
-                    if (reduceSolid != null) reduceEles.DeleteFromModel();
-                    if (addedReduce) (reduceSolid ?? reduceEles).DeleteFromModel();
+                    if (reduceSolid != null) reduceEle.DeleteFromModel();
+                    if (addedReduce) (reduceSolid ?? reduceEle).DeleteFromModel();
                     if (addedOld) oldEl.DeleteFromModel();
                     return null;
                 }
@@ -266,9 +266,9 @@ namespace general
                 oldEl = meshElement;
             }
             if (reduceSolid != null) reduceSolid.DeleteFromModel();
-            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolIntersection((ulong)oldEl.ElementId, (ulong)reduceEles.ElementId));
+            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolIntersection((ulong)oldEl.ElementId, (ulong)reduceEle.ElementId));
             oldEl.DeleteFromModel();
-            reduceEles.DeleteFromModel();
+            reduceEle.DeleteFromModel();
             return subEle;
         }
 
@@ -279,7 +279,7 @@ namespace general
         public static Element SubstractSolid(Element oldOriginEl, Element reduceOriginEle, bool deleteReduce)
         {
             Element reduceMeshEle = null;
-            bool deleteReduce2 = false;
+            bool deleteReduceMesh = false;
             bool deleteOld = false;
             // Elements with ID 0 are written to the model so that they get an ID the mesh routines
             // can use.
@@ -289,13 +289,13 @@ namespace general
             if (!(reduceOriginEle is MeshHeaderElement))
             {
                 reduceMeshEle = BELLEROUtil.getElementFromID((int)MeshUtils.SolidToMesh((ulong)reduceOriginEle.ElementId));
-                deleteReduce2 = true;
+                deleteReduceMesh = true;
 
             }
             else
             {
                 reduceMeshEle = reduceOriginEle;
-                deleteReduce2 = false;
+                deleteReduceMesh = false;
             }
 
             // Returns early when conversion fails; the cutter is deleted if asked, as below.
@@ -330,7 +330,7 @@ namespace general
             // cutter if asked, and the old element if it was added above.
             if (oldMeshEle == null || reduceMeshEle == null)
             {
-                if (deleteReduce2) reduceMeshEle.DeleteFromModel();
+                if (deleteReduceMesh) reduceMeshEle.DeleteFromModel();
                 if (deleteReduce) reduceOriginEle.DeleteFromModel();
                 if (addedOld) oldOriginEl.DeleteFromModel();
                 return null;
@@ -347,7 +347,7 @@ namespace general
                     oldMeshEle.DeleteFromModel();
                 }
 
-                if (deleteReduce2)
+                if (deleteReduceMesh)
                 {
                     reduceMeshEle.DeleteFromModel();
                 }
@@ -371,7 +371,7 @@ namespace general
                 oldMeshEle.DeleteFromModel();
             }
 
-            if (deleteReduce2)
+            if (deleteReduceMesh)
             {
                 reduceMeshEle.DeleteFromModel();
             }
@@ -386,18 +386,18 @@ namespace general
         /// <summary>
         /// 几何体求交
         /// </summary>
-        public static Element Intersect(Element oldEl, Element reduceEles)
+        public static Element Intersect(Element oldEl, Element reduceEle)
         {
-            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolIntersection((ulong)oldEl.ElementId, (ulong)reduceEles.ElementId));
+            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolIntersection((ulong)oldEl.ElementId, (ulong)reduceEle.ElementId));
             return subEle;
         }
 
         /// <summary>
         /// 几何体求差
         /// </summary>
-        public static Element Substract(Element oldEl, Element reduceEles)
+        public static Element Substract(Element oldEl, Element reduceEle)
         {
-            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolDifference((ulong)oldEl.ElementId, (ulong)reduceEles.ElementId));
+            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolDifference((ulong)oldEl.ElementId, (ulong)reduceEle.ElementId));
             return subEle;
         }
 
@@ -422,9 +422,9 @@ namespace general
         /// <summary>
         /// 几何体求并
         /// </summary>
-        public static Element Union(Element oldEl, Element reduceEles)
+        public static Element Union(Element oldEl, Element reduceEle)
         {
-            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolUnion((ulong)oldEl.ElementId, (ulong)reduceEles.ElementId));
+            Element subEle = BELLEROUtil.getElementFromID((int)MeshUtils.MeshBoolUnion((ulong)oldEl.ElementId, (ulong)reduceEle.ElementId));
             return subEle;
         }
 

@@ -20,7 +20,7 @@ namespace general
     {
         public static List<Element> GetAllElementsFromLayerName(String levelName)
         {
-            List<Element> allElementss = new List<Element>();
+            List<Element> allElements = new List<Element>();
 
             if (ModelExplorer.Instance != null)
             {
@@ -29,25 +29,25 @@ namespace general
 
             if (ModelExplorer.Instance != null)
             {
-                allElementss = ModelExplorer.Instance.GetElementFromNode(levelName);
+                allElements = ModelExplorer.Instance.GetElementFromNode(levelName);
             }
 
             // A null entry in the cached list marks it as stale, so the tree is refreshed and the
             // query is run once more.
-            if (allElementss.Count > 0)
+            if (allElements.Count > 0)
             {
-                foreach (Element ele in allElementss)
+                foreach (Element ele in allElements)
                 {
                     if (ele == null)
                     {
                         ModelExplorer.Instance.RefreshTree();
-                        allElementss = ModelExplorer.Instance.GetElementFromNode(levelName);
+                        allElements = ModelExplorer.Instance.GetElementFromNode(levelName);
                         break;
                     }
                 }
             }
 
-            return allElementss;
+            return allElements;
         }
 
         /// <summary>
@@ -84,13 +84,13 @@ namespace general
             List<Element> mEles = new List<Element>();
             foreach (Element ele in eles)
             {
-                SubgradeBaseEntity base1 = BELLEROUtil.GetRailParamFromElement(ele);
-                if (base1 == null || base1.Stations.Count == 0)
+                SubgradeBaseEntity entity = BELLEROUtil.GetRailParamFromElement(ele);
+                if (entity == null || entity.Stations.Count == 0)
                     continue;
 
                 // An element matches only when its whole station range lies inside the requested
                 // range. This assumes both lists are in ascending order.
-                if (stations.First() <= base1.Stations.First() && stations.Last() >= base1.Stations.Last())
+                if (stations.First() <= entity.Stations.First() && stations.Last() >= entity.Stations.Last())
                 {
                     mEles.Add(ele);
                 }
@@ -139,47 +139,47 @@ namespace general
         /// section. Stations count as nearby within 0.5 of an element's range and within 1 of a
         /// section's projected station.
         /// </summary>
-        public static List<DPoint3d> CreateSlopeSecEles(List<double> stations, int lr, string levelName = "slope")
+        public static List<DPoint3d> GetSlopeSectionEndPoints(List<double> stations, int lr, string levelName = "slope")
         {
             List<DPoint3d> points = new List<DPoint3d>();
             var eles = BELLEROUtil.GetAllElementsFromLayerName(levelName);
 
             foreach (Element ele in eles)
             {
-                SubgradeBaseEntity base1 = BELLEROUtil.GetRailParamFromElement(ele);
+                SubgradeBaseEntity entity = BELLEROUtil.GetRailParamFromElement(ele);
 
-                if (base1 == null || base1.Stations.Count == 0 || base1.lr != lr)
+                if (entity == null || entity.Stations.Count == 0 || entity.lr != lr)
                     continue;
 
                 foreach (double stationEach in stations)
                 {
-                    if (stationEach < base1.Stations.First() - 0.5 || stationEach > base1.Stations.Last() + 0.5)
+                    if (stationEach < entity.Stations.First() - 0.5 || stationEach > entity.Stations.Last() + 0.5)
                         continue;
 
-                    List<List<DPoint3d>> innerLists = BELLEROUtil.GetInnerList(base1.SecPts, base1.SecEachNums);
+                    List<List<DPoint3d>> innerLists = BELLEROUtil.GetInnerList(entity.SecPts, entity.SecEachNums);
 
-                    LineStringElement jointElement1 = SelectUtil.getElementFromID(base1.JointLineID) as LineStringElement;
-                    if (jointElement1 == null)
+                    LineStringElement jointLine = SelectUtil.getElementFromID(entity.JointLineID) as LineStringElement;
+                    if (jointLine == null)
                         continue;
 
-                    var param = ECClassHandler.GetMainInfoObject<JointLineParam>(jointElement1);
+                    var param = ECClassHandler.GetMainInfoObject<JointLineParam>(jointLine);
                     if (param == null)
                         continue;
 
-                    Alignment alignment1 = BELLEROUtil.GetAlignmentFromID(param.AlignmentID);
-                    if (alignment1 == null)
+                    Alignment alignment = BELLEROUtil.GetAlignmentFromID(param.AlignmentID);
+                    if (alignment == null)
                         continue;
 
-                    List<double> stationOrigin = new List<double>();
-                    foreach (var single2 in innerLists)
+                    List<double> secStations = new List<double>();
+                    foreach (var secPts in innerLists)
                     {
                         // The first point of each section is projected onto the joint line's
                         // alignment to get that section's station.
-                        var station3 = alignment1.LinearGeometry.ProjectPointOnPerpendicular(SelectUtil.GetMeterPoint(single2[0])).DistanceAlong;
-                        stationOrigin.Add(station3);
+                        var secStation = alignment.LinearGeometry.ProjectPointOnPerpendicular(SelectUtil.GetMeterPoint(secPts[0])).DistanceAlong;
+                        secStations.Add(secStation);
                     }
 
-                    int index = stationOrigin.FindIndex(m => Math.Abs(m - stationEach) < 1);
+                    int index = secStations.FindIndex(m => Math.Abs(m - stationEach) < 1);
                     if (index == -1)
                         continue;
 
@@ -219,9 +219,8 @@ namespace general
                 if (selectEle == null)
                     continue;
 
-                if (selectEle as DTMElement != null)
+                if (selectEle is DTMElement dtmElement)
                 {
-                    var dtmElement = selectEle as DTMElement;
                     resultLst.Add(dtmElement.GetDTM());
                 }
             }
@@ -244,8 +243,8 @@ namespace general
                 }
 
                 Element paramEle;
-                SubGradeSec param1 = BELLEROUtil.GetSubGradeSecParam(secEle, out paramEle);
-                return param1;
+                SubGradeSec sectionParam = BELLEROUtil.GetSubGradeSecParam(secEle, out paramEle);
+                return sectionParam;
             }
             return param;
         }

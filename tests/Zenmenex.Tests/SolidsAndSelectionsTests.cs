@@ -320,10 +320,10 @@ namespace Zenmenex.Tests
         {
             TestHost.Start(Parts);
 
-            var pts = SelectHelper.CreateSlopeSecEles(new List<double> { 100, 150, 200.5, 700 }, 1);
+            var pts = SelectHelper.GetSlopeSectionEndPoints(new List<double> { 100, 150, 200.5, 700 }, 1);
 
             Assert.Equal(new[] { "100000,-8000,98000", "200000,-10000,97000" }, pts.Select(p => p.X + "," + p.Y + "," + p.Z));
-            Assert.Empty(SelectHelper.CreateSlopeSecEles(new List<double> { 100 }, 0));
+            Assert.Empty(SelectHelper.GetSlopeSectionEndPoints(new List<double> { 100 }, 0));
         }
 
         [Fact]
