@@ -67,7 +67,7 @@ namespace general
 
             return true;
         }
-        private bool ReadPMX(ref PMX mPMX, ref List<Line> lineCenters, LinearElement le, ref int index, Alignment al)
+        private bool ReadPMX(ref PMX mPMX, ref List<Line> tangentLines, LinearElement le, ref int groupPos, Alignment al)
         {
             if (le is Line)
             {
@@ -80,8 +80,8 @@ namespace general
                 string stationID; double station;
                 SplitStationStr(str, out stationID, out station);
 
-                lineCenters.Add(l);
-                if (index == 0)
+                tangentLines.Add(l);
+                if (groupPos == 0)
                 {
                     mPMX.StrZHFlag = stationID;
                     mPMX.ZHStation = station;
@@ -92,9 +92,9 @@ namespace general
                 }
                 // A line always moves the group counter to 3. After the increment in GetPMX that
                 // reaches 4, so the group closes on the line.
-                if (index != 3)
+                if (groupPos != 3)
                 {
-                    index = 3;
+                    groupPos = 3;
                 }
             }
             else if (le is Spiral)
@@ -102,7 +102,7 @@ namespace general
                 Spiral spiral = le as Spiral;
                 // Only a spiral at position 0 is an entry spiral, and only one at position 2 is an
                 // exit spiral. The ZH and HZ stations are taken from those positions.
-                if (index == 0)//需此处判断
+                if (groupPos == 0)//需此处判断
                 {
                     mPMX.PreTransitionCurve = spiral.Length;
                     string[] str = GeometryHelper.GetStation(al, spiral.StartPoint).Split(new char[] { ' ', '+' });
@@ -112,7 +112,7 @@ namespace general
                     mPMX.StrZHFlag = stationID;
                     mPMX.ZHStation = station;
                 }
-                else if (index == 2)//需此处判断
+                else if (groupPos == 2)//需此处判断
                 {
                     mPMX.SufTransitionCurve = spiral.Length;
                     string[] str = GeometryHelper.GetStation(al, spiral.EndPoint).Split(new char[] { ' ', '+' });
@@ -168,15 +168,15 @@ namespace general
                 subLinearElements = new LinearElement[1];
                 subLinearElements[0] = al.LinearGeometry;
             }
-            int num = 0;
+            int groupPos = 0;
             PMX pmx = null;
-            List<Line> otherLines = new List<Line>();
+            List<Line> tangentLines = new List<Line>();
 
-            // Elements are consumed in groups of four (line, spiral, arc, spiral), with num as the
-            // position inside the group. A group is closed when num reaches 4.
+            // Elements are consumed in groups of four (line, spiral, arc, spiral), with groupPos as the
+            // position inside the group. A group is closed when groupPos reaches 4.
             for (int i = 0; i < subLinearElements.Count(); i++)
             {
-                if (num == 0)
+                if (groupPos == 0)
                 {
                     pmx = new PMX();
                     //特殊处理
@@ -184,7 +184,7 @@ namespace general
                 }
                 try
                 {
-                    if (!ReadPMX(ref pmx, ref otherLines, subLinearElements[i], ref num, al))
+                    if (!ReadPMX(ref pmx, ref tangentLines, subLinearElements[i], ref groupPos, al))
                     {
                         return false;
                     }
@@ -192,25 +192,25 @@ namespace general
                 catch (Exception)
                 {
                 }
-                num++;
-                if (num == 4)
+                groupPos++;
+                if (groupPos == 4)
                 {
                     // Once two tangent lines have been collected, their intersection is taken as
                     // the curve's intersection point. The first line is then removed, and the
                     // second becomes the incoming tangent of the next curve.
-                    if (otherLines.Count == 2)
+                    if (tangentLines.Count == 2)
                     {
                         // Each tangent is extended 100 master units (forward for the first line,
                         // backward for the second), so their intersection can be found beyond the
                         // curve.
-                        double pp = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster * 100;
-                        double d = otherLines[0].Direction;
-                        Line p1 = Line.Create2(otherLines[0].StartPoint.Coordinates, d, pp);
-                        d = otherLines[1].Direction;
-                        Line p2 = Line.Create2(otherLines[1].StartPoint.Coordinates, d, -pp);
+                        double extension = Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster * 100;
+                        double d = tangentLines[0].Direction;
+                        Line extendedIn = Line.Create2(tangentLines[0].StartPoint.Coordinates, d, extension);
+                        d = tangentLines[1].Direction;
+                        Line extendedOut = Line.Create2(tangentLines[1].StartPoint.Coordinates, d, -extension);
 
 
-                        LinearIntersectionCollection colInter = p1.Intersect(p2);
+                        LinearIntersectionCollection colInter = extendedIn.Intersect(extendedOut);
                         if (colInter == null)
                         {
                             return false;
@@ -226,20 +226,20 @@ namespace general
                         {
                             pmx.CoordinateE = vers[0].X;
                             pmx.CoordinateN = vers[0].Y;
-                            pmx.PreTangentLength = vers[0].Distance(otherLines[0].EndPoint.Coordinates);
-                            pmx.NextTangentLength = vers[0].Distance(otherLines[1].StartPoint.Coordinates);
+                            pmx.PreTangentLength = vers[0].Distance(tangentLines[0].EndPoint.Coordinates);
+                            pmx.NextTangentLength = vers[0].Distance(tangentLines[1].StartPoint.Coordinates);
 
                             // The curve length in the table includes both transition curves.
                             pmx.CurveLength = pmx.CurveLength + pmx.PreTransitionCurve + pmx.SufTransitionCurve;
                         }
                         PMXs.Add(pmx);
-                        otherLines.RemoveAt(0);
+                        tangentLines.RemoveAt(0);
                     }
                     else
                     {
                         PMXs.Add(pmx);
                     }
-                    num = 0;
+                    groupPos = 0;
                 }
             }
 
@@ -441,8 +441,8 @@ namespace general
         /// <param name="PMXs"></param>
         /// <param name="ZDMs"></param>
         /// <param name="BreakChains"></param>
-        /// <param name="mianAl"></param>
-        public void CreateAlignment(List<PMX> PMXs, List<PDB> ZDMs, List<BreakChain> BreakChains, Alignment mianAl)
+        /// <param name="mainAl"></param>
+        public void CreateAlignment(List<PMX> PMXs, List<PDB> ZDMs, List<BreakChain> BreakChains, Alignment mainAl)
         {
             int count = PMXs.Count();
             if (count < 2)
@@ -456,22 +456,22 @@ namespace general
 
             ProgressUtil pro = ProgressUtil.Instance;
             pro.StartProgressBar("正在创建路线...", 0, 100);
-            double multi = 1.0 / Bentley.CifNET.Formatting.FormatSettingsConstants.GetMasterUnitsToMeters();
+            double metersToMaster = 1.0 / Bentley.CifNET.Formatting.FormatSettingsConstants.GetMasterUnitsToMeters();
 
-            DPoint3d p = new DPoint3d();
+            DPoint3d vpi = new DPoint3d();
 
             int stage = 2;//阶段数
             pro.UpdateProcessBar(0 * stage, null);
             //创建平面主中线
-            AlignmentEdit mianPMX = CreatePMX(PMXs);
+            AlignmentEdit mainPMX = CreatePMX(PMXs);
             // The old alignment is deleted only once the new plan is built, so a failure keeps it.
-            if (mianAl != null)
+            if (mainAl != null)
             {
-                if (mianAl.ActiveLinearEntity3d != null)
+                if (mainAl.ActiveLinearEntity3d != null)
                 {
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                    mainAl.ActiveLinearEntity3d.Element.DeleteFromModel();
                 }
-                mianAl.Element.DeleteFromModel();
+                mainAl.Element.DeleteFromModel();
             }
             // Progress is reported as percent times stage; the stage value is 2, so the overall
             // range is 0..200.
@@ -502,7 +502,7 @@ namespace general
 
             //创建断链,加标注
             count = BreakChains.Count();
-            mianPMX.AddStationing(0, PMXs[0].HZStation, true);
+            mainPMX.AddStationing(0, PMXs[0].HZStation, true);
             double distalong = 0.0;//从起点到断链起点距离
             double stationnum = PMXs[0].HZStation;//前一个断链的终点
             double stationnumend = stationnum;
@@ -534,8 +534,8 @@ namespace general
                 // Repeated prefixes are made unique by appending their last character again; an
                 // empty prefix has no last character and stays empty. The scan restarts at j = 0,
                 // but the j++ that follows means index 0 is not checked again.
-                int jk = stationFHead.Count();
-                for (int j = 0; j < jk; j++)
+                int prefixCount = stationFHead.Count();
+                for (int j = 0; j < prefixCount; j++)
                 {
                     if (!string.IsNullOrEmpty(stationF) && stationF == stationFHead[j])
                     {
@@ -563,13 +563,13 @@ namespace general
                     stationF += stationInt + "+" + stationDec;
                 }
 
-                mianPMX.AddStationEquation(stationF, distalong);
+                mainPMX.AddStationEquation(stationF, distalong);
 
             }
 
             try
             {
-                AlignmentAnnotationUtil.AddStationAnnotationZENMENEX(mianPMX, BreakChains, 5, 100);
+                AlignmentAnnotationUtil.AddStationAnnotationZENMENEX(mainPMX, BreakChains, 5, 100);
             }
             catch (Exception ex)
             {
@@ -582,8 +582,8 @@ namespace general
             //开始创建纵断面
             List<DPoint3d> points = new List<DPoint3d>();
 
-            double disMax = (mianPMX as Alignment).LinearGeometry.Length;
-            int fff = 1;//标记
+            double disMax = mainPMX.LinearGeometry.Length;
+            int collecting = 1;//标记
 
             count = ZDMs.Count();
             int BreakChainsCount = BreakChains.Count();
@@ -593,16 +593,15 @@ namespace general
                 pro.UpdateProcessBar((int)(20.0 * i / count + 30) * stage, null);//得到阶段中的某阶段整体计算时间
                 stationF = ZDMs[i].StrGradientChangePointStationFlag;
                 stationnum = ZDMs[i].GradientChangePointStation;
-                var ElevationNum = ZDMs[i].DesignElevation;
-                p.Y = ElevationNum;
+                vpi.Y = ZDMs[i].DesignElevation;
 
                 //得到半径
-                p.Z = Math.Abs(ZDMs[i].VerticalCurveRadius);
+                vpi.Z = Math.Abs(ZDMs[i].VerticalCurveRadius);
                 // The first and last grade points get a vertical curve radius of 0, since they
                 // have no curve.
                 if (i == 0 || i == count - 1)
                 {
-                    p.Z = 0;
+                    vpi.Z = 0;
                 }
 
                 distalong = 0;
@@ -637,19 +636,19 @@ namespace general
                     }
                 }
 
-                p.X = distalong;
+                vpi.X = distalong;
 
                 //截取平面组成长度
-                if (fff == 1)
+                if (collecting == 1)
                 {
-                    points.Add(p);
+                    points.Add(vpi);
                 }
 
                 // Points are collected up to and including the first one that lies beyond the
                 // horizontal length.
-                if ((fff == 1) && (distalong > disMax))
+                if ((collecting == 1) && (distalong > disMax))
                 {
-                    fff = 0;
+                    collecting = 0;
                 }
 
             }
@@ -658,10 +657,9 @@ namespace general
 
             count = points.Count();
 
-            DPoint3d pQD = DPoint3d.Zero;
             DPoint3d pZD = DPoint3d.Zero;
 
-            DPoint3d pQ = pQD;
+            DPoint3d pQ = DPoint3d.Zero;
             DPoint3d pZ = pZD;
 
             List<ProfileElement> ProfileElements = new List<ProfileElement>();
@@ -669,10 +667,10 @@ namespace general
             {
                 if (i == 1)
                 {
-                    pQ = new DPoint3d(points[i - 1].X * multi, points[i - 1].Y * multi);
+                    pQ = new DPoint3d(points[i - 1].X * metersToMaster, points[i - 1].Y * metersToMaster);
                 }
 
-                pZ = new DPoint3d(points[i].X * multi, points[i].Y * multi);
+                pZ = new DPoint3d(points[i].X * metersToMaster, points[i].Y * metersToMaster);
 
                 ProfileLine pLine = new ProfileLine(pQ, pZ);
                 if (i == count - 1)
@@ -682,20 +680,20 @@ namespace general
                     continue;
                 }
 
-                pZD = new DPoint3d(points[i + 1].X * multi, points[i + 1].Y * multi);
+                pZD = new DPoint3d(points[i + 1].X * metersToMaster, points[i + 1].Y * metersToMaster);
 
                 ProfileLine pLine2 = new ProfileLine(pZ, pZD);
                 ProfileCircularArc[] circularArcs = null;
                 ProfileElement temp = null;
                 if (pLine != null && pLine2 != null)
                 {
-                    // The radius arrives in the point's Z component. IsUphill chooses between the
+                    // The radius arrives in the point's Z component. IsCrest chooses between the
                     // two tangent arc solutions.
-                    circularArcs = ProfileCircularArcConstructor.CreateTangentCircularArcTwoElementsByRadius(pLine, pLine2, points[i].Z * multi);
+                    circularArcs = ProfileCircularArcConstructor.CreateTangentCircularArcTwoElementsByRadius(pLine, pLine2, points[i].Z * metersToMaster);
                     if (circularArcs.Length != 0)
                     {
                         temp = circularArcs[0];
-                        if (IsUphill(pQ, pZ, pZD))
+                        if (IsCrest(pQ, pZ, pZD))
                         {
                             temp = circularArcs[1];
                         }
@@ -720,7 +718,7 @@ namespace general
             }
 
             ProfileComplex pComplex = new ProfileComplex(ProfileElements.ToArray());
-            ProfileEdit.CreateByProfileElement(conn, mianPMX, pComplex, true, true);
+            ProfileEdit.CreateByProfileElement(conn, mainPMX, pComplex, true, true);
 
             pro.UpdateProcessBar(50 * stage, null);//得到阶段中的某阶段整体计算时间
             pro.EndProgressBar();
@@ -730,13 +728,12 @@ namespace general
             var gModel = consensusConnection.GetActiveGeometricModel();
             var aala = gModel.Alignments;
 
-            string sheBeiPath = Session.Instance.GetActiveDgnFile().GetFileName();
+            string filePath = Session.Instance.GetActiveDgnFile().GetFileName();
             string ModelName = Session.Instance.GetActiveDgnModel().ModelName;
-            string sheBeiPath1 = sheBeiPath;
             string AttachName = "Default-3D";
-            SoftwareUtil.HideReferenceFile(sheBeiPath, ModelName, sheBeiPath1, AttachName);
+            SoftwareUtil.HideReferenceFile(filePath, ModelName, filePath, AttachName);
         }
-        public List<int> CreateAlignmentPlane(List<PMX> PMXs, Alignment mianAl)
+        public List<int> CreateAlignmentPlane(List<PMX> PMXs, Alignment mainAl)
         {
             List<int> suoYinGouJian = new List<int>();
             int count = PMXs.Count();
@@ -753,28 +750,28 @@ namespace general
             }
             catch { }
             //创建平面主中线
-            AlignmentEdit mianPMX = CreatePMX(PMXs);
-            if (mianAl != null)
+            AlignmentEdit mainPMX = CreatePMX(PMXs);
+            if (mainAl != null)
             {
                 // The old alignment is deleted only once the new plan is built. Its id is returned
                 // first and the new alignment's id second. Ids are truncated to int.
-                suoYinGouJian.Add((int)(long)mianAl.Element.ElementId);
-                if (mianAl.ActiveLinearEntity3d != null)
+                suoYinGouJian.Add((int)(long)mainAl.Element.ElementId);
+                if (mainAl.ActiveLinearEntity3d != null)
                 {
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                    mainAl.ActiveLinearEntity3d.Element.DeleteFromModel();
                 }
-                mianAl.Element.DeleteFromModel();
+                mainAl.Element.DeleteFromModel();
             }
             string strFeature = GetFeatureDefinitionName("LateralLine");
-            mianPMX.SetFeatureDefinition(strFeature);
-            mianPMX.AddStationing(0, 0, true);
+            mainPMX.SetFeatureDefinition(strFeature);
+            mainPMX.AddStationing(0, 0, true);
             try
             {
                 conn.PersistTransients();
             }
             catch { }
 
-            suoYinGouJian.Add((int)(long)mianPMX.DgnECInstance.Element.ElementId);
+            suoYinGouJian.Add((int)(long)mainPMX.DgnECInstance.Element.ElementId);
             return suoYinGouJian;
         }
 
@@ -789,16 +786,16 @@ namespace general
             var allGeometricModels = cc.GetAllGeometricModels();
             foreach (var geometric in allGeometricModels)
             {
-                var features2 = geometric.FeatureDefinitions;
-                foreach (var a in features2)
+                var featureDefinitions = geometric.FeatureDefinitions;
+                foreach (var definition in featureDefinitions)
                 {
-                    var ff = ((ConsensusItem)a).DomainObject;
-                    var cts = ff as Bentley.CifNET.ContentManagementModel.ObjectSettings;
+                    var domainObject = definition.DomainObject;
+                    var settings = domainObject as Bentley.CifNET.ContentManagementModel.ObjectSettings;
                     // Returns the first feature definition whose name contains the text, searching
                     // every geometric model. Returns null when none matches.
-                    if (cts.Name.Contains(containStr))
+                    if (settings.Name.Contains(containStr))
                     {
-                        return cts.Name;
+                        return settings.Name;
                     }
                 }
             }
@@ -847,15 +844,14 @@ namespace general
                 if (al != m_alignment)
                 {
                     List<double> points = new List<double>();
-                    Alignment align = m_alignment;
                     // The other alignment's end points are projected onto the given alignment. It
                     // counts as overlapping when the resulting distance range and the station
                     // range intersect at either end. The given alignment is always first in the
                     // result.
-                    double distalong = align.LinearGeometry.ProjectPointOnPerpendicular(al.LinearGeometry.StartPoint.Coordinates).
+                    double distalong = m_alignment.LinearGeometry.ProjectPointOnPerpendicular(al.LinearGeometry.StartPoint.Coordinates).
                         DistanceAlong;
                     points.Add(distalong);
-                    distalong = align.LinearGeometry.ProjectPointOnPerpendicular(al.LinearGeometry.EndPoint.Coordinates).
+                    distalong = m_alignment.LinearGeometry.ProjectPointOnPerpendicular(al.LinearGeometry.EndPoint.Coordinates).
                       DistanceAlong;
                     points.Add(distalong);
                     points.Sort();
@@ -881,7 +877,7 @@ namespace general
         {
             // Table values are in metres; multiplying by this factor converts them to master
             // units.
-            double multi = 1.0 / Bentley.CifNET.Formatting.FormatSettingsConstants.GetMasterUnitsToMeters();
+            double metersToMaster = 1.0 / Bentley.CifNET.Formatting.FormatSettingsConstants.GetMasterUnitsToMeters();
             int virtualcount = pmxs.Count();
             if (virtualcount < 2)
             {
@@ -897,12 +893,12 @@ namespace general
                 if (pmxs[i] is PMX)
                 {
                     PMX pmx = pmxs[i] as PMX;
-                    temp = new DPoint3d(pmx.CoordinateE * multi, pmx.CoordinateN * multi, 0);
+                    temp = new DPoint3d(pmx.CoordinateE * metersToMaster, pmx.CoordinateN * metersToMaster, 0);
                 }
                 else if (pmxs[0] is PMXSecond)
                 {
                     PMXSecond pmx = pmxs[i] as PMXSecond;
-                    temp = new DPoint3d(pmx.CoordinateE * multi, pmx.CoordinateN * multi, 0);
+                    temp = new DPoint3d(pmx.CoordinateE * metersToMaster, pmx.CoordinateN * metersToMaster, 0);
                 }
                 else
                 {
@@ -913,7 +909,7 @@ namespace general
             }
 
             List<LinearElement> linearElements = new List<LinearElement>();
-            DPoint3d pointScour = virtualPoints[0];
+            DPoint3d tangentStart = virtualPoints[0];
             for (int i = 0; i < virtualcount - 1; i++)
             {
                 // With exactly two points there is no curve, only a single straight between them.
@@ -935,9 +931,9 @@ namespace general
                         DVector3d newVector = new DVector3d(virtualPoints[i], virtualPoints[i + 1]);
                         newVector.TryNormalize(out newVector);
 
-                        double fromOneElementToNextElement = virtualPoints[i - 1].Distance(virtualPoints[i]);//前一线段长度
+                        double prevLegLength = virtualPoints[i - 1].Distance(virtualPoints[i]);//前一线段长度
 
-                        var nextElementFromOneElement = virtualPoints[i].Distance(virtualPoints[i + 1]);
+                        var nextLegLength = virtualPoints[i].Distance(virtualPoints[i + 1]);
 
                         //求交角大小
                         Angle deflectionAngle = DVector3d.AngleXYBetween(newVector, preVector);
@@ -947,16 +943,16 @@ namespace general
                         if (pmxs[i] is PMX)
                         {
                             PMX curPMX = pmxs[i] as PMX;
-                            curveRadius = curPMX.CurveRadius * multi;
-                            preTransitionCurve = curPMX.PreTransitionCurve * multi;
-                            sufTransitionCurve = curPMX.SufTransitionCurve * multi;
+                            curveRadius = curPMX.CurveRadius * metersToMaster;
+                            preTransitionCurve = curPMX.PreTransitionCurve * metersToMaster;
+                            sufTransitionCurve = curPMX.SufTransitionCurve * metersToMaster;
                         }
                         else if (pmxs[0] is PMXSecond)
                         {
                             PMXSecond curPMX = pmxs[i] as PMXSecond;
-                            curveRadius = curPMX.CurveRadius * multi;
-                            preTransitionCurve = curPMX.PreTransitionCurve * multi;
-                            sufTransitionCurve = curPMX.SufTransitionCurve * multi;
+                            curveRadius = curPMX.CurveRadius * metersToMaster;
+                            preTransitionCurve = curPMX.PreTransitionCurve * metersToMaster;
+                            sufTransitionCurve = curPMX.SufTransitionCurve * metersToMaster;
                         }
                         if (preTransitionCurve == 0 && sufTransitionCurve == 0)
                         {
@@ -974,7 +970,7 @@ namespace general
                             // tangent, and HZ is set t forward along the outgoing one. Adjacent
                             // intersection points therefore need legs longer than the sum of their
                             // tangent lengths.
-                            DPoint3d ZH = DPoint3d.Add(virtualPoints[i - 1], preVector, fromOneElementToNextElement - t);
+                            DPoint3d ZH = DPoint3d.Add(virtualPoints[i - 1], preVector, prevLegLength - t);
                             DPoint3d HZ = DPoint3d.Add(virtualPoints[i], newVector, t);
 
                             var unitvector = (deflectionAngle.Radians > 0) ? preVector.Rotate90CCWXY() :
@@ -992,24 +988,24 @@ namespace general
                             //生成线元
                             double angleTemp = (deflectionAngle.Radians);
                             Hand hand = (deflectionAngle.Radians > 0) ? Hand.Left : Hand.Right;
-                            Line line1 = Line.Create1(pointScour, ZH);
+                            Line line1 = Line.Create1(tangentStart, ZH);
 
-                            double dis1 = (deflectionAngle.Radians > 0) ? (line1.Direction + Math.PI / 2) : (line1.Direction - Math.PI / 2);
-                            double virtualDegree = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - 2 * alpha :
+                            double arcStartDirection = (deflectionAngle.Radians > 0) ? (line1.Direction + Math.PI / 2) : (line1.Direction - Math.PI / 2);
+                            double arcSweep = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - 2 * alpha :
                                 Math.Abs(deflectionAngle.Radians + 2 * alpha);
                             CircularArc circularArc = CircularArc.Create12(line1.EndPoint.Coordinates, curveRadius,
-                                dis1, virtualDegree, hand);
+                                arcStartDirection, arcSweep, hand);
                             linearElements.Add(line1);
                             linearElements.Add(circularArc);
                             // The next straight starts at this curve's HZ, so consecutive curves
-                            // are chained through pointScour.
-                            pointScour = HZ;
+                            // are chained through tangentStart.
+                            tangentStart = HZ;
 
                             // After the last interior intersection point, a closing straight runs
                             // to the final point.
                             if (i == virtualcount - 2)
                             {
-                                line1 = Line.Create1(pointScour, virtualPoints[virtualcount - 1]);
+                                line1 = Line.Create1(tangentStart, virtualPoints[virtualcount - 1]);
                                 linearElements.Add(line1);
                             }
                         }
@@ -1034,7 +1030,7 @@ namespace general
                             double t2 = (curveRadius + p2) * Math.Tan(Math.Abs(deflectionAngle.Radians / 2)) + q2 + dp;
                             double arcLength = Math.PI * Math.Abs(deflectionAngle.Degrees) * curveRadius / 180.0;
 
-                            DPoint3d ZH = DPoint3d.Add(virtualPoints[i - 1], preVector, fromOneElementToNextElement - t);
+                            DPoint3d ZH = DPoint3d.Add(virtualPoints[i - 1], preVector, prevLegLength - t);
                             DPoint3d HZ = DPoint3d.Add(virtualPoints[i], newVector, t2);
 
                             var unitvector = (deflectionAngle.Radians > 0) ? preVector.Rotate90CCWXY() :
@@ -1050,38 +1046,38 @@ namespace general
                             DPoint3d.Add(htzLa, unitvector, p + curveRadius - Math.Cos(alpha) * curveRadius);
 
                             //生成线元
-                            var curvature = (deflectionAngle.Radians > 0) ? (-curveRadius) : (curveRadius);//圆曲率，逆负顺正
+                            var signedRadius = (deflectionAngle.Radians > 0) ? (-curveRadius) : (curveRadius);//圆曲率，逆负顺正
                             Hand hand = (deflectionAngle.Radians > 0) ? Hand.Left : Hand.Right;
 
-                            Line line1 = Line.Create1(pointScour, ZH);
+                            Line line1 = Line.Create1(tangentStart, ZH);
                             // The entry spiral starts at ZH with zero curvature, along the
                             // direction of the preceding tangent.
-                            Spiral spiral = new Spiral(ZH, 0, curvature, preTransitionCurve, line1.Direction, SpiralType.Clothoid, hand);
+                            Spiral spiral = new Spiral(ZH, 0, signedRadius, preTransitionCurve, line1.Direction, SpiralType.Clothoid, hand);
 
                             // The arc start direction is the spiral end tangent turned by a
                             // quarter turn toward the curve centre.
-                            double dis1 = (deflectionAngle.Radians > 0) ? (spiral.Direction + spiral.SweepAngle + Math.PI / 2) : (spiral.Direction +
+                            double arcStartDirection = (deflectionAngle.Radians > 0) ? (spiral.Direction + spiral.SweepAngle + Math.PI / 2) : (spiral.Direction +
                                 spiral.SweepAngle - Math.PI / 2);
                             // The circular arc sweeps the total deflection minus both spiral
                             // deflections (alpha + alpha2), so a deflection smaller than their sum
                             // leaves no room for the arc.
-                            double virtualDegree = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - alpha - alpha2 :
+                            double arcSweep = (deflectionAngle.Radians > 0) ? deflectionAngle.Radians - alpha - alpha2 :
                                 Math.Abs(deflectionAngle.Radians + alpha + alpha2);
                             CircularArc circularArc = CircularArc.Create12(spiral.EndPoint.Coordinates, curveRadius,
-                                dis1, virtualDegree, hand);
+                                arcStartDirection, arcSweep, hand);
                             // The exit spiral runs from the arc's curvature back to zero, starting
                             // where the arc ends and along the arc's final direction.
-                            Spiral spiral2 = new Spiral(circularArc.EndPoint.Coordinates, -curvature, 0, sufTransitionCurve,
+                            Spiral spiral2 = new Spiral(circularArc.EndPoint.Coordinates, -signedRadius, 0, sufTransitionCurve,
                                 circularArc.StartDirection + circularArc.SweepAngle, SpiralType.Clothoid, hand);
                             linearElements.Add(line1);
                             linearElements.Add(spiral);
                             linearElements.Add(circularArc);
                             linearElements.Add(spiral2);
-                            pointScour = HZ;
+                            tangentStart = HZ;
 
                             if (i == virtualcount - 2)
                             {
-                                line1 = Line.Create1(pointScour, virtualPoints[virtualcount - 1]);
+                                line1 = Line.Create1(tangentStart, virtualPoints[virtualcount - 1]);
                                 linearElements.Add(line1);
                             }
                         }
@@ -1104,20 +1100,20 @@ namespace general
                 cur.TryGetLineString(points);
                 linestring.AddRange(points);
             }
-            AlignmentEdit map = AlignmentEdit.CreateByLinearElement(ConsensusConnectionEdit.GetActive(), linearComplex, true);
-            map.SetFeatureDefinition("Alignment\\Geom_Baseline");
-            return map;
+            AlignmentEdit alignmentEdit = AlignmentEdit.CreateByLinearElement(ConsensusConnectionEdit.GetActive(), linearComplex, true);
+            alignmentEdit.SetFeatureDefinition("Alignment\\Geom_Baseline");
+            return alignmentEdit;
         }
 
 
-        public bool IsUphill(DPoint3d startPoint, DPoint3d vPI_Point, DPoint3d endPoint)
+        public bool IsCrest(DPoint3d startPoint, DPoint3d vPI_Point, DPoint3d endPoint)
         {
-            var uphillVec = vPI_Point - startPoint;
-            var downVec = endPoint - vPI_Point;
+            var inGrade = vPI_Point - startPoint;
+            var outGrade = endPoint - vPI_Point;
 
             // Returns true when the turn from the incoming grade to the outgoing grade is zero or
             // clockwise, that is, at a crest.
-            if (uphillVec.AngleToXY(downVec).Degrees <= 0)
+            if (inGrade.AngleToXY(outGrade).Degrees <= 0)
             {
                 return true;
             }

@@ -36,7 +36,7 @@ namespace general
         /// <summary>
         /// Units of resolution per master unit of the model active when the tool is created.
         /// </summary>
-        private double unit_cur = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
+        private double uorPerMaster = Bentley.MstnPlatformNET.Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
         private ConsensusConnection m_con;
         private Alignment m_aligment;
         private DPoint3d currentDPoint3d;
@@ -51,7 +51,7 @@ namespace general
         /// Static list of elements this tool has made invisible; every exit path must restore them,
         /// otherwise they stay hidden in the file.
         /// </summary>
-        private static List<Element> disPlayEles = new List<Element>();
+        private static List<Element> hiddenElements = new List<Element>();
          /// <summary>
          /// Static so the form outlives a single tool instance; ExitTool and Preparation close it
          /// and set it to null.
@@ -180,14 +180,14 @@ namespace general
                         #endregion
 
                         //恢复遮盖的面元素
-                        foreach (var item in disPlayEles)
+                        foreach (var item in hiddenElements)
                         {
                             // The element is re-read from its native ref and replaced in the model
                             // so the visibility change is written back to the file, not just to
                             // the managed copy.
-                            Element enew = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
+                            Element original = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
                             item.IsInvisible = false;
-                            item.ReplaceInModel(enew);
+                            item.ReplaceInModel(original);
                         }
 
                         // The picked alignment stands in for the joint line's stored one and must
@@ -276,7 +276,7 @@ namespace general
             redrawElems.DrawMode = DgnDrawMode.TempDraw;
             redrawElems.DrawPurpose = DrawPurpose.Dynamics;
             redrawElems.SetDynamicsViewsFromActiveViewSet(Bentley.MstnPlatformNET.Session.GetActiveViewport());
-            ElementPropertiesSetter properiesSetter = new ElementPropertiesSetter();//改变线条属性
+            ElementPropertiesSetter propertiesSetter = new ElementPropertiesSetter();//改变线条属性
             #endregion
             switch (mCurrentCommandState)
             {
@@ -299,9 +299,9 @@ namespace general
                             return;
                         }
 
-                        properiesSetter.SetColor(2);//改变线条颜色
-                        properiesSetter.SetWeight(10);
-                        properiesSetter.Apply(jointLineElement);
+                        propertiesSetter.SetColor(2);//改变线条颜色
+                        propertiesSetter.SetWeight(10);
+                        propertiesSetter.Apply(jointLineElement);
                         redrawElems.DoRedraw(jointLineElement);//刷新元素
 
                         // A copy of the line string is drawn in the 2D model so the highlight is
@@ -310,7 +310,7 @@ namespace general
                         {
                             var curveVector = (jointLineElement as LineStringElement).GetCurveVector();
                             Element lineElement = DraftingElementSchema.ToElement(DgnModel2d, curveVector, null);
-                            properiesSetter.Apply(lineElement);
+                            propertiesSetter.Apply(lineElement);
                             redrawElems.DoRedraw(lineElement);
                         }
                         return;
@@ -335,23 +335,23 @@ namespace general
                                 try
                                 {
                                     //Hide element
-                                    Element enew = Element.GetFromElementRefAndModelRef(ele.GetNativeElementRef(), ele.GetNativeDgnModelRef());
+                                    Element original = Element.GetFromElementRefAndModelRef(ele.GetNativeElementRef(), ele.GetNativeDgnModelRef());
                                     ele.IsInvisible = true;
-                                    ele.ReplaceInModel(enew);
-                                    disPlayEles.Add(ele);
+                                    ele.ReplaceInModel(original);
+                                    hiddenElements.Add(ele);
                                 }
                                 catch (Exception)
                                 {
                                 }
 
                                 //restore element
-                                if (disPlayEles.Count > 4)
+                                if (hiddenElements.Count > 4)
                                 {
-                                    var removeFirst = disPlayEles[0];
-                                    Element enew = Element.GetFromElementRefAndModelRef(removeFirst.GetNativeElementRef(), removeFirst.GetNativeDgnModelRef());
+                                    var removeFirst = hiddenElements[0];
+                                    Element original = Element.GetFromElementRefAndModelRef(removeFirst.GetNativeElementRef(), removeFirst.GetNativeDgnModelRef());
                                     removeFirst.IsInvisible = false;
-                                    removeFirst.ReplaceInModel(enew);
-                                    disPlayEles.RemoveAt(0);
+                                    removeFirst.ReplaceInModel(original);
+                                    hiddenElements.RemoveAt(0);
                                 }
                             }
                         }
@@ -369,23 +369,23 @@ namespace general
                             }
                         }
 
-                        properiesSetter.SetColor(4);//改变线条颜色
-                        properiesSetter.SetWeight(10);
+                        propertiesSetter.SetColor(4);//改变线条颜色
+                        propertiesSetter.SetWeight(10);
                         Element cursorElement = al.Element;
-                        properiesSetter.Apply(cursorElement);
+                        propertiesSetter.Apply(cursorElement);
                         redrawElems.DoRedraw(cursorElement);//刷新元素
                         return;
                     }
                 case CommandState.SelectStations:
                     {
                         //恢复遮盖的面元素
-                        foreach (var item in disPlayEles)
+                        foreach (var item in hiddenElements)
                         {
-                            Element enew = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
+                            Element original = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
                             item.IsInvisible = false;
-                            item.ReplaceInModel(enew);
+                            item.ReplaceInModel(original);
                         }
-                        disPlayEles.Clear();
+                        hiddenElements.Clear();
 
                         #region display measurement line
                         //选择桩号动态显示24m宽显示线
@@ -404,7 +404,7 @@ namespace general
                         // the form's station box is locked, parses the typed station; a null
                         // projection stops the frame without drawing.
                         if (!GetStation(ptJointLine, out currentStation)) return;//由人工判断，点击线与点击桩号之间的关系
-                        JointLineParam jointLineParam = ECClassHandler.GetMainInfoObject<JointLineParam>(jointLine as Element);
+                        JointLineParam jointLineParam = ECClassHandler.GetMainInfoObject<JointLineParam>(jointLine);
                         if (jointLineParam == null)
                         {
                             return;
@@ -422,14 +422,14 @@ namespace general
                         mOffsetLength = m_aligment.LinearGeometry.ProjectPointOnPerpendicular(LPoint).Offset;
                         currentDPoint3d = jointLine3d.GetPointAtDistanceOffset(mDis, 0).Coordinates;//转化为实际坐标
                         currentDPoint3d = SelectUtil.GetUORPoint(currentDPoint3d);//获取UOR单位点
-                        double offSset = ptJointLine2.Offset;
+                        double offset = ptJointLine2.Offset;
 
                         // The measurement line runs from the cursor's offset on one side of the
                         // joint line to the same offset on the other side, so its length is twice
                         // the cursor distance from the joint line; with the cursor 12 m away it is
                         // 24 m long.
-                        LinearPoint limitPt1 = jointLine3d.GetPointAtDistanceOffset(mDis, offSset);
-                        LinearPoint limitPt2 = jointLine3d.GetPointAtDistanceOffset(mDis, -offSset);
+                        LinearPoint limitPt1 = jointLine3d.GetPointAtDistanceOffset(mDis, offset);
+                        LinearPoint limitPt2 = jointLine3d.GetPointAtDistanceOffset(mDis, -offset);
                         DPoint3d ptPt1 = SelectUtil.GetUORPoint(limitPt1.Coordinates);
                         DPoint3d ptPt2 = SelectUtil.GetUORPoint(limitPt2.Coordinates);
 
@@ -441,17 +441,17 @@ namespace general
                         LineElement line3d = CreateLine(ptPt1, ptPt2, DgnModel3d);//三维显示
                         LineElement lineAc = CreateLine(ptPt1, ptPt2, GeometryHelper.ActiveModel);//根据视图显示
 
-                        properiesSetter.SetColor(30);
-                        properiesSetter.SetLinestyle(2, null);//改变线型
-                        properiesSetter.SetWeight(0);
+                        propertiesSetter.SetColor(30);
+                        propertiesSetter.SetLinestyle(2, null);//改变线型
+                        propertiesSetter.SetWeight(0);
                         // Thickness is given in UORs, not master units; the line is drawn three
                         // times so it shows in the 2D model, the 3D model and whichever model is
                         // active.
-                        properiesSetter.SetThickness(5000.0, true);
+                        propertiesSetter.SetThickness(5000.0, true);
 
-                        properiesSetter.Apply(line2d);
-                        properiesSetter.Apply(line3d);
-                        properiesSetter.Apply(lineAc);
+                        propertiesSetter.Apply(line2d);
+                        propertiesSetter.Apply(line3d);
+                        propertiesSetter.Apply(lineAc);
 
                         redrawElems.DoRedraw(line2d);//只是刷新该元素
                         redrawElems.DoRedraw(line3d);
@@ -466,12 +466,12 @@ namespace general
                         {
                             LineElement lineElez = CreateLine(m_points[0], currentDPoint3d, DgnModel2d);
                             LineElement line3ds = CreateLine(m_points[0], currentDPoint3d, DgnModel3d);
-                            properiesSetter.SetColor(3);
-                            properiesSetter.SetLinestyle(0, null);
-                            properiesSetter.SetWeight(100);
-                            properiesSetter.SetThickness(10000.0, true);
-                            properiesSetter.Apply(lineElez);
-                            properiesSetter.Apply(line3ds);
+                            propertiesSetter.SetColor(3);
+                            propertiesSetter.SetLinestyle(0, null);
+                            propertiesSetter.SetWeight(100);
+                            propertiesSetter.SetThickness(10000.0, true);
+                            propertiesSetter.Apply(lineElez);
+                            propertiesSetter.Apply(line3ds);
                             redrawElems.DoRedraw(lineElez);
                             redrawElems.DoRedraw(line3ds);
                         }
@@ -489,31 +489,31 @@ namespace general
             try
             {
                 //Hide element
-                Element enew = Element.GetFromElementRefAndModelRef(el.GetNativeElementRef(), el.GetNativeDgnModelRef());
+                Element original = Element.GetFromElementRefAndModelRef(el.GetNativeElementRef(), el.GetNativeDgnModelRef());
                 el.IsInvisible = true;
-                el.ReplaceInModel(enew);
-                disPlayEles.Add(el);
+                el.ReplaceInModel(original);
+                hiddenElements.Add(el);
 
                 //restore element
-                if (disPlayEles.Count > 3)
+                if (hiddenElements.Count > 3)
                 {
-                    var removeFirst = disPlayEles[0];
+                    var removeFirst = hiddenElements[0];
                     Element restoreEl = Element.GetFromElementRefAndModelRef(removeFirst.GetNativeElementRef(), removeFirst.GetNativeDgnModelRef());
                     removeFirst.IsInvisible = false;
                     removeFirst.ReplaceInModel(restoreEl);
 
-                    disPlayEles.RemoveAt(0);
+                    hiddenElements.RemoveAt(0);
                 }
             }
             catch (Exception)
             {
-                foreach (var item in disPlayEles)
+                foreach (var item in hiddenElements)
                 {
                     Element restoreEl = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
                     item.IsInvisible = false;
                     item.ReplaceInModel(restoreEl);
                 }
-                disPlayEles.Clear();
+                hiddenElements.Clear();
             }
         }
         /// <summary>
@@ -529,13 +529,13 @@ namespace general
         /// </summary>
         protected override void ExitTool()
         {
-            foreach (var item in disPlayEles)
+            foreach (var item in hiddenElements)
             {
-                Element enew = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
+                Element original = Element.GetFromElementRefAndModelRef(item.GetNativeElementRef(), item.GetNativeDgnModelRef());
                 item.IsInvisible = false;
-                item.ReplaceInModel(enew);
+                item.ReplaceInModel(original);
             }
-            disPlayEles.Clear();
+            hiddenElements.Clear();
 
             if (interactiveForm != null)
             {

@@ -43,7 +43,7 @@ namespace general
         /// <summary>
         /// Read once when the tool is constructed, from whichever model is active at that moment.
         /// </summary>
-        private double unit_cur =
+        private double uorPerMaster =
                         Session.Instance.GetActiveDgnModel().GetModelInfo().UorPerMaster;
         protected int lr;
         protected List<Double> stations = new List<double>();
@@ -130,35 +130,35 @@ namespace general
                         {
                             return false;
                         }
-                        Element getCursorElement = path.GetCursorElement();
-                        if (getCursorElement == null)
+                        Element cursorElement = path.GetCursorElement();
+                        if (cursorElement == null)
                         {
                             return false;
                         }
                         ConsensusConnection consensusConnection = new ConsensusConnection(this.GetDestinationModelRef());
-                        Alignment getDgnItem;
+                        Alignment alignment;
 
                         // A picked component that has a parent is resolved through the parent, so
                         // the whole alignment is used.
-                        if (getCursorElement.ParentElement == null)
+                        if (cursorElement.ParentElement == null)
                         {
-                            getDgnItem = Alignment.CreateFromElement(consensusConnection, getCursorElement);
+                            alignment = Alignment.CreateFromElement(consensusConnection, cursorElement);
                         }
                         else
                         {
-                            getDgnItem = Alignment.CreateFromElement(consensusConnection, getCursorElement.ParentElement);
+                            alignment = Alignment.CreateFromElement(consensusConnection, cursorElement.ParentElement);
                         }
                         // If the element is not an alignment itself, it falls back to the
                         // alignment that owns the picked linear entity.
-                        if (getDgnItem == null)
+                        if (alignment == null)
                         {
-                            LinearEntity3d tempItem = LinearEntity3d.CreateFromElement(consensusConnection, getCursorElement);
-                            if (tempItem == null)
+                            LinearEntity3d linearEntity = LinearEntity3d.CreateFromElement(consensusConnection, cursorElement);
+                            if (linearEntity == null)
                             {
                                 return false;
                             }
-                            getDgnItem = tempItem.Alignment;
-                            if (getDgnItem == null)
+                            alignment = linearEntity.Alignment;
+                            if (alignment == null)
                             {
                                 return false;
                             }
@@ -169,7 +169,7 @@ namespace general
                             return false;
                         }
 
-                        m_aligment = getDgnItem;
+                        m_aligment = alignment;
 
                         NotificationManager.OutputPrompt("请选择起点桩号.");
                         mCurrentCommandState = CommandState.SelectStations;
@@ -283,27 +283,27 @@ namespace general
                         {
                             return;
                         }
-                        Element getCursorElement = path.GetCursorElement();
-                        if (getCursorElement == null)
+                        Element cursorElement = path.GetCursorElement();
+                        if (cursorElement == null)
                         {
                             return;
                         }
-                        using ConsensusConnection consensusConnection = new ConsensusConnection(getCursorElement.DgnModelRef);
+                        using ConsensusConnection consensusConnection = new ConsensusConnection(cursorElement.DgnModelRef);
                         Alignment alignment;
-                        if (getCursorElement.ParentElement == null)
+                        if (cursorElement.ParentElement == null)
                         {
-                            alignment = Alignment.CreateFromElement(consensusConnection, getCursorElement);
+                            alignment = Alignment.CreateFromElement(consensusConnection, cursorElement);
                         }
                         else
                         {
-                            alignment = Alignment.CreateFromElement(consensusConnection, getCursorElement.ParentElement);
+                            alignment = Alignment.CreateFromElement(consensusConnection, cursorElement.ParentElement);
                         }
                         if (alignment == null)
                         {
-                            LinearEntity3d tempItem = LinearEntity3d.CreateFromElement(consensusConnection, getCursorElement);
-                            if (tempItem != null)
+                            LinearEntity3d linearEntity = LinearEntity3d.CreateFromElement(consensusConnection, cursorElement);
+                            if (linearEntity != null)
                             {
-                                alignment = tempItem.Alignment;
+                                alignment = linearEntity.Alignment;
                             }
                             if (alignment == null)
                             {
@@ -313,25 +313,25 @@ namespace general
                         // Highlights the candidate alignment in colour 4, weight 10.
                         elementPropertiesSetter.SetColor(4u);
                         elementPropertiesSetter.SetWeight(10u);
-                        Element Element3 = alignment.Element;
-                        elementPropertiesSetter.Apply(Element3);
-                        redrawElems.DoRedraw(Element3);
+                        Element alignmentElement = alignment.Element;
+                        elementPropertiesSetter.Apply(alignmentElement);
+                        redrawElems.DoRedraw(alignmentElement);
                         return;
                     }
                 case CommandState.SelectStations:
                     {
-                        double length;
-                        bool flag = !GetStation(ev, out currentStation, out length);
+                        double offset;
+                        bool noStation = !GetStation(ev, out currentStation, out offset);
                         // lr is 1 when the cursor's offset is positive and 0 otherwise. It is set
                         // before the failure check, so a failed projection leaves it at 0.
                         lr = 0;
-                        if (length > 0)
+                        if (offset > 0)
                         {
                             lr = 1;
                         }
 
 
-                        if (flag)
+                        if (noStation)
                         {
                             return;
                         }
@@ -347,8 +347,8 @@ namespace general
                         // Draws a section line through the station, reaching the cursor's offset
                         // on both sides. For example, an offset of 5 gives a 10-long line centred
                         // on the alignment. A negative offset only swaps its ends.
-                        LinearPoint linePoint1 = m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, length);
-                        LinearPoint linePoint2 = m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, -length);
+                        LinearPoint linePoint1 = m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, offset);
+                        LinearPoint linePoint2 = m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, -offset);
                         DPoint3d spt1 = SelectUtil.GetUORPoint(linePoint1.Coordinates);
                         DPoint3d spt2 = SelectUtil.GetUORPoint(linePoint2.Coordinates);
                         // Both ends take the centreline elevation, so the preview line is level.
@@ -423,10 +423,10 @@ namespace general
         /// Returns false when there is no alignment, the cursor does not project onto it, or the
         /// form is closed. In those cases the outputs stay 0.
         /// </summary>
-        private bool GetStation(DgnButtonEvent ev, out double currentStation, out double currentLength)
+        private bool GetStation(DgnButtonEvent ev, out double currentStation, out double currentOffset)
         {
             currentStation = 0.0;
-            currentLength = 0;
+            currentOffset = 0;
             DPoint3d meterPoint = SelectUtil.GetMeterPoint(ev.Point);
             if (m_aligment == null)
             {
@@ -455,7 +455,7 @@ namespace general
             {
                 currentStation = GeometryHelper.GetDistanceAlongFromStation(m_aligment, interactiveForm.mStation.Text);
             }
-            currentLength = linePoint.Offset;
+            currentOffset = linePoint.Offset;
             interactiveForm.LocationCursor();
             return true;
         }

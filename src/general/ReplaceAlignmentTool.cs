@@ -27,7 +27,7 @@ namespace general
 
         internal ReplaceAlignmentTool() { }
 
-        public void ReplaceAlignmentPlane(List<PMX> PMXs, Alignment mianAl)
+        public void ReplaceAlignmentPlane(List<PMX> PMXs, Alignment mainAl)
         {
             // At least two intersection points are required. Checking here keeps the existing
             // centreline when the table is too short.
@@ -38,14 +38,14 @@ namespace general
             }
             else
             {
-                ReplacePMX(PMXs, mianAl);
+                ReplacePMX(PMXs, mainAl);
             }            
         }
-        bool ReplacePMX(List<PMX> pmxs, Alignment mianAl)
+        bool ReplacePMX(List<PMX> pmxs, Alignment mainAl)
         {
             // This factor is the reciprocal of metres per master unit. For example, master units
             // in millimetres give 0.001, so the factor is 1000.
-            double dimMasterToSu = 1.0 / FormatSettingsConstants.GetMasterUnitsToMeters();
+            double metersToMaster = 1.0 / FormatSettingsConstants.GetMasterUnitsToMeters();
             int pmxCount = pmxs.Count();
             if (pmxCount < 2)
             {
@@ -54,9 +54,8 @@ namespace general
             List<DPoint3d> zds = new List<DPoint3d>();
             for (int i = 0; i < pmxCount; i++)
             {
-                DPoint3d point = new DPoint3d();
-                PMX pointTemp = pmxs[i];
-                point = new DPoint3d(pointTemp.CoordinateE * dimMasterToSu, pointTemp.CoordinateN * dimMasterToSu, 0);
+                PMX row = pmxs[i];
+                DPoint3d point = new DPoint3d(row.CoordinateE * metersToMaster, row.CoordinateN * metersToMaster, 0);
                 zds.Add(point);
             }
 
@@ -77,24 +76,24 @@ namespace general
                     // points.
                     if (i >= 1)
                     {
-                        DVector3d dd1 = new DVector3d(zds[i - 1], zds[i]);
-                        dd1.TryNormalize(out dd1);
+                        DVector3d preVector = new DVector3d(zds[i - 1], zds[i]);
+                        preVector.TryNormalize(out preVector);
 
-                        DVector3d dd2 = new DVector3d(zds[i], zds[i + 1]);
-                        dd2.TryNormalize(out dd2);
+                        DVector3d newVector = new DVector3d(zds[i], zds[i + 1]);
+                        newVector.TryNormalize(out newVector);
 
-                        double ls1 = zds[i - 1].Distance(zds[i]);
+                        double prevLegLength = zds[i - 1].Distance(zds[i]);
                         // The sign of the deflection decides the hand. Positive means a
-                        // counterclockwise turn, as line 110 shows.
-                        Angle radian = DVector3d.AngleXYBetween(dd2, dd1);
+                        // counterclockwise turn, as the Hand choice below shows.
+                        Angle deflectionAngle = DVector3d.AngleXYBetween(newVector, preVector);
                         double r = 0;
                         double l01 = 0;
                         double l02 = 0;
 
                         PMX pmxtemp = pmxs[i];
-                        r = pmxtemp.CurveRadius * dimMasterToSu;
-                        l01 = pmxtemp.PreTransitionCurve * dimMasterToSu;
-                        l02 = pmxtemp.SufTransitionCurve * dimMasterToSu;
+                        r = pmxtemp.CurveRadius * metersToMaster;
+                        l01 = pmxtemp.PreTransitionCurve * metersToMaster;
+                        l02 = pmxtemp.SufTransitionCurve * metersToMaster;
 
                         // With both transition lengths zero, p, k and angleTheta are all zero, so
                         // the tangent length is r·tan(|Δ|/2). For example, r=100 and Δ=90° give a
@@ -105,18 +104,18 @@ namespace general
                             double k = l01 / 2 - System.Math.Pow(l01, 3) / (240 * System.Math.Pow(r, 2));
 
                             double angleTheta = l01 / (2 * r);
-                            double ttt = (r + p) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k;
+                            double t = (r + p) * System.Math.Tan(System.Math.Abs(deflectionAngle.Radians / 2)) + k;
                             // JXE lies on the incoming leg at the tangent length before
                             // intersection point i, where the curve begins.
-                            DPoint3d JXE = DPoint3d.Add(zds[i - 1], dd1, (ls1 - ttt));
-                            DPoint3d JYD = DPoint3d.Add(zds[i], dd2, ttt);
+                            DPoint3d JXE = DPoint3d.Add(zds[i - 1], preVector, (prevLegLength - t));
+                            DPoint3d JYD = DPoint3d.Add(zds[i], newVector, t);
 
-                            Hand hand = radian.Radians > 0 ? Hand.CounterClockwise : Hand.Clockwise;
+                            Hand hand = deflectionAngle.Radians > 0 ? Hand.CounterClockwise : Hand.Clockwise;
                             Line line1 = Line.Create1(lastPoint, JXE);
-                            double direc = radian.Radians > 0 ? line1.Direction + System.Math.PI / 2 : line1.Direction - System.Math.PI / 2;
-                            double swe = radian.Radians > 0 ? radian.Radians - 2 * angleTheta : System.Math.Abs(radian.Radians + 2 * angleTheta);
+                            double direc = deflectionAngle.Radians > 0 ? line1.Direction + System.Math.PI / 2 : line1.Direction - System.Math.PI / 2;
+                            double arcSweep = deflectionAngle.Radians > 0 ? deflectionAngle.Radians - 2 * angleTheta : System.Math.Abs(deflectionAngle.Radians + 2 * angleTheta);
 
-                            CircularArc cir1 = CircularArc.Create12(line1.EndPoint.Coordinates, r, direc , swe , hand);
+                            CircularArc cir1 = CircularArc.Create12(line1.EndPoint.Coordinates, r, direc , arcSweep , hand);
 
                             linearElements.Add(line1);
                             linearElements.Add(cir1);
@@ -148,29 +147,29 @@ namespace general
                             double angleTheta2 = l02 / (2 * r);
                             // Unequal shifts move the circle along the legs, lengthening one tangent
                             // and shortening the other.
-                            double dp = p == p2 ? 0 : (p - p2) / System.Math.Sin(System.Math.Abs(radian.Radians));
-                            double ttt = (r + p) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k - dp;
-                            double ttt2 = (r + p2) * System.Math.Tan(System.Math.Abs(radian.Radians / 2)) + k2 + dp;
-                            DPoint3d JXE = DPoint3d.Add(zds[i - 1], dd1, (ls1 - ttt));
-                            DPoint3d JYD = DPoint3d.Add(zds[i], dd2, ttt2);
+                            double dp = p == p2 ? 0 : (p - p2) / System.Math.Sin(System.Math.Abs(deflectionAngle.Radians));
+                            double t = (r + p) * System.Math.Tan(System.Math.Abs(deflectionAngle.Radians / 2)) + k - dp;
+                            double t2 = (r + p2) * System.Math.Tan(System.Math.Abs(deflectionAngle.Radians / 2)) + k2 + dp;
+                            DPoint3d JXE = DPoint3d.Add(zds[i - 1], preVector, (prevLegLength - t));
+                            DPoint3d JYD = DPoint3d.Add(zds[i], newVector, t2);
 
-                            Hand hand = radian.Radians > 0 ? Hand.CounterClockwise : Hand.Clockwise;
+                            Hand hand = deflectionAngle.Radians > 0 ? Hand.CounterClockwise : Hand.Clockwise;
                             // The spiral radius is negated for positive (counterclockwise)
                             // deflections so it curves to the same side as the arc.
-                            double rr = radian.Radians > 0 ? -r : r;
+                            double signedRadius = deflectionAngle.Radians > 0 ? -r : r;
                             Line line1 = Line.Create1(lastPoint, JXE);
-                            Spiral spiral1 = new Spiral(JXE, 0, rr, l01, line1.Direction, SpiralType.Clothoid, hand);
+                            Spiral spiral1 = new Spiral(JXE, 0, signedRadius, l01, line1.Direction, SpiralType.Clothoid, hand);
 
 
-                            double direc = radian.Radians > 0 ? spiral1.Direction + spiral1.SweepAngle + System.Math.PI / 2 : spiral1.Direction + spiral1.SweepAngle - System.Math.PI / 2;
+                            double direc = deflectionAngle.Radians > 0 ? spiral1.Direction + spiral1.SweepAngle + System.Math.PI / 2 : spiral1.Direction + spiral1.SweepAngle - System.Math.PI / 2;
                             // The circular arc sweeps the deflection minus the two spiral angles.
-                            double sw = radian.Radians > 0 ? radian.Radians - angleTheta - angleTheta2 : System.Math.Abs(radian.Radians + angleTheta + angleTheta2);
+                            double arcSweep = deflectionAngle.Radians > 0 ? deflectionAngle.Radians - angleTheta - angleTheta2 : System.Math.Abs(deflectionAngle.Radians + angleTheta + angleTheta2);
 
-                            CircularArc cir1 = CircularArc.Create12(spiral1.EndPoint.Coordinates, r, direc, sw, hand );
+                            CircularArc cir1 = CircularArc.Create12(spiral1.EndPoint.Coordinates, r, direc, arcSweep, hand );
 
                             // The exit spiral starts where the arc ends, in the arc's end
-                            // direction, and runs from radius rr back to zero.
-                            Spiral spiral2 = new Spiral(cir1.EndPoint.Coordinates, rr, 0, l02, cir1.StartDirection + cir1.SweepAngle, SpiralType.Clothoid, hand);
+                            // direction, and runs from radius signedRadius back to zero.
+                            Spiral spiral2 = new Spiral(cir1.EndPoint.Coordinates, signedRadius, 0, l02, cir1.StartDirection + cir1.SweepAngle, SpiralType.Clothoid, hand);
 
                             linearElements.Add(line1);
                             linearElements.Add(spiral1);
@@ -188,38 +187,38 @@ namespace general
             }
 
             // Consecutive elements are chained with a gap tolerance of 0.001.
-            CurveVector fei = LinearComplex.Create1(linearElements.ToArray(), false,false,0.001).GetCurveVector();
+            CurveVector curve = LinearComplex.Create1(linearElements.ToArray(), false,false,0.001).GetCurveVector();
 
-            List<DPoint3d> dadadada = new List<DPoint3d>();
+            List<DPoint3d> strokedPoints = new List<DPoint3d>();
             FacetOptions options = new FacetOptions();
             // The result is stroked to a line string, so arcs and spirals are drawn as chords
             // within this tolerance.
             options.ChordTolerance = 0.0001;
-            foreach (var item in fei.Stroke(options))
+            foreach (var item in curve.Stroke(options))
             {
                 List<DPoint3d> strokePoints = new List<DPoint3d>();
 
                 item.TryGetLineString(strokePoints);
-                dadadada.AddRange(strokePoints);
+                strokedPoints.AddRange(strokePoints);
             }
 
-            List<DPoint3d> CC = new List<DPoint3d>();
-            foreach (var item in dadadada)
+            List<DPoint3d> uorPoints = new List<DPoint3d>();
+            foreach (var item in strokedPoints)
             {
                 // Points are converted to UORs before the element is created in the alignment's
                 // model.
-                CC.Add(BELLEROUtil.GetUORPoint(item));
+                uorPoints.Add(BELLEROUtil.GetUORPoint(item));
             }
-            if (mianAl != null)
+            if (mainAl != null)
             {
-                if (mianAl.ActiveLinearEntity3d != null)
+                if (mainAl.ActiveLinearEntity3d != null)
                 {
                     // The old centreline is deleted only once the new geometry is built, so a
                     // failure on the way keeps it.
-                    mianAl.ActiveLinearEntity3d.Element.DeleteFromModel();
+                    mainAl.ActiveLinearEntity3d.Element.DeleteFromModel();
                 }
             }
-            new LineStringElement(mianAl.Element.DgnModel, null, CC.ToArray()).AddToModel();
+            new LineStringElement(mainAl.Element.DgnModel, null, uorPoints.ToArray()).AddToModel();
 
             return true;
         }
