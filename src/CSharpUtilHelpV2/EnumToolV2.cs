@@ -13,17 +13,17 @@ namespace CSharpUtilHelpV2
         /// name. A value that is not a defined member, such as a flags combination, has no field,
         /// so the name text is returned.
         /// </summary>
-        public static string GetDescription(this Enum enumName)
+        public static string GetDescription(this Enum value)
         {
             string description = string.Empty;
-            DescriptionAttribute[] attributes = GetDescriptAttr(enumName.GetType().GetField(enumName.ToString()));
+            DescriptionAttribute[] attributes = GetDescriptAttr(value.GetType().GetField(value.ToString()));
             if (attributes != null && attributes.Length != 0)
             {
                 description = attributes[0].Description;
             }
             else
             {
-                description = enumName.ToString();
+                description = value.ToString();
             }
             return description;
         }

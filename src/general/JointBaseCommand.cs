@@ -300,24 +300,22 @@ namespace general
                             // inside the loop body, so it runs at least once for any length of 0
                             // or more.
                             if (al.ActiveProfile == null) { return; }
-                            double y = al.ActiveProfile.ProfileGeometry.GetYAtX(i);
-                            currentPoint.Z = y;
+                            currentPoint.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(i);
                             points.Add(currentPoint);
                         }
                         DPoint3d lastcurrentPoint = al.LinearGeometry.GetPointAtDistanceOffset(length, 0).Coordinates;
-                        double lasty = al.ActiveProfile.ProfileGeometry.GetYAtX(length);
-                        lastcurrentPoint.Z = lasty;
+                        lastcurrentPoint.Z = al.ActiveProfile.ProfileGeometry.GetYAtX(length);
                         points.Add(lastcurrentPoint);
-                        LineStringElement mLine = new LineStringElement(DgnModel3d, null, points.ToArray());
-                        SelectUtil.TransformMeterToMaster(mLine);
-                        setter.Apply(mLine);
-                        redraw.DoRedraw(mLine);
+                        LineStringElement line3d = new LineStringElement(DgnModel3d, null, points.ToArray());
+                        SelectUtil.TransformMeterToMaster(line3d);
+                        setter.Apply(line3d);
+                        redraw.DoRedraw(line3d);
 
-                        LineStringElement lLinestring = new LineStringElement(GeometryHelper.DgnModel2d, null, points.ToArray());
-                        SelectUtil.TransformMeterToMaster(lLinestring);
+                        LineStringElement line2d = new LineStringElement(GeometryHelper.DgnModel2d, null, points.ToArray());
+                        SelectUtil.TransformMeterToMaster(line2d);
 
-                        setter.Apply(lLinestring);
-                        redraw.DoRedraw(lLinestring);
+                        setter.Apply(line2d);
+                        redraw.DoRedraw(line2d);
                         break;
                     }
 
@@ -328,35 +326,35 @@ namespace general
                         var element = path.GetCursorElement();
                         if (element == null) { return; }
 
-                        Bentley.TerrainModelNET.Element.DTMElement dtmElement = element as Bentley.TerrainModelNET.Element.DTMElement;
-                        if (dtmElement == null) { return; }
-                        Bentley.TerrainModelNET.DTM dtm = dtmElement.GetDTM();
+                        Bentley.TerrainModelNET.Element.DTMElement hoverDtm = element as Bentley.TerrainModelNET.Element.DTMElement;
+                        if (hoverDtm == null) { return; }
+                        Bentley.TerrainModelNET.DTM dtm = hoverDtm.GetDTM();
                         if (dtm == null) { return; }
 
                         setter.SetColor(2);
                         setter.SetWeight(10);
-                        setter.Apply(dtmElement);
-                        redraw.DoRedraw(dtmElement);
+                        setter.Apply(hoverDtm);
+                        redraw.DoRedraw(hoverDtm);
 
 
-                        var p = dtm.GetBoundary();
+                        var boundaryPoints = dtm.GetBoundary();
 
                         try
                         {
                             // A boundary that cannot form a line string throws here; the catch
                             // drops the boundary preview for this frame and keeps the terrain
                             // highlight.
-                            LineStringElement lineString = new LineStringElement(GeometryHelper.DgnModel2d, null, p);
+                            LineStringElement lineString = new LineStringElement(GeometryHelper.DgnModel2d, null, boundaryPoints);
 
                             setter.Apply(lineString);
                             redraw.DoRedraw(lineString);
 
                             //创建三维边界线
 
-                            LineStringElement lineStringbd = new LineStringElement(DgnModel3d, null, p);
+                            LineStringElement boundary3d = new LineStringElement(DgnModel3d, null, boundaryPoints);
 
-                            setter.Apply(lineStringbd);
-                            redraw.DoRedraw(lineStringbd);
+                            setter.Apply(boundary3d);
+                            redraw.DoRedraw(boundary3d);
                         }
                         catch
                         {
@@ -378,13 +376,13 @@ namespace general
                         currentDPoint3d = SelectUtil.GetUORPoint(currentDPoint3d);
 
                         //构造交点位置两点连接的虚线
-                        DPoint3d oo = SelectUtil.GetUORPoint(m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, 0).Coordinates);
+                        DPoint3d centerPoint = SelectUtil.GetUORPoint(m_aligment.LinearGeometry.GetPointAtDistanceOffset(currentStation, 0).Coordinates);
                         // The foot point on the centerline takes the Z of the offset point, so the
                         // guide line is level.
-                        oo.Z = currentDPoint3d.Z;
+                        centerPoint.Z = currentDPoint3d.Z;
 
-                        LineElement line2d = SelectUtil.CreateLine(oo, currentDPoint3d, GeometryHelper.DgnModel2d);
-                        LineElement line = SelectUtil.CreateLine(oo, currentDPoint3d, DgnModel3d);
+                        LineElement line2d = SelectUtil.CreateLine(centerPoint, currentDPoint3d, GeometryHelper.DgnModel2d);
+                        LineElement line = SelectUtil.CreateLine(centerPoint, currentDPoint3d, DgnModel3d);
 
                         //强制二维视图添加
                         {
@@ -429,14 +427,14 @@ namespace general
                             redraw.DoRedraw(lineString);
                         }
 
-                        LineStringElement lineString3 = new LineStringElement(GeometryHelper.DgnModel3d, null, newPoints.ToArray());
+                        LineStringElement lineString3d = new LineStringElement(GeometryHelper.DgnModel3d, null, newPoints.ToArray());
 
                         redraw.DrawMode = DgnDrawMode.TempDraw;
                         redraw.DrawPurpose = DrawPurpose.Dynamics;
                         redraw.SetDynamicsViewsFromActiveViewSet(ev.Viewport);
 
-                        setter.Apply(lineString3);
-                        redraw.DoRedraw(lineString3);
+                        setter.Apply(lineString3d);
+                        redraw.DoRedraw(lineString3d);
 
                         break;
                     }
@@ -486,10 +484,10 @@ namespace general
             JointLineFactory.Instance.DrawRoadLine(al, pts, 0, null, null, 0, 0, null);
         }
 
-        private bool GetStation(DgnButtonEvent ev, out double currentStation, out double currentLength)
+        private bool GetStation(DgnButtonEvent ev, out double currentStation, out double currentOffset)
         {
             currentStation = 0;
-            currentLength = 0;
+            currentOffset = 0;
 
             DPoint3d dPoint3d = SelectUtil.GetMeterPoint(ev.Point);
 
@@ -516,15 +514,15 @@ namespace general
             if (!interactiveForm.mLengthLocked.Checked)
             {
                 interactiveForm.mLength.Text = Math.Abs(offset).ToString();
-                currentLength = offset;
+                currentOffset = offset;
             }
             else
             {
                 // A locked length is typed as a positive number and takes the sign of the cursor's
                 // side; text that cannot be parsed gives 0.
-                double.TryParse(interactiveForm.mLength.Text, out currentLength);
+                double.TryParse(interactiveForm.mLength.Text, out currentOffset);
                 if (offset < 0)
-                { currentLength = -currentLength; }
+                { currentOffset = -currentOffset; }
             }
 
 

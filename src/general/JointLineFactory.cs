@@ -24,8 +24,9 @@ namespace general
         }
 
         /// <summary>
-        /// Side of the alignment, copied from param.lr as set in CreateJointLine: 0 for a negative
-        /// offset, 1 otherwise.
+        /// Side of the alignment, in the coding of JointLineParam.lr (0 for a negative offset, 1
+        /// otherwise). Nothing in this code sets it: CreateJointLine fills param.lr only, so it
+        /// stays 0 unless a caller sets it.
         /// </summary>
         public int lr { get; set; }
 
@@ -86,14 +87,14 @@ namespace general
             DPoint3d mptsEnd = BELLEROUtil.GetMeterPoint(ptsEnd);
             if (mAlignment != null)
             {
-                var pt1 = mAlignment.LinearGeometry.ProjectPointOnPerpendicular(mptsBegin);
-                var pt2 = mAlignment.LinearGeometry.ProjectPointOnPerpendicular(mptsEnd);
+                var startProjection = mAlignment.LinearGeometry.ProjectPointOnPerpendicular(mptsBegin);
+                var endProjection = mAlignment.LinearGeometry.ProjectPointOnPerpendicular(mptsEnd);
                 // Only the start point decides the side. A line that crosses the centerline still
                 // gets a single side.
-                param.lr = pt1.Offset < 0 ? 0 : 1;
+                param.lr = startProjection.Offset < 0 ? 0 : 1;
 
-                double station1 = pt1.DistanceAlong;
-                double station2 = pt2.DistanceAlong;
+                double station1 = startProjection.DistanceAlong;
+                double station2 = endProjection.DistanceAlong;
                 // Stations are sorted, so startStaton is never greater than endStaton, whatever
                 // direction the line was drawn in. For example, ends at 120 and 80 give 80 to 120.
                 if (station1 < station2)
@@ -109,9 +110,9 @@ namespace general
             }
 
             ElementPropertiesSetter setter = new ElementPropertiesSetter();
-            Level level2nd = LevelUtil.GetOrCreateLevel("Joint Line");
-            setter.SetColor(05);
-            setter.SetLevel((LevelId)level2nd.ID);
+            Level jointLineLevel = LevelUtil.GetOrCreateLevel("Joint Line");
+            setter.SetColor(5);
+            setter.SetLevel((LevelId)jointLineLevel.ID);
             setter.Apply(jointElement);
             jointElement.AddToModel();
             return jointElement;
@@ -215,10 +216,10 @@ namespace general
             LineStringElement lineStringElement = jointLineEle as LineStringElement;
             LineString3d jointline = new LineString3d(GetJointLinePts(lineStringElement).ToArray());
             // pt is projected in meter units, so the caller must pass it in meters.
-            LinearPoint pt1 = jointline.ProjectPointOnPerpendicular(pt);
+            LinearPoint projection = jointline.ProjectPointOnPerpendicular(pt);
 
             BELLEROUtil.TransformMeterToMaster(jointLineEle);
-            return pt1;
+            return projection;
         }
     }
 }

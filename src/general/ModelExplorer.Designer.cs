@@ -200,16 +200,16 @@ namespace general
             var enumerator2 = nameGroupCollection.GetEnumerator();
             while (enumerator2.MoveNext())
             {
-                Bentley.DgnPlatformNET.NamedGroup n1 = enumerator2.Current;
-                Bentley.DgnPlatformNET.Elements.Element ele = n1.GetElement();
+                Bentley.DgnPlatformNET.NamedGroup namedGroup = enumerator2.Current;
+                Bentley.DgnPlatformNET.Elements.Element ele = namedGroup.GetElement();
                 if (ele != null)
                 {
-                    Zenmenex.Resource.Data.ZENMENEXBaseEntity ZENMENEXBaseEntity = ECClassHandler.GetMainInfoObject<Zenmenex.Resource.Data.ZENMENEXBaseEntity>(ele);
-                    if (ZENMENEXBaseEntity != null && ZENMENEXBaseEntity.linknode_name != "")
+                    Zenmenex.Resource.Data.ZENMENEXBaseEntity baseEntity = ECClassHandler.GetMainInfoObject<Zenmenex.Resource.Data.ZENMENEXBaseEntity>(ele);
+                    if (baseEntity != null && baseEntity.linknode_name != "")
                     {
-                        TreeNode node1 = new TreeNode();
-                        ZenmenexTreeNode.gen_NameGroupTreeNode(n1, ref node1);
-                        node.Nodes.Add(node1);
+                        TreeNode groupNode = new TreeNode();
+                        ZenmenexTreeNode.gen_NameGroupTreeNode(namedGroup, ref groupNode);
+                        node.Nodes.Add(groupNode);
                     }
                 }
             }
@@ -244,23 +244,23 @@ namespace general
         /// <summary>
         /// Newly created child node.
         /// </summary>
-        /// <param name="fifthNode"></param>
-        /// <param name="firstName"></param>
-        /// <param name="secondName"></param>
-        private void CreateNextNode(TreeNode fifthNode, string firstName, string secondName)
+        /// <param name="parentNode"></param>
+        /// <param name="groupName"></param>
+        /// <param name="itemName"></param>
+        private void CreateNextNode(TreeNode parentNode, string groupName, string itemName)
         {
-            TreeNode seventhNode = new TreeNode(firstName + "1");
-            fifthNode.Nodes.Add(seventhNode);
-            TreeNode eighthNode = new TreeNode(secondName + "1");
-            seventhNode.Nodes.Add(eighthNode);
-            eighthNode = new TreeNode(secondName + "2");
-            seventhNode.Nodes.Add(eighthNode);
-            seventhNode = new TreeNode(firstName + "2");
-            fifthNode.Nodes.Add(seventhNode);
-            eighthNode = new TreeNode(secondName + "1");
-            seventhNode.Nodes.Add(eighthNode);
-            eighthNode = new TreeNode(secondName + "2");
-            seventhNode.Nodes.Add(eighthNode);
+            TreeNode groupNode = new TreeNode(groupName + "1");
+            parentNode.Nodes.Add(groupNode);
+            TreeNode itemNode = new TreeNode(itemName + "1");
+            groupNode.Nodes.Add(itemNode);
+            itemNode = new TreeNode(itemName + "2");
+            groupNode.Nodes.Add(itemNode);
+            groupNode = new TreeNode(groupName + "2");
+            parentNode.Nodes.Add(groupNode);
+            itemNode = new TreeNode(itemName + "1");
+            groupNode.Nodes.Add(itemNode);
+            itemNode = new TreeNode(itemName + "2");
+            groupNode.Nodes.Add(itemNode);
         }
         /// <summary>
         /// Create tree node on station project.

@@ -23,16 +23,14 @@ namespace general
     {
         private static ModelExplorer sInstance = null;
         private WindowContent mWindowContent;
-        private double transIndex;
-        private Bentley.Interop.MicroStationDGN.Element tranElement;
+        private double fadeTransparency;
+        private Bentley.Interop.MicroStationDGN.Element fadeElement;
         List<Bentley.DgnPlatformNET.Elements.Element> eles = new List<Bentley.DgnPlatformNET.Elements.Element>();
         Point Position = new Point(0, 0);
         //定义一个xml对象
         XmlDocument doc = new XmlDocument();
         //定义一个字符串用于构造xml文件
         StringBuilder sb = new StringBuilder();
-        //定义xml节点行
-        string xmlLine = "";
         //隐藏非checkbox对象
         const int TV_FIRST = 4352;
         /// <summary>
@@ -143,12 +141,12 @@ namespace general
         {
             foreach (var item in tn.Nodes)
             {
-                TreeNode tn1 = item as TreeNode;
-                Element ele = tn1.Tag as Element;
-                Bentley.DgnPlatformNET.Elements.Element ele1 = tn1.Tag as Bentley.DgnPlatformNET.Elements.Element;
-                if (ele != null)
+                TreeNode childNode = item as TreeNode;
+                Element comEle = childNode.Tag as Element;
+                Bentley.DgnPlatformNET.Elements.Element dgnEle = childNode.Tag as Bentley.DgnPlatformNET.Elements.Element;
+                if (comEle != null)
                 {
-                    long eleid = ele.ID;
+                    long eleid = comEle.ID;
                     if (eleid == (long)cursorEle.ElementId)
                     {
                         if (selNode != null)
@@ -156,7 +154,7 @@ namespace general
                             selNode.BackColor = Color.Empty;
                             selNode.ForeColor = Color.Black;
                         }
-                        selNode = tn1;
+                        selNode = childNode;
                         treeView1.SelectedNode = selNode;                      
                         selNode.BackColor = Color.CornflowerBlue;
                         selNode.ForeColor = Color.White;
@@ -169,9 +167,9 @@ namespace general
                         return;
                     }
                 }
-                else if (ele1 != null)
+                else if (dgnEle != null)
                 {
-                    long eleid = (long)ele1.ElementId;
+                    long eleid = (long)dgnEle.ElementId;
                     if (eleid == (long)cursorEle.ElementId)
                     {
                         if (selNode != null)
@@ -179,7 +177,7 @@ namespace general
                             selNode.BackColor = Color.Empty;
                             selNode.ForeColor = Color.Black;
                         }
-                        selNode = tn1;
+                        selNode = childNode;
                         treeView1.SelectedNode = selNode;
                         selNode.BackColor = Color.CornflowerBlue;
                         selNode.ForeColor = Color.White;
@@ -191,9 +189,9 @@ namespace general
                     }
                 }
                 // Child nodes are searched only when no match was found at this node.
-                if (tn1.Nodes.Count > 0)
+                if (childNode.Nodes.Count > 0)
                 {
-                    FindEvery(tn1, cursorEle, selNode);
+                    FindEvery(childNode, cursorEle, selNode);
                 }
             }
         }
@@ -206,7 +204,7 @@ namespace general
             treeView1.CheckBoxes = true;
             treeView1.ShowLines = true;
             treeView1.DrawMode = TreeViewDrawMode.OwnerDrawAll;
-            treeView1.DrawNode += tvCheck_DrawNode;
+            treeView1.DrawNode += treeView1_DrawNode;
             RefreshTree();
         }
         //Refresh button click event
@@ -232,7 +230,7 @@ namespace general
             allNodes.Clear();
             foreach (TreeNode tn in treeView1.Nodes)
             {
-                Recursion(tn);
+                CollectNodes(tn);
             }
         }
 
@@ -301,11 +299,11 @@ namespace general
             }
         }
 
-        private void CreateSegTreeChildNode(TreeNode rootNode,Level level,string nodeName)
+        private void CreateSegTreeChildNode(TreeNode parentNode,Level level,string nodeName)
         {           
             TreeNode segNode = new TreeNode(nodeName);
             segNode.Tag = level;
-            rootNode.Nodes.Add(segNode);
+            parentNode.Nodes.Add(segNode);
             if (level.IsDisplayed)
             {
                 segNode.Checked = true;
@@ -319,7 +317,7 @@ namespace general
 
             if (segNode.Nodes.Count == 0)
             {
-                rootNode.Nodes.Remove(segNode);
+                parentNode.Nodes.Remove(segNode);
             }
         }
 
@@ -418,13 +416,13 @@ namespace general
 
             foreach (Element ele in elements)
             {
-                Bentley.DgnPlatformNET.Elements.Element ele2 = SelectUtil.getElementFromID((int)ele.ID);
-                List<string> propertyNames = SelectUtil.GetPropertiesFromElement(ele2);
+                Bentley.DgnPlatformNET.Elements.Element dgnEle = SelectUtil.getElementFromID((int)ele.ID);
+                List<string> propertyNames = SelectUtil.GetPropertiesFromElement(dgnEle);
                 string nodeName = GetNodeName(propertyNames);
                 if (nodeName == string.Empty)
                 {
                     var mainModel = GeometryHelper.DgnModel3d;
-                    Bentley.DgnPlatformNET.Elements.Element nameGroup = NameGroupHelper.GetNameGroupElement(mainModel, ele2);
+                    Bentley.DgnPlatformNET.Elements.Element nameGroup = NameGroupHelper.GetNameGroupElement(mainModel, dgnEle);
                     if (nameGroup != null)
                     {
                         propertyNames = SelectUtil.GetPropertiesFromElement(nameGroup);
@@ -750,25 +748,24 @@ namespace general
                 {
                     if (node.Checked)
                     {
-                        // tranElement is the single target of the fade. Checking another element
+                        // fadeElement is the single target of the fade. Checking another element
                         // while a fade runs switches the fade to that element without resetting
                         // the value.
-                        tranElement = ele;
-                        Bentley.Interop.MicroStationDGN.Element element = node.Tag as Bentley.Interop.MicroStationDGN.Element;
+                        fadeElement = ele;
                         // A 1 ms interval is asked for, but a Windows Forms timer ticks no faster
                         // than the system timer resolution, so the fade takes noticeably longer
                         // than 21 ms.
                         this.timer1.Interval = 1;
                         this.timer1.Start();
-                        element.IsHidden = false;
-                        element.Rewrite();
+                        ele.IsHidden = false;
+                        ele.Rewrite();
                     }
                     else
                     {
                         // The fade restarts at full transparency only after an uncheck.
                         // Re-checking without an uncheck first continues from whatever value
-                        // transIndex holds.
-                        transIndex = 1.0;
+                        // fadeTransparency holds.
+                        fadeTransparency = 1.0;
                         ele.IsHidden = true;
                         ele.Rewrite();
                     }
@@ -780,16 +777,16 @@ namespace general
         }
 
         /// <summary>
-        /// Fades the element shown by the last check. transIndex goes down by 0.05 per tick and the
+        /// Fades the element shown by the last check. fadeTransparency goes down by 0.05 per tick and the
         /// timer stops once it drops below 0. Starting from 1.0 that takes about 21 ticks, and the
         /// last value written is just under zero.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            transIndex -= 0.05;
-            tranElement.Transparency = transIndex;
-            tranElement.Rewrite();
-            if (transIndex < 0.0)
+            fadeTransparency -= 0.05;
+            fadeElement.Transparency = fadeTransparency;
+            fadeElement.Rewrite();
+            if (fadeTransparency < 0.0)
             {
                 this.timer1.Stop();
             }
@@ -828,7 +825,7 @@ namespace general
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void tvCheck_DrawNode(object sender, DrawTreeNodeEventArgs e)
+        private void treeView1_DrawNode(object sender, DrawTreeNodeEventArgs e)
         {
             // Only top-level nodes lose their checkbox. Because this runs on every paint, a root
             // node added later (by load, drop or "add root") is also stripped the next time it is
@@ -839,7 +836,7 @@ namespace general
             }
             // The owner-draw hook is used only to reach each node's handle. DrawDefault lets the
             // control paint the node itself, so no custom drawing is needed.
-            e.DrawDefault = true; ;
+            e.DrawDefault = true;
         }
         /// <summary>
         /// 隐藏节点的checkbox
@@ -876,7 +873,6 @@ namespace general
             if (e.Data.GetDataPresent(typeof(TreeNode)))
             {
                 dragNode = (TreeNode)e.Data.GetData(typeof(TreeNode));
-                string treenode_tag = dragNode.Tag?.ToString();
             }
             else
                 MessageBox.Show("error");
@@ -886,29 +882,27 @@ namespace general
             Position.Y = e.Y;
             //turn the Point to Control
             Position = treeView1.PointToClient(Position);
-            TreeNode parenetNode = treeView1.GetNodeAt(Position);
+            TreeNode targetNode = treeView1.GetNodeAt(Position);
             // Dropping onto the dragged node itself or onto any of its descendants is refused.
-            TreeNode ancestor = parenetNode?.Parent;
+            TreeNode ancestor = targetNode?.Parent;
             while (ancestor != null && ancestor != dragNode) ancestor = ancestor.Parent;
-            if (parenetNode != null && ancestor != dragNode && parenetNode != dragNode)
+            if (targetNode != null && ancestor != dragNode && targetNode != dragNode)
             {
-                TreeNode parent = dragNode;      //获取拖拽对象
                 // The node must be removed from its old collection first, because a TreeNode can
                 // belong to only one collection at a time.
                 dragNode.Remove();                    //节点之间的拖拽仅仅是一次节点的移动，因此要先将拖拽节点移除，然后添加到目的地
 
-                parenetNode.Nodes.Add(parent);     //在目的节点添加拖拽节点
+                targetNode.Nodes.Add(dragNode);     //在目的节点添加拖拽节点
             }
             // A drop on empty space makes the dragged node a new root.
-            if (parenetNode == null)
+            if (targetNode == null)
             {
-                TreeNode parent = dragNode;
                 dragNode.Remove();
-                treeView1.Nodes.Add(parent);
+                treeView1.Nodes.Add(dragNode);
             }
         }
         //读取XML文件
-        private void RecursionTreeControl(XmlNode xmlNode, TreeNodeCollection nodes)
+        private void LoadNodesFromXml(XmlNode xmlNode, TreeNodeCollection nodes)
         {
             foreach (XmlNode childNode in xmlNode.ChildNodes)
             {
@@ -918,7 +912,7 @@ namespace general
                 treeNode.Name = childNode.Attributes["Name"].Value;
                 treeNode.Text = childNode.Attributes["Text"].Value;
                 nodes.Add(treeNode);
-                RecursionTreeControl(childNode, treeNode.Nodes);
+                LoadNodesFromXml(childNode, treeNode.Nodes);
             }
         }
         private void treeView1_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -938,23 +932,22 @@ namespace general
             }
         }
         //输出xml数据
-        private void parseNode(TreeNode tn, StringBuilder sb)
+        private void AppendNodesXml(TreeNode tn, StringBuilder sb)
         {
             System.Collections.IEnumerator ienum = tn.Nodes.GetEnumerator();
             while (ienum.MoveNext())
             {
                 TreeNode cnode = (TreeNode)ienum.Current;
-                xmlLine = GetRSSText(cnode);
-                sb.Append(xmlLine);
+                sb.Append(GetXmlStartTag(cnode));
                 if (cnode.Nodes.Count > 0)
                 {
-                    this.parseNode(cnode, sb);
+                    this.AppendNodesXml(cnode, sb);
                 }
                 sb.Append("</Node>");
             }
 
         }
-        private string GetRSSText(TreeNode node)
+        private string GetXmlStartTag(TreeNode node)
         {
             // Escaping keeps quotes, ampersands and angle brackets in node names from breaking the
             // attribute syntax. The tag is left open and is closed by the caller.
@@ -1006,12 +999,11 @@ namespace general
                 //遍历控制树
                 foreach (TreeNode node in treeView1.Nodes)
                 {
-                    xmlLine = GetRSSText(node);
                     // Each opening tag is paired with the "</Node>" written after its children, so
                     // the output nests exactly like the tree.
-                    sb.Append(xmlLine);
+                    sb.Append(GetXmlStartTag(node));
                     //解析父节点
-                    parseNode(node, sb);
+                    AppendNodesXml(node, sb);
                     sb.Append("</Node>");
                 }
                 //构造xml文件根结束标记
@@ -1045,7 +1037,7 @@ namespace general
                 // The nodes are read under a detached node first, so a load that fails leaves the
                 // tree as it was.
                 TreeNode loaded = new TreeNode();
-                RecursionTreeControl(doc.DocumentElement, loaded.Nodes);
+                LoadNodesFromXml(doc.DocumentElement, loaded.Nodes);
                 TreeNode[] loadedNodes = new TreeNode[loaded.Nodes.Count];
                 loaded.Nodes.CopyTo(loadedNodes, 0);
                 loaded.Nodes.Clear();
@@ -1074,15 +1066,15 @@ namespace general
             foreach (Element ele in elements)
             {
                 
-                Bentley.DgnPlatformNET.Elements.Element ele2 = SelectUtil.getElementFromID((int)ele.ID);
-                if (ele2 != null)
+                Bentley.DgnPlatformNET.Elements.Element dgnEle = SelectUtil.getElementFromID((int)ele.ID);
+                if (dgnEle != null)
                 {
                     string cellName;
                     ZenmenexData.RoadSubgradName subName;
                     string description = string.Empty;
-                    if (BELLEROUtil.GetEnum(ele2, out subName, out cellName))
+                    if (BELLEROUtil.GetEnum(dgnEle, out subName, out cellName))
                     {
-                        SubgradeBaseEntity basicParam = BELLEROUtil.GetSecBasicParam(subName, ele2);
+                        SubgradeBaseEntity basicParam = BELLEROUtil.GetSecBasicParam(subName, dgnEle);
                         // At least two stations are needed for the start and end to be meaningful.
                         // With exactly one station, this source gives no description and the next
                         // source is tried.
@@ -1097,7 +1089,7 @@ namespace general
                     // text is used.
                     if (description == string.Empty)
                     {
-                        var earth = ECClassHandler.GetMainInfoObject<ZenmenexData.SubgradeEarthFillAndCutParamter>(ele2);
+                        var earth = ECClassHandler.GetMainInfoObject<ZenmenexData.SubgradeEarthFillAndCutParamter>(dgnEle);
                         if (earth != null && earth.Stations.Count > 1)
                         {
                             description += "起点桩号 = " + earth.Stations.First().ToString() + ";";
@@ -1105,7 +1097,7 @@ namespace general
                         }
                         if (description == string.Empty)
                         {
-                            var bzSec = ECClassHandler.GetMainInfoObject<ZenmenexData.SecSectionParam>(ele2);
+                            var bzSec = ECClassHandler.GetMainInfoObject<ZenmenexData.SecSectionParam>(dgnEle);
                             if (bzSec != null)
                             {
                                 description += "桩号 = " + bzSec.Station.ToString() + ";";
@@ -1131,12 +1123,12 @@ namespace general
             }
         }
         List<TreeNode> allNodes = new List<TreeNode>();
-        private void Recursion(TreeNode tn)
+        private void CollectNodes(TreeNode tn)
         {
             allNodes.Add(tn);
             foreach (TreeNode p in tn.Nodes)
             {
-                Recursion(p);
+                CollectNodes(p);
             }
         }
         /// <summary>
@@ -1152,7 +1144,7 @@ namespace general
                 allNodes.Clear();
                 foreach (TreeNode tn in treeView1.Nodes)
                 {
-                    Recursion(tn);
+                    CollectNodes(tn);
                 }
             }
             List<Alignment> aliList = new List<Alignment>();
@@ -1178,7 +1170,7 @@ namespace general
                 allNodes.Clear();
                 foreach (TreeNode tn in treeView1.Nodes)
                 {
-                    Recursion(tn);
+                    CollectNodes(tn);
                 }
             }
             List<Bentley.DgnPlatformNET.Elements.Element> eleList = new List<Bentley.DgnPlatformNET.Elements.Element>();
@@ -1201,16 +1193,16 @@ namespace general
             List<Bentley.DgnPlatformNET.Elements.Element> elements = new List<Bentley.DgnPlatformNET.Elements.Element>();
             foreach (var item in node.Nodes)
             {
-                TreeNode tn1 = item as TreeNode;
+                TreeNode childNode = item as TreeNode;
                 // Only COM-element tags are collected. Nodes tagged with DgnPlatform elements,
                 // levels or alignments are skipped.
-                Element ele = tn1.Tag as Element;
-                if (ele != null)
+                Element comEle = childNode.Tag as Element;
+                if (comEle != null)
                 {
                     // The element id is narrowed to int for the lookup, so ids above int.MaxValue
                     // do not round-trip.
-                    Bentley.DgnPlatformNET.Elements.Element ele1 = SelectUtil.getElementFromID((int)ele.ID);
-                    elements.Add(ele1);
+                    Bentley.DgnPlatformNET.Elements.Element dgnEle = SelectUtil.getElementFromID((int)comEle.ID);
+                    elements.Add(dgnEle);
                 }
             }
             return elements;

@@ -49,8 +49,7 @@ namespace general
 
         protected override void OnDynamicFrame(DgnButtonEvent ev)
         {
-            HitPath path = null;
-            path = this.DoLocate(ev, true, 0);
+            HitPath path = this.DoLocate(ev, true, 0);
             if (path == null) { return; }
 
             var ele = path.GetHeadElement();
@@ -174,19 +173,19 @@ namespace general
             }
             else
             {
-                System.Collections.Generic.List<String> datas = new List<string>();
-                var noteger = NameGroupHelper.GetNameGroupElement(GeometryHelper.DgnModel3d, el);
-                if (noteger != null)
+                System.Collections.Generic.List<String> propertyNames = new List<string>();
+                var nameGroup = NameGroupHelper.GetNameGroupElement(GeometryHelper.DgnModel3d, el);
+                if (nameGroup != null)
                 {
-                    datas = SelectUtil.GetPropertiesFromElement(noteger);
+                    propertyNames = SelectUtil.GetPropertiesFromElement(nameGroup);
 
                 }
                 else
                 {
-                    datas = SelectUtil.GetPropertiesFromElement(el);
+                    propertyNames = SelectUtil.GetPropertiesFromElement(el);
                 }
 
-                foreach (var item in datas)
+                foreach (var item in propertyNames)
                 {
                     // Strips the suffix variants "Parameter", "Paramter" and "Param" before
                     // parsing, and the first entry that parses wins. Whole names that end in

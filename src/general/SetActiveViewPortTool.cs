@@ -34,9 +34,9 @@ namespace general
             base.ExitTool();
         }
 
-        public static void SetViewport(int mViewNum = 2)
+        public static void SetViewport(int viewNum = 2)
         {
-            ViewNum = mViewNum;
+            ViewNum = viewNum;
             new SetActiveViewPortTool().InstallTool();
         }
     }

@@ -72,7 +72,7 @@ namespace general
             this.buttonSubLeft.TabIndex = 2;
             this.buttonSubLeft.Text = "-□";
             this.buttonSubLeft.UseVisualStyleBackColor = true;
-            this.buttonSubLeft.Click += new System.EventHandler(this.buttonSubLeft_Click_1);
+            this.buttonSubLeft.Click += new System.EventHandler(this.buttonSubLeft_Click);
             // 
             // SuspensionIconForm
             // 

@@ -46,7 +46,7 @@ namespace general
             DialogResult = DialogResult.OK;
         }
 
-        private void buttonSubLeft_Click_1(object sender, EventArgs e)
+        private void buttonSubLeft_Click(object sender, EventArgs e)
         {
             operation = ModifyOperation.LeftSub;
             DialogResult = DialogResult.OK;
