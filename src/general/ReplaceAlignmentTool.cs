@@ -189,7 +189,7 @@ namespace general
             // Consecutive elements are chained with a gap tolerance of 0.001.
             CurveVector curve = LinearComplex.Create1(linearElements.ToArray(), false,false,0.001).GetCurveVector();
 
-            List<DPoint3d> strokedPoints = new List<DPoint3d>();
+            List<DPoint3d> meterPoints = new List<DPoint3d>();
             FacetOptions options = new FacetOptions();
             // The result is stroked to a line string, so arcs and spirals are drawn as chords
             // within this tolerance.
@@ -199,11 +199,11 @@ namespace general
                 List<DPoint3d> strokePoints = new List<DPoint3d>();
 
                 item.TryGetLineString(strokePoints);
-                strokedPoints.AddRange(strokePoints);
+                meterPoints.AddRange(strokePoints);
             }
 
             List<DPoint3d> uorPoints = new List<DPoint3d>();
-            foreach (var item in strokedPoints)
+            foreach (var item in meterPoints)
             {
                 // Points are converted to UORs before the element is created in the alignment's
                 // model.
